@@ -7,7 +7,8 @@ using System.Linq;
 using UnityEngine;
 
 
-public partial class Simulator
+namespace lorvenor {
+public partial class asi
 {
 		/// <summary>
 		/// Hit test in zoomed drawing units. With num == -1 the first object containing (xp,yp) is
@@ -57,7 +58,7 @@ public partial class Simulator
 				x *= ASI_DDRIVE_BUTTON;
 				y *= ASI_DDRIVE_BUTTON;
 				if (aj < 0) {
-					switch (param & 3) {
+					switch ((uint)param & 3) {
 						case ASI_ROTATION_0:
 							x -= (int)dx;
 							break;
@@ -75,7 +76,7 @@ public partial class Simulator
 					}
 				}
 				if (eq < 0) {
-					switch (param & 3) {
+					switch ((uint)param & 3) {
 						case ASI_ROTATION_0:
 							y -= (int)dy;
 							break;
@@ -92,7 +93,7 @@ public partial class Simulator
 					}
 				}
 				// At 90 and 270 degrees the footprint is turned, so width and height trade places.
-				switch(param & 3) {
+				switch ((uint)param & 3) {
 					case ASI_ROTATION_90:
 						uint swap;
 
@@ -272,7 +273,7 @@ public partial class Simulator
 				x *= ASI_DDRIVE_BUTTON;
 				y *= ASI_DDRIVE_BUTTON;
 				if (xao < 0) {
-					switch (param & 0x3) {
+					switch ((uint)param & 0x3) {
 					case ASI_ROTATION_0:
 						x-=(int)dx;
 						break;
@@ -289,7 +290,7 @@ public partial class Simulator
 				}
 
 				if (xeq < 0) {
-					switch (param & 0x3) {
+					switch ((uint)param & 0x3) {
 					case ASI_ROTATION_0:
 						y-=(int)dy;
 						break;
@@ -304,7 +305,7 @@ public partial class Simulator
 						break;
 					}
 				}
-				switch(param & 0x3) {
+				switch ((uint)param & 0x3) {
 				case ASI_ROTATION_90:
 					uint swap;
 
@@ -370,7 +371,7 @@ public partial class Simulator
 
 		/// <summary>
 		/// Built from left, top, right, bottom, not position and size as UnityEngine.Rect is;
-		/// inside Simulator this type hides that one.
+		/// inside asi this type hides that one.
 		/// </summary>
 		public class  Rect {
 			public int left, top, right, bottom;
@@ -391,7 +392,7 @@ public partial class Simulator
 		}
 
 		/// <summary>
-		/// Shared by every Simulator. asisymbol is a struct, so list[i] yields a copy; changing a
+		/// Shared by every asi. asisymbol is a struct, so list[i] yields a copy; changing a
 		/// value means storing a new element back.
 		/// </summary>
 		public  static List<asisymbol> asisymbols = new List<asisymbol>();
@@ -443,7 +444,7 @@ public partial class Simulator
 		/// marshalled.
 		/// </summary>
 		[StructLayout(LayoutKind.Sequential, Pack = 1)]
-		public class GdiObject {
+		public class gdiobj {
 			public const int GDIPEN=1;
 			public const int GDIBRUSH=2;
 			public int type;
@@ -466,22 +467,22 @@ public partial class Simulator
 			public const uint AD_COUNTERCLOCKWISE = 1;
 			public const uint AD_CLOCKWISE = 0;
 			
-			public GdiObject(int t, Color32 c) {
+			public gdiobj(int t, Color32 c) {
 				type = t;
 				// Packed as 0xAARRGGBB with alpha forced to 0xFF; Color32(255,128,0) gives
 				// 0xFFFF8000.
 				value = (((uint)c.r) << 16) | (((uint)c.g) << 8) | (((uint)c.b)) | (0xFFu << 24);
 			}
-			public GdiObject(int t, Color32 c, uint s) {
+			public gdiobj(int t, Color32 c, uint s) {
 				type = t;
 				value = (((uint)c.r) << 16) | (((uint)c.g) << 8) | (((uint)c.b)) | (0xFFu << 24);
 				style = s;
 			}
-			public GdiObject(int t, uint v) {
+			public gdiobj(int t, uint v) {
 				type = t;
 				value = v;
 			}
-			public GdiObject(int t, uint v,uint s) {
+			public gdiobj(int t, uint v,uint s) {
 				type = t;
 				value = v;
 				style = s;
@@ -490,7 +491,7 @@ public partial class Simulator
 			/// Packs 0xRRGGBBAA with the given alpha in the low byte, an order different from the
 			/// other Color32 constructors.
 			/// </summary>
-			public GdiObject(int t,Color32 c,byte a) {
+			public gdiobj(int t,Color32 c,byte a) {
 				type = t;
 				value = ((uint)c.r<<24) | ((uint)c.g<<16) | ((uint)c.b<<8) | a;
 			}
@@ -517,7 +518,7 @@ public partial class Simulator
 			public double[] futurevalues = new double[64];
 		}
 
-		public class asiobj : MonoBehaviour {
+		public partial class asiobj : MonoBehaviour {
 
 			public draw2d d2ddrawstatic = null;
 			public draw2d d2ddrawdynamic = null;
@@ -531,12 +532,12 @@ public partial class Simulator
 			public const int ASI_TECHNOLOGY_HYDR = 3;
 			public const int ASI_TECHNOLOGY_MEC = 4;
 
-			public GdiObject NULL_BRUSH = new GdiObject(2,0);
-			public GdiObject WHITE_BRUSH = new GdiObject(2,0xFFFFffff);
-			public GdiObject BLACK_BRUSH = new GdiObject(2,0xFF000000);
-			public GdiObject NULL_PEN = new GdiObject(1,0);
-			public GdiObject BLACK_PEN = new GdiObject(1,0xFF000000);
-			public GdiObject WHITE_PEN = new GdiObject(1,0xFFFFffff);
+			public gdiobj NULL_BRUSH = new gdiobj(2,0);
+			public gdiobj WHITE_BRUSH = new gdiobj(2,0xFFFFffff);
+			public gdiobj BLACK_BRUSH = new gdiobj(2,0xFF000000);
+			public gdiobj NULL_PEN = new gdiobj(1,0);
+			public gdiobj BLACK_PEN = new gdiobj(1,0xFF000000);
+			public gdiobj WHITE_PEN = new gdiobj(1,0xFFFFffff);
 
 			private int gx;
 			private int gy;
@@ -556,7 +557,7 @@ public partial class Simulator
 			public const int AD_COUNTERCLOCKWISE = 1;
 			public const int AD_CLOCKWISE = 0;
 
-			public Simulator gasi;
+			public asi gasi;
 
 			 /// <summary>
 			 /// Reads up to the first '\0'. An array without one runs past its end and throws
@@ -604,11 +605,11 @@ public partial class Simulator
 			bool Valid=false;
 			uint Index = 0;
 
-			value = Simulator.ReadASISymbol(symbol,ref Valid,ref Index);
+			value = asi.ReadASISymbol(symbol,ref Valid,ref Index);
 			if (Valid == true)
 				return(true);
 			// Create this symbol
-			Simulator.WriteASISymbol(symbol,0);
+			asi.WriteASISymbol(symbol,0);
 			value = 0;
 			return(true);
 		} /* End of ASIQuickVarRead */
@@ -620,18 +621,18 @@ public partial class Simulator
 		/// from the masked upper bits of property; otherwise gasi.eventobject is used. Always
 		/// returns 1.
 		/// </summary>
-		public int yfastevent___(Simulator gasi,int property,double val) {			
+		public int yfastevent___(asi gasi,int property,double val) {			
 			byte[] b = new byte[28];
 			Array.Copy(BitConverter.GetBytes(0x1111AB12u),0,b,0,4);
 			Array.Copy(BitConverter.GetBytes(28u),0,b,4,4);
 			Array.Copy(BitConverter.GetBytes(1),0,b,8,4);
 			if ((property & 0x80000000) != 0) {
-				Array.Copy(BitConverter.GetBytes(gasi.unics_e[(int)((property & 0x7fff0000))>>Simulator.ASI_DDRIVE_MSENSOR4]),0,b,Simulator.ASI_DDRIVE_ELECDIRECTPLUG,4);
+				Array.Copy(BitConverter.GetBytes(gasi.unics_e[(int)((property & 0x7fff0000))>>asi.ASI_DDRIVE_MSENSOR4]),0,b,asi.ASI_DDRIVE_ELECDIRECTPLUG,4);
 			}
 			else {
-				Array.Copy(BitConverter.GetBytes(gasi.unics_e[(int)gasi.eventobject]),0,b,Simulator.ASI_DDRIVE_ELECDIRECTPLUG,4);
+				Array.Copy(BitConverter.GetBytes(gasi.unics_e[(int)gasi.eventobject]),0,b,asi.ASI_DDRIVE_ELECDIRECTPLUG,4);
 			}
-			Array.Copy(BitConverter.GetBytes(((uint)(property & 0x7fff))),0,b,Simulator.ASI_DDRIVE_MSENSOR4,4);
+			Array.Copy(BitConverter.GetBytes(((uint)(property & 0x7fff))),0,b,asi.ASI_DDRIVE_MSENSOR4,4);
 			Array.Copy(BitConverter.GetBytes(val),0,b,20,8);
 			gasi.writepipeclientfast_e(28,b);
 			return(1);
@@ -644,7 +645,7 @@ public partial class Simulator
 				return(false);
 			}
 
-			Simulator.WriteASISymbol(symbol,(int)value);
+			asi.WriteASISymbol(symbol,(int)value);
 			return(true);
 		} /* End of asiquicksymbolwrite */
 
@@ -674,10 +675,10 @@ public partial class Simulator
 		public void Polygon_(int modifier,decimal [,]point,int len) {
 			gasi.Polygon_(modifier,point,len);
 		}
-		public void SelectObject(GdiObject o) {
+		public void SelectObject(gdiobj o) {
 			gasi.SelectObject(o);
 		}
-		public GdiObject GetStockObject(GdiObject o) {
+		public gdiobj GetStockObject(gdiobj o) {
 			return(gasi.GetStockObject(o));
 		}
 		public int DrawText_(int  modifier,string lp,int nCount,ref Rect lpRect,uint format) {
@@ -703,11 +704,11 @@ public partial class Simulator
 		public void RoundRect_(int modifier,decimal x1,decimal y1,decimal x2,decimal y2,decimal dx,decimal dy) {
 			gasi.RoundRect_(modifier,(int)x1,(int)y1,(int)x2,(int)y2,(int)dx,(int)dy);
 		}
-		public void Arc(int modifier,decimal x1,decimal y1,decimal x2,decimal y2,decimal x3,decimal y3,decimal x4,decimal y4) {
+		public void Arc_(int modifier,decimal x1,decimal y1,decimal x2,decimal y2,decimal x3,decimal y3,decimal x4,decimal y4) {
 			gasi.Arc_(modifier,(int)x1,(int)y1,(int)x2,(int)y2,(int)x3,(int)y3,(int)x4,(int)y4);
 		}
 
-		public void MoveToEx_(int modifier,decimal x,decimal y,object notused) {
+		public void MoveToEx_(int modifier,decimal x,decimal y,object notused = null) {
 			gasi.MoveToEx_(modifier,(int)x,(int)y);
 		}
 		public void LineTo_(int modifier,decimal x,decimal y) {
@@ -741,7 +742,7 @@ public partial class Simulator
 		/// The base reports no data: size 0 and IntPtr.Zero. An override that allocates must use
 		/// Marshal.AllocHGlobal, since dlluninit___ releases with FreeHGlobal.
 		/// </summary>
-		public virtual unsafe IntPtr dllinit___(Simulator asi,ref uint datasize) {
+		public virtual unsafe IntPtr dllinit___(asi asi,ref uint datasize) {
 			datasize = 0;
 			return(IntPtr.Zero);
 		}
@@ -756,10 +757,10 @@ public partial class Simulator
 			return(0);
 		}
 		public virtual void init___()	{}
-		public virtual void draw___(GdiObject staticpen,GdiObject mobilpen,GdiObject connexionpen,int modifier){}
-		public virtual void visudraw___(GdiObject truepen,GdiObject falsepen,GdiObject unknowpen,int rotation){}
-		public virtual void DrawDynamic(draw2d d2d,GdiObject staticpen,GdiObject mobilpen,GdiObject connexionpen,int modifier){}
-		public virtual void visudrawdyn___(draw2d d2d,GdiObject truepen,GdiObject falsepen,GdiObject unknowpen,int rotation){}
+		public virtual void draw___(gdiobj staticpen,gdiobj mobilpen,gdiobj connexionpen,int modifier){}
+		public virtual void visudraw___(gdiobj truepen,gdiobj falsepen,gdiobj unknowpen,int rotation){}
+		public virtual void drawdyn___(draw2d d2d,gdiobj staticpen,gdiobj mobilpen,gdiobj connexionpen,int modifier){}
+		public virtual void visudrawdyn___(draw2d d2d,gdiobj truepen,gdiobj falsepen,gdiobj unknowpen,int rotation){}
 		public virtual void validatedata___(bool read) {}
 		public virtual void getactionzones___(int modifier,ref decimal [] nactionzones,ref int [] rect,ref int [] id) {
 		}
@@ -811,7 +812,7 @@ public partial class Simulator
 			rotaterect_(param,ref testrect.left,ref testrect.top,ref testrect.right,ref testrect.bottom);
 			// The offset per rotation must match the switch applied to rt[j] below, or the two
 			// sets of rectangles will not line up.
-			switch(param & 3) {
+			switch ((uint)param & 3) {
 				case (int)ASI_ROTATION_0:
 					break;
 				case (int)ASI_ROTATION_90:
@@ -829,8 +830,8 @@ public partial class Simulator
 					testrect.bottom += (int)dx;
 					break;
 			}
-			x *= Simulator.ASI_DDRIVE_BUTTON;
-			y *= Simulator.ASI_DDRIVE_BUTTON;
+			x *= asi.ASI_DDRIVE_BUTTON;
+			y *= asi.ASI_DDRIVE_BUTTON;
 			testrect.left += x;
 			testrect.right += x;
 			testrect.top += y;
@@ -857,14 +858,14 @@ public partial class Simulator
 
 				gasi.asiobjs[(int)i].getmecconnexion___(ref nconnexion,ref rt);
 				gasi.GetObjectPos((int)i,ref x,ref y,ref param);
-				x *= Simulator.ASI_DDRIVE_BUTTON;
-				y *= Simulator.ASI_DDRIVE_BUTTON;
+				x *= asi.ASI_DDRIVE_BUTTON;
+				y *= asi.ASI_DDRIVE_BUTTON;
 				gasi.GetObjectSize((int)i,ref dx,ref dy);
 				for (j=0;j < nconnexion;j++) {
 					Rect newrect = new Rect();
 
 					rotaterect_(param,ref rt[j].left,ref rt[j].top,ref rt[j].right,ref rt[j].bottom);
-					switch(param & 3) {
+					switch ((uint)param & 3) {
 						case (int)ASI_ROTATION_0:
 							break;
 						case (int)ASI_ROTATION_90:
@@ -958,7 +959,7 @@ public partial class Simulator
 		public double Current; /* the current on the node is computed from the current of the connected segments and must be 0 */
 	};
 
-	public struct NetSegment {
+	public struct xseg {
 	    public uint StartNode,EndNode;	/* nodes connected to both extremities */
 		public uint[] objs; /* objects that the seg connect or crosses */
 		public uint[] XCoordinates,YCoordinates; /* theorical position of connexions on android objects */
@@ -968,4 +969,5 @@ public partial class Simulator
 		// Compute variables
 		double r,i;
 	}
+}
 }

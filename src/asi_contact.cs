@@ -1,6 +1,6 @@
 using lorvenor;
 using static lorvenor.asi;
-using pasics;
+using Rect = lorvenor.asi.Rect;
 using System;
 using System.Runtime.InteropServices;
 using UnityEngine;
@@ -9,7 +9,7 @@ using UnityEngine.SceneManagement;
 /// Circuit element for switch-like parts: one class draws every contact model, picked by
 /// D.model___, and reports terminals and conduction to the host through the asiobj overrides.
 /// </summary>
-internal class asi_contact: asiobj
+internal class asi_contact: lorvenor.asi.asiobj
 {
 	int gcount___=0;
 

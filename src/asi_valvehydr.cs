@@ -7,7 +7,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.Rendering;
 using AppDomain = System.AppDomain;
 using UnityEngine.SceneManagement;
-using lorvenor.asi;
+using static lorvenor.asi;
 
 partial class asi_valvehydr : lorvenor.asi.asiobj
  {
@@ -540,4 +540,107 @@ partial class asi_valvehydr : lorvenor.asi.asiobj
       // always sees a change.
       D.flux___=0;_lastetat=0xFFFFFFFF;_lastpetat=-1;
      }   
- }
+     /// <summary>
+    /// Field order, types and SizeConst values define the unmanaged block that dllinit___
+    /// allocates and validatedata___ copies; the panel (asiproperties) edits these fields by name.
+    /// </summary>
+    [System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Sequential, Pack = 8)]
+    public class datas
+    {
+      // Keep all fields public !!!
+      public int posx___;
+      public int posy___;
+      public int rotation___;
+      public uint largeur___;
+      public uint hauteur___;
+      public uint selectionne___;
+      public uint model___;
+      public uint valve1___;
+      public uint valve2___;
+      public uint valve3___;
+      public uint valve4___;
+      public uint drive1___;
+      public uint drive2___;
+      public uint driveb1___;
+      public uint driveb2___;
+      [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.ByValArray, SizeConst = 512)]
+      public char[] drive1elecmecsymbol___;
+      [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.ByValArray, SizeConst = 512)]
+      public char[] drive2elecmecsymbol___;
+      [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.ByValArray, SizeConst = 512)]
+      public char[] driveb1elecmecsymbol___;
+      [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.ByValArray, SizeConst = 512)]
+      public char[] driveb2elecmecsymbol___;
+      [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.ByValArray, SizeConst = 512)]
+      public char[] desi___;
+      [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.ByValArray, SizeConst = 512)]
+      public char[] ref___;
+      [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.ByValArray, SizeConst = 512)]
+      public char[] fourni___;
+      public int proportionnal___;
+      public int pleaseredraw___;
+      public uint etat___;
+      public uint lastetat___;
+      public int internaletat1___;
+      public int internaletat2___;
+      public double openprc1___;
+      public double openprc2___;
+      public uint num___;
+      public int mec2apos1x___;
+      public int mec2apos1y___;
+      public int mec2apos2x___;
+      public int mec2apos2y___;
+      public int mec2bpos1x___;
+      public int mec2bpos1y___;
+      public int mec2bpos2x___;
+      public int mec2bpos2y___;
+      public int drive1elecmecvalue___;
+      public int drive2elecmecvalue___;
+      public int driveb1elecmecvalue___;
+      public int driveb2elecmecvalue___;
+      public int quickread1___;
+      public int quickread2___;
+      public int quickreadb1___;
+      public int quickreadb2___;
+      public int drive1pneuvalue___;
+      public int drive2pneuvalue___;
+      public int driveb1pneuvalue___;
+      public int driveb2pneuvalue___;
+      public int pneucmdpos1___;
+      public int pneucmdpos2___;
+      public int pneucmdposb1___;
+      public int pneucmdposb2___;
+      public int eleccmdpos1___;
+      public int eleccmdpos2___;
+      public int eleccmdposb1___;
+      public int eleccmdposb2___;
+      public double seuilpneu1A___;
+      public double seuilpneu2A___;
+      public double seuilpneu1B___;
+      public double seuilpneu2B___;
+      public uint visuelec21___;
+      public uint visuelec31___;
+      public uint visuelec22___;
+      public uint visuelec32___;
+      public uint visuelecb21___;
+      public uint visuelecb31___;
+      public uint visuelecb22___;
+      public uint visuelecb32___;
+      public int visuetat1___;
+      public int visuetat2___;
+      public int visuetat3___;
+      public int visuetat4___;
+      public int visuetat5___;
+      public int visuetat6___;
+      public int yengine_e___;
+      public int yengine___;
+      public int lastevent___;
+      [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.ByValArray, SizeConst = 16)]
+      public int[] rs___;
+      public double flux___;
+    }
+    public datas D = new datas();
+    private System.IntPtr acodata;
+    uint _lastetat;
+    int _lastpetat;
+}

@@ -20,7 +20,7 @@ public class displayhelper : MonoBehaviour
         {
             // Applies the same zoom and origin as the drawing; the y origin is negated because the
             // vertical axis runs opposite to the frame's top/bottom.
-            d2d.addRect(mainasi.orgpos.x+mainasi.zoom*(selrect.left*draw2d.screencoef.x), -mainasi.orgpos.y+mainasi.zoom*(selrect.top*draw2d.screencoef.y), mainasi.orgpos.x + mainasi.zoom*(selrect.right*draw2d.screencoef.x), -mainasi.orgpos.y + mainasi.zoom*(selrect.bottom * draw2d.screencoef.y), new Color32(191, 32, 114, 128), 0.01f);
+            d2d.addRect(mainasi.orgpos.x+mainasi.zoom*(selrect.xMin*draw2d.screencoef.x), -mainasi.orgpos.y+mainasi.zoom*(selrect.yMin*draw2d.screencoef.y), mainasi.orgpos.x + mainasi.zoom*(selrect.xMax*draw2d.screencoef.x), -mainasi.orgpos.y + mainasi.zoom*(selrect.yMax * draw2d.screencoef.y), new Color32(191, 32, 114, 128), 0.01f);
         }
         d2d.cook();
     }
@@ -34,7 +34,7 @@ public class displayhelper : MonoBehaviour
     // Update is called once per frame
     void Update()
     {
-        if (d2d.needrefresh()||mainasi.panorzoomchanged()||oldselrect.left!=selrect.left|| oldselrect.top != selrect.top|| oldselrect.right != selrect.right|| oldselrect.bottom != selrect.bottom)
+        if (d2d.needrefresh()||mainasi.panorzoomchanged()||oldselrect.xMin!=selrect.xMin|| oldselrect.yMin != selrect.yMin|| oldselrect.xMax != selrect.xMax|| oldselrect.yMax != selrect.yMax)
         {
             // Copied field by field so later edits to selrect are detected against this snapshot.
             oldselrect = new Rect(selrect.x, selrect.y, selrect.width, selrect.height);

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using PidController;
 using SharpCircuit;
+using SharpCircuit.src;
 using UnityEngine;
 using static SharpCircuit.src.hcste;
 using static SharpCircuit.src.zsimsetup;

@@ -1,9 +1,7 @@
-public partial class lorvenor
+namespace lorvenor
 {
 	public partial class asi
 	{
-		public partial class asiobj
-		{
 			/// <summary>
 			/// Vertical electrical link: a line of height hauteur___ from (0,0) to (0,hauteur___),
 			/// with two connection points at its ends, coloured by etat___, with animated arrows
@@ -55,7 +53,7 @@ public partial class lorvenor
 					MoveToEx_(rotation, 0,0);
 					LineTo_(rotation, 0, (decimal)D.hauteur___);
 				}
-                public override void visudrawdyn___(lorvenor.draw2d d2d, lorvenor.asi.gdiobj truepen, lorvenor.asi.gdiobj falsepen, lorvenor.asi.gdiobj unknowpen, int rotation)
+                public override void visudrawdyn___(draw2d d2d, lorvenor.asi.gdiobj truepen, lorvenor.asi.gdiobj falsepen, lorvenor.asi.gdiobj unknowpen, int rotation)
                 {
                     // Bit 3 is set when the state changes (setproperties___ ORs in 15), so the
                     // cached arrow is cleared and rebuilt below in the new state's colour.
@@ -97,7 +95,7 @@ public partial class lorvenor
 						// and moved by hauteur___ scaled to screen units, so it stays on the
 						// segment after the flip.
 						if (D.lastangle___ == 180.0f) 
-							d2d.transform.localPosition = new UnityEngine.Vector3 (d2d.transform.localPosition.x, d2d.transform.localPosition.y - D.hauteur___ * lorvenor.draw2d.screencoef.y, d2d.transform.localPosition.z);
+							d2d.transform.localPosition = new UnityEngine.Vector3 (d2d.transform.localPosition.x, d2d.transform.localPosition.y - D.hauteur___ * draw2d.screencoef.y, d2d.transform.localPosition.z);
 						// The Y spin is 0.2 degrees per ms per milliunit of intensity; for example
 						// i = -0.01 and dt = 20 give 0.2*20*-0.01*1000 = -40 degrees.
 						d2d.transform.Rotate (new UnityEngine.Vector3 (D.lastangle___ == 180 ? 180 : 0, 0.2f * dt * i * 1000, 0));
@@ -107,7 +105,7 @@ public partial class lorvenor
 					else if (i >= 0.001)
 					{
 						if (D.lastangle___ == 0.0f)
-							d2d.transform.localPosition = new UnityEngine.Vector3 (d2d.transform.localPosition.x, d2d.transform.localPosition.y + D.hauteur___ * lorvenor.draw2d.screencoef.y, d2d.transform.localPosition.z);
+							d2d.transform.localPosition = new UnityEngine.Vector3 (d2d.transform.localPosition.x, d2d.transform.localPosition.y + D.hauteur___ * draw2d.screencoef.y, d2d.transform.localPosition.z);
 						d2d.transform.Rotate (new UnityEngine.Vector3 (D.lastangle___ == 0 ? 180 : 0, 0.2f * dt * i * 1000, 0));
 						D.lastangle___ = 180;
 						d2d.gameObject.SetActive (true);
@@ -409,7 +407,7 @@ public partial class lorvenor
                     MoveToEx_(rotation, 0, 0);
                     LineTo_(rotation, 0, (decimal)D.hauteur___);
                 }
-                public override void visudrawdyn___(lorvenor.draw2d d2d, lorvenor.asi.gdiobj truepen, lorvenor.asi.gdiobj falsepen, lorvenor.asi.gdiobj unknowpen, int rotation)
+                public override void visudrawdyn___(draw2d d2d, lorvenor.asi.gdiobj truepen, lorvenor.asi.gdiobj falsepen, lorvenor.asi.gdiobj unknowpen, int rotation)
                 {
                     if ((D.pleaseredraw___ & 8) != 0) 
                     {
@@ -436,7 +434,7 @@ public partial class lorvenor
 					if (i >= 0.001)
 					{
 						if (D.lastangle___ == 180.0f) 
-							d2d.transform.localPosition = new UnityEngine.Vector3 (d2d.transform.localPosition.x, d2d.transform.localPosition.y - D.hauteur___ * lorvenor.draw2d.screencoef.y, d2d.transform.localPosition.z);
+							d2d.transform.localPosition = new UnityEngine.Vector3 (d2d.transform.localPosition.x, d2d.transform.localPosition.y - D.hauteur___ * draw2d.screencoef.y, d2d.transform.localPosition.z);
 						// The spin is 0.2 degrees per ms and does not depend on the size of the
 						// intensity; for example dt = 20 gives 4 degrees.
 						d2d.transform.Rotate (new UnityEngine.Vector3 (D.lastangle___ == 180 ? 180 : 0, 0.2f * dt, 0));
@@ -446,7 +444,7 @@ public partial class lorvenor
 					else if (i <= -0.001)
 					{
 						if (D.lastangle___ == 0.0f)
-							d2d.transform.localPosition = new UnityEngine.Vector3 (d2d.transform.localPosition.x, d2d.transform.localPosition.y + D.hauteur___ * lorvenor.draw2d.screencoef.y, d2d.transform.localPosition.z);
+							d2d.transform.localPosition = new UnityEngine.Vector3 (d2d.transform.localPosition.x, d2d.transform.localPosition.y + D.hauteur___ * draw2d.screencoef.y, d2d.transform.localPosition.z);
 						d2d.transform.Rotate (new UnityEngine.Vector3 (D.lastangle___ == 0 ? 180 : 0, 0.2f * dt, 0));
 						D.lastangle___ = 180;
 						d2d.gameObject.SetActive (true);
@@ -580,6 +578,5 @@ public partial class lorvenor
                     }
                 }
             };
-		};
 	};
 }

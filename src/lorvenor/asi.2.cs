@@ -4,7 +4,6 @@ using System.IO;
 using System.Runtime.InteropServices;
 using System.Linq;
 using RuntimeInspectorNamespace;
-using SFB;
 using System.Runtime.CompilerServices;
 using UnityEngine.EventSystems;
 using UnityEngine;
@@ -43,7 +42,7 @@ namespace lorvenor
                 }
                 else
                 {
-                    buffer = File.ReadAllBytes(objectfile);
+                    buffer = System.IO.File.ReadAllBytes(objectfile);
                 }
             }
             catch (IOException e)
@@ -374,7 +373,7 @@ namespace lorvenor
                 }
                 for (; ; offx++, offy++)
                 {
-                    Rect rc = new Rect(w1 + offx, h1 + offy, w2 - (int)w1, h2 - (int)h1);
+                    UnityEngine.Rect rc = new UnityEngine.Rect(w1 + offx, h1 + offy, w2 - (int)w1, h2 - (int)h1);
                     int k;
                     for (k = 0; k < numobj; k++)
                     {
@@ -391,8 +390,8 @@ namespace lorvenor
                         dy = (uint)dy / 10;
                         px = (int)dx;
                         py = (int)dy;
-                        Rect rc2 = new Rect((int)xa, (int)ya, px, py);
-                        if (rc2.overlaps(rc) == true)
+                        UnityEngine.Rect rc2 = new UnityEngine.Rect((int)xa, (int)ya, px, py);
+                        if (rc2.Overlaps(rc) == true)
                         {
                             break;
                         }
@@ -424,7 +423,7 @@ namespace lorvenor
 
             for (inf = 0; inf < na; inf++)
             {
-                if (asiobjs[(int)addedobjects[(int)inf]].GetType() == typeof(asi_static))
+                if (asiobjs[(int)addedobjects[(int)inf]].GetType() == typeof(asi_dummy))
                 {
                     SelectThisObject(addedobjects[(int)inf], 1, false);
                 }
@@ -646,7 +645,7 @@ namespace lorvenor
             tt = tt + ".bin";
             try
             {
-                byte[] buffer = File.ReadAllBytes(tt);
+                byte[] buffer = System.IO.File.ReadAllBytes(tt);
                 uint AUTOMSIMFILEVERSIONA = 0x6FFF;
                 string xxa = asi.AUTOMSIMFILESIGN;
                 int p = 0;

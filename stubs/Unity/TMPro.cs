@@ -1,0 +1,23 @@
+// Plain stand-in of the Unity engine API for running these scripts without Unity (it renders nothing).
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace TMPro
+{
+    public enum VerticalAlignmentOptions { Top, Middle, Bottom }
+    public enum HorizontalAlignmentOptions { Left, Center, Right }
+
+    public class TMP_Text : MaskableGraphic
+    {
+        public float fontSize { get; set; } = 36f;
+        public string text { get; set; } = "";
+        public VerticalAlignmentOptions verticalAlignment { get; set; }
+        public HorizontalAlignmentOptions horizontalAlignment { get; set; }
+
+        /// <summary>Measured plainly: width 0.6 * fontSize per character, height 1.2 * fontSize.</summary>
+        public Vector2 GetPreferredValues(string text) =>
+            new Vector2(0.6f * fontSize * (text ?? "").Length, 1.2f * fontSize);
+    }
+
+    public class TextMeshPro : TMP_Text { }
+}

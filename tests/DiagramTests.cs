@@ -1,0 +1,34 @@
+using System.IO;
+using Xunit;
+
+namespace asi.Tests
+{
+	public class DiagramTests
+	{
+		static string oneobject(string aco)
+		{
+			string p = Path.GetTempFileName();
+			System.IO.File.WriteAllText(p, "//ASIITEM:BEGINOBJECT___0\n//ASIITEM___0:ACO=" + aco + "\n//ASIITEM:ENDOBJECT___0\n");
+			return p;
+		}
+
+		[Fact]
+		public void AddObjectCreatesEachNamedObjectWithItsSize()
+		{
+			lorvenor.asi a = new lorvenor.asi();
+			byte[] none = null;
+			uint[] num = new uint[128];
+			uint n = 0;
+			Assert.True(a.AddObject(oneobject("coil.aco"), ref none, ref num, ref n, false, false));
+			Assert.True(a.AddObject(oneobject("contact.aco"), ref none, ref num, ref n, false, false));
+			Assert.Equal(2, a.GetObjectNumber());
+			Assert.Equal("asi_coil", a.asiobjs[0].GetType().Name);
+			Assert.Equal("asi_contact", a.asiobjs[1].GetType().Name);
+			uint dx = 0, dy = 0;
+			Assert.True(a.GetObjectSize(0, ref dx, ref dy));
+			Assert.Equal((70u, 70u), (dx, dy));
+			Assert.True(a.GetObjectSize(1, ref dx, ref dy));
+			Assert.Equal((70u, 40u), (dx, dy));
+		}
+	}
+}
