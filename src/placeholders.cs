@@ -28,7 +28,7 @@ namespace SharpCircuit.src
 {
 	public static class hcste { public const double RINF = 1e12, REPSILON = 1e-6, AEPSILON = 1e-9; }
 	public static class zsimsetup { public static bool usepidforh = false; }
-	public static class Program { public static double ges; }
+	public static class Program { public static double ges; public static void serve() {} }
 }
 partial class asi_valvehydr
 {
