@@ -254,10 +254,10 @@ namespace lorvenor
                         {
                             if (datafileformat != 0)
                             {
-                                uint nnn = Math.Min(datasize, acodatasize[(int)nobj]);
+                                uint nnn = Math.Min(data2size, acodatasize[(int)nobj]);
                                 if (nnn > 0)
                                 {
-                                    Marshal.Copy(data, 0, acodata[(int)nobj], (int)nnn);
+                                    Marshal.Copy(data2, 0, acodata[(int)nobj], (int)nnn);
                                     asiobjs[(int)nobj].validatedata___(false);
                                     SelectThisObject(nobj, 0, false);
                                 }
@@ -440,7 +440,7 @@ namespace lorvenor
             /*9 inited the objects*/
             for (inf = 0; inf < na; inf++)
             {
-                asiobjs[(int)inf].init___();
+                asiobjs[(int)addedobjects[(int)inf]].init___();
             }
             /*end load*/
             return true;

@@ -239,6 +239,7 @@ public partial class asi
             }
         }
         LASTLDOWN = LDOWN;
+        LASTRDOWN = RDOWN;
          // setconf___ is called with mask 0xffffffff. Bit 2 of its result means the object has
          // changed, so the inspected configuration is read again to stay in sync with the panel.
          if (inspectedobjnum != -1 && ((asiobjs[inspectedobjnum].setconf___(0xffffffff,inspectedobj) & 2) != 0)) // object change ?

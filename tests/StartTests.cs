@@ -1,0 +1,203 @@
+using System.Linq;
+using player;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace asi.Tests
+{
+	/// <summary>
+	/// The start as the player runs it: the scene built, mainasi2 joining the diagram to its
+	/// GameObjects, frames and input through the Unity stand-in (which is global, hence one
+	/// collection).
+	/// </summary>
+	[Collection("StandInPlayer")]
+	public class StartTests
+	{
+		/// <summary>
+		/// Coil at grid (0,0), contact at (20,0), vertical link at (10,10), stored as the file browser
+		/// stores a save. Opening moves a design so its lowest x and y are 0, so these stay put.
+		/// </summary>
+		static byte[] design()
+		{
+			lorvenor.asi a = new lorvenor.asi();
+			string[] acos = { "coil.aco", "contact.aco", "evlink.aco" };
+			int[] at = { 0, 0, 20, 0, 10, 10 };
+			byte[] none = null;
+			uint[] num = new uint[128];
+			uint n = 0;
+			for (int i = 0; i < 3; i++)
+			{
+				string p = System.IO.Path.GetTempFileName();
+				System.IO.File.WriteAllText(p, "//ASIITEM:BEGINOBJECT___0\n//ASIITEM___0:ACO=" + acos[i] + "\n//ASIITEM:ENDOBJECT___0\n");
+				Assert.True(a.AddObject(p, ref none, ref num, ref n, false, false));
+				System.IO.File.Delete(p);
+				a.SetObjectPos((uint)i, at[2 * i], at[2 * i + 1], 0);
+			}
+			return CompressString.StringCompressor.Compress(a.save());
+		}
+
+		static Scene start()
+		{
+			Scene s = Scene.Build("http://127.0.0.1:9/");
+			s.Frame(2);
+			Assert.True(s.main.open(design()));
+			s.Frame();
+			return s;
+		}
+
+		// At zoom 1 and orgpos 0 a drawing unit is a pixel from the centre of the 1920x1080 screen.
+		static void at(float u, float v) => Input.mousePosition = new Vector3(960 + u, 540 - v, 0);
+
+		static void button(Scene s, int b, bool down)
+		{
+			Input.SetMouseButton(b, down);
+			s.Frame();
+		}
+
+		static void click(Scene s, float u, float v)
+		{
+			at(u, v);
+			button(s, 0, true);
+			button(s, 0, false);
+		}
+
+		static void click(string name) => Scene.Find(name).GetComponent<Button>().onClick.Invoke();
+
+		static bool[] selected(Scene s) => s.main.asi.asiobjs.Select(o => { object v = 0; o.getproperties___(2, ref v); return (uint)v != 0; }).ToArray();
+
+		static (int, int)[] places(Scene s) => Enumerable.Range(0, s.main.asi.GetObjectNumber()).Select(i => { int x = 0, y = 0, r = 0; s.main.asi.GetObjectPos(i, ref x, ref y, ref r); return (x, y); }).ToArray();
+
+		static Vector3 placed(Scene s, int n) => s.main.asi.asiobjs[n].linkedo.transform.localPosition;
+
+		[Fact]
+		public void StartDrawsTheAxesAndTheFrameRate()
+		{
+			Scene s = Scene.Build(null);
+			s.Frame(3);
+			Assert.Equal(2, s.axes.GetComponent<MeshFilter>().mesh.geometries.Count);
+			Assert.True(int.Parse(s.fps.fpsText.text) > 0);
+		}
+
+		[Fact]
+		public void ALoadedDesignIsDrawnObjectByObjectAtItsPlaceAndOtherBytesChangeNothing()
+		{
+			Scene s = Scene.Build("http://127.0.0.1:9/");
+			s.Frame(2);
+			s.files.data = design();
+			s.files.phase = 2;
+			s.Frame(2);
+			lorvenor.asi a = s.main.asi;
+			Assert.Equal(0, s.files.phase);
+			Assert.Equal(new[] { "asi_coil", "asi_contact", "asi_linkvelec" }, a.asiobjs.Select(o => o.GetType().Name));
+			Assert.Equal(new[] { (0, 0), (20, 0), (10, 10) }, places(s));
+			float k = draw2d.screencoef.x;
+			for (int i = 0; i < 3; i++)
+			{
+				lorvenor.asi.asiobj o = a.asiobjs[i];
+				Assert.Same(o.linkedo, o.d2ddrawstatic.transform.parent.gameObject);
+				Assert.Equal(places(s)[i].Item1 * 10 * k, placed(s, i).x, 4);
+				Assert.Equal(-places(s)[i].Item2 * 10 * k, placed(s, i).y, 4);
+				uint w = 0, h = 0;
+				a.GetObjectSize(i, ref w, ref h);
+				var shapes = o.d2ddrawstatic.GetComponent<MeshFilter>().mesh.geometries;
+				Assert.NotEmpty(shapes);
+				foreach (Vector2 p in shapes.SelectMany(g => g.Contours).SelectMany(c => c))
+				{
+					Assert.InRange(p.x, -k, (w + 1) * k);
+					Assert.InRange(p.y, -(h + 1) * k, k);
+				}
+			}
+			Assert.False(s.main.open(new byte[] { 1, 2, 3 }));
+			Assert.False(s.main.open(CompressString.StringCompressor.Compress(new byte[] { 65, 66, 10 })));
+			Assert.Same(a, s.main.asi);
+		}
+
+		[Fact]
+		public void ClickShiftClickBandAndDragSelectAndMoveByWholeGridUnits()
+		{
+			Scene s = start();
+			click(s, 35, 35);
+			Assert.Equal(new[] { true, false, false }, selected(s));
+			Input.SetKey(KeyCode.LeftShift, true);
+			click(s, 235, 20);
+			Input.SetKey(KeyCode.LeftShift, false);
+			Assert.Equal(new[] { true, true, false }, selected(s));
+
+			at(90, -30);
+			button(s, 0, true);
+			at(100, -20);
+			s.Frame();
+			at(290, 160);
+			s.Frame();
+			button(s, 0, false);
+			Assert.Equal(new[] { false, true, true }, selected(s));
+
+			at(235, 20);
+			button(s, 0, true);
+			at(245, 20);
+			s.Frame();
+			at(270, 20);
+			s.Frame();
+			button(s, 0, false);
+			Assert.Equal(new[] { (0, 0), (22, 0), (12, 10) }, places(s));
+			Assert.Equal(220 * draw2d.screencoef.x, placed(s, 1).x, 4);
+		}
+
+		[Fact]
+		public void MiddleButtonPansAndTheWheelZoomsTheLayers()
+		{
+			Scene s = start();
+			float k = draw2d.screencoef.x;
+			Input.mousePosition = new Vector3(500, 500, 0);
+			button(s, 2, true);
+			Input.mousePosition = new Vector3(600, 450, 0);
+			s.Frame();
+			button(s, 2, false);
+			Assert.Equal(100 * k, mainasi.orgpos.x, 4);
+			Assert.Equal(-50 * k, mainasi.orgpos.y, 4);
+			Assert.Equal(mainasi.orgpos.x + 200 * k, placed(s, 1).x, 4);
+			Assert.Contains(s.axes.GetComponent<MeshFilter>().mesh.geometries, g => g.Contours[0].All(p => System.Math.Abs(p.x - mainasi.orgpos.x) < 1e-4));
+
+			Input.SetAxis("Mouse ScrollWheel", 0.5f);
+			s.Frame();
+			Assert.Equal(1.5f, mainasi.zoom);
+			Assert.Equal(1.5f, s.main.asi.asiobjs[1].linkedo.transform.localScale.x);
+			Assert.Equal(mainasi.orgpos.x + 1.5f * 200 * k, placed(s, 1).x, 4);
+			Assert.Equal(mainasi.orgpos.y - 1.5f * 100 * k, placed(s, 2).y, 4);
+		}
+
+		[Fact]
+		public void SaveThenReopenGivesTheSameObjectsAtTheSamePlaces()
+		{
+			Scene s = start();
+			s.main.asi.SetObjectPos(2, 15, 12, 0);
+			var before = places(s);
+			click("save");
+			Assert.True(s.fb2.thisissave);
+			Assert.True(s.filebrowsercanvas.activeSelf);
+			Assert.False(Scene.Find("open").GetComponent<Button>().interactable);
+			// What the browser's OK sends to the file server.
+			byte[] stored = CompressString.StringCompressor.Compress(s.fb2.tobesaved);
+			click("cancel");
+			Assert.True(s.maincanvas.activeSelf);
+			Assert.True(s.main.open(stored));
+			s.Frame();
+			Assert.Equal(new[] { "asi_coil", "asi_contact", "asi_linkvelec" }, s.main.asi.asiobjs.Select(o => o.GetType().Name));
+			Assert.Equal(before, places(s));
+		}
+
+		[Fact]
+		public void RunAndStopSwitchTheDiagramsMode()
+		{
+			Scene s = start();
+			click("run");
+			s.Frame(3);
+			Assert.True(s.main.asi.runing);
+			Assert.NotEmpty(s.main.asi.asiobjs[2].d2dvisudrawstatic.GetComponent<MeshFilter>().mesh.geometries);
+			click("stop");
+			s.Frame();
+			Assert.False(s.main.asi.runing);
+		}
+	}
+}
