@@ -1,6 +1,9 @@
 using System.IO;
 using Xunit;
 
+// The Unity stand-in, the engine buffers and the symbol table are static: tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace asi.Tests
 {
 	public class DiagramTests
