@@ -8,10 +8,6 @@ internal class asi_aliml3 : lorvenor.asi.asiobj {}
 internal class asi_linkhelec : lorvenor.asi.asiobj {}
 internal class asi_mot : lorvenor.asi.asiobj {}
 internal class asi_dummy : lorvenor.asi.asiobj {}
-internal class asi_alimhydr : lorvenor.asi.asiobj { public class datas { public double flow___, pression___; public int pleaseredraw___; } }
-internal class asi_alimexhydr : lorvenor.asi.asiobj {}
-internal class asi_linkhhydr : lorvenor.asi.asiobj {}
-internal class asi_cylhydr : lorvenor.asi.asiobj { public class datas { public uint model___, amor___, tige___; public int btige___, pleaseredraw___; } public datas D = new datas(); }
 namespace SharpCircuit
 {
 	public class Circuit { public class Lead {} public T Create<T>() where T : new() { return new T(); } public void Connect(Lead a, Lead b) {} }
