@@ -30,11 +30,3 @@ namespace SharpCircuit.src
 	public static class zsimsetup { public static bool usepidforh = false; }
 	public static class Program { public static double ges; public static void serve() {} }
 }
-partial class asi_valvehydr
-{
-  void runvalve2con___(int iEllapsed,ref double[] matrixin,ref double[] matrixout,ref int[] matrixwrite,int valve,ref int internaletat,double openprc) {}
-  void runvalve3con___(int iEllapsed,ref double[] matrixin,ref double[] matrixout,ref int[] matrixwrite,int valve) {}
-  void runvalve4con___(int iEllapsed,ref double[] matrixin,ref double[] matrixout,ref int[] matrixwrite,int valve) {}
-  void runvalve5con___(int iEllapsed,ref double[] matrixin,ref double[] matrixout,ref int[] matrixwrite,int valve) {}
-  void runvalve6con___(int iEllapsed,ref double[] matrixin,ref double[] matrixout,ref int[] matrixwrite,int valve) {}
-}

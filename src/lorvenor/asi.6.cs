@@ -231,7 +231,8 @@ namespace lorvenor
 							decimal[] Yvalve2 = new decimal[128];
 							
 							asiobjs[o].getconnexion___(ref ncontacttype, ref ntypeofaddr, ref Xvalve2, ref Yvalve2);
-							
+							// The write pass sends no proportional records for models 1 and 8: count none.
+							if (bitoneorthree != 0 && (ventype == 1 || ventype == 8)) ncontacttype[0] = 0;
 							// For a non-zero 0x50000026 the valve is run once per spool position
 							// (0, 1 and, for models 4, 6, 7, also 2), counting one 56-byte
 							// resistor record per contact of type 2 in each run; the write pass
@@ -539,9 +540,7 @@ namespace lorvenor
 
 										switch (ventype)
 										{
-											// Model 8 writes no records; the sizing pass still
-											// counted them if it saw type-2 contacts, so the final
-											// size check would then fail.
+											// Model 8 writes no records; the sizing pass counts none.
 											case 8:
 												break;
 
@@ -664,8 +663,7 @@ namespace lorvenor
 																Xvalve2[k], Yvalve2[k], Xvalve2[((int)Yvalve4[k])],
 																Yvalve2[((int)Yvalve4[k])], 2, true);
 
-															// This record writes dp, not tp, as its resistance.
-															Array.Copy(BitConverter.GetBytes((double)dp), 0, b, a, 8);
+															Array.Copy(BitConverter.GetBytes((double)tp), 0, b, a, 8);
 															a += 8;
 															Array.Copy(BitConverter.GetBytes(2.0), 0, b, a, 8);
 															a += 8;
