@@ -1,13 +1,5 @@
 // TEMPORARY: placeholders so src/ builds while the real classes are written. Each class is removed
 // from here when its real file lands; this file is deleted at the end.
-internal class asi_alim24v : lorvenor.asi.asiobj {}
-internal class asi_alim0v : lorvenor.asi.asiobj {}
-internal class asi_aliml1 : lorvenor.asi.asiobj {}
-internal class asi_aliml2 : lorvenor.asi.asiobj {}
-internal class asi_aliml3 : lorvenor.asi.asiobj {}
-internal class asi_linkhelec : lorvenor.asi.asiobj {}
-internal class asi_mot : lorvenor.asi.asiobj {}
-internal class asi_dummy : lorvenor.asi.asiobj {}
 internal class asi_alimhydr : lorvenor.asi.asiobj { public class datas { public double flow___, pression___; public int pleaseredraw___; } }
 internal class asi_alimexhydr : lorvenor.asi.asiobj {}
 internal class asi_linkhhydr : lorvenor.asi.asiobj {}
