@@ -17,19 +17,6 @@ public class TreeViewControl : UnityEngine.MonoBehaviour { public int mode, Id, 
 public class mainasi2 : UnityEngine.MonoBehaviour { public static string fullcurrentopenfile; public static void enablemorebuttons() {} public static void disablemorebuttons() {} }
 public static class asilanguage { public static void init() {} public static string gettranslation(string s) { return s; } }
 namespace CompressString { public static class StringCompressor { public static byte[] Compress(byte[] b) { return b; } } }
-namespace SharpCircuit
-{
-	public class Circuit { public class Lead {} public T Create<T>() where T : new() { return new T(); } public void Connect(Lead a, Lead b) {} }
-	public class Resistor { public Circuit.Lead leadIn, leadOut; public double resistance; public void setname(string s) {} public double getCurrent() { return 0; } public double getpression(int i) { return 0; } public int getpersistendaralength() { return 0; } public double[] getpersistentdata() { return new double[0]; } public void setpersistentdata(double[] d) {} }
-	public class CurrentSource { public Circuit.Lead leadIn, leadOut; public double sourceCurrent; public double[] lead_volt = new double[2]; public void setname(string s) {} public int getpersistendaralength() { return 0; } public double[] getpersistentdata() { return new double[0]; } public void setpersistentdata(double[] d) {} }
-	public class Ground { public Circuit.Lead leadIn; }
-}
-namespace SharpCircuit.src
-{
-	public static class hcste { public const double RINF = 1e12, REPSILON = 1e-6, AEPSILON = 1e-9; }
-	public static class zsimsetup { public static bool usepidforh = false; }
-	public static class Program { public static double ges; public static void serve() {} }
-}
 partial class asi_valvehydr
 {
   void runvalve2con___(int iEllapsed,ref double[] matrixin,ref double[] matrixout,ref int[] matrixwrite,int valve,ref int internaletat,double openprc) {}

@@ -789,9 +789,9 @@ namespace lorvenor
 														buf,
 														s1);
 
-											// An object index above the object count abandons the
+											// An object index at or above the object count abandons the
 											// rest of the message but still moves to phase 4.
-											if (yx > GetObjectNumber())
+											if (yx >= GetObjectNumber())
 											{
 												yphase = 4;
 												return;
@@ -871,7 +871,7 @@ namespace lorvenor
 																		[1],
 																	(int) decRow
 																		[1],
-																	sm,
+																	sm * 1000.0,
 																	techno[0]);
 																break;
 															default:

@@ -234,8 +234,8 @@ namespace lorvenor
 							
 							// For a non-zero 0x50000026 the valve is run once per spool position
 							// (0, 1 and, for models 4, 6, 7, also 2), counting one 56-byte
-							// resistor record per contact of type 2 in each run; the write pass
-							// repeats the same runs in the same order.
+							// resistor record per hydraulic contact of type 2 in each run (none for
+							// models 1 and 8); the write pass repeats the same runs in the same order.
 							if (bitoneorthree != 0)
 							{
 								setintproperty(o, 0x50000021u, 2);
@@ -244,7 +244,7 @@ namespace lorvenor
 
 								for (int k = 0; k < ncontacttype[0]; k++)
 								{
-									if (Tvalve[k] == 2)
+									if (ntypeofaddr[k] == 3 && Tvalve[k] == 2 && ventype != 1 && ventype != 8)
 									{
 										// connexion inter pipe ET valve
 										nconn++;
@@ -259,7 +259,7 @@ namespace lorvenor
 
 								for (int k = 0; k < ncontacttype[0]; k++)
 								{
-									if (Tvalve[k] == 2)
+									if (ntypeofaddr[k] == 3 && Tvalve[k] == 2 && ventype != 1 && ventype != 8)
 									{
 										// connexion inter pipe ET valve
 										nconn++;
@@ -276,7 +276,7 @@ namespace lorvenor
 
 									for (int k = 0; k < ncontacttype[0]; k++)
 									{
-										if (Tvalve[k] == 2)
+										if (ntypeofaddr[k] == 3 && Tvalve[k] == 2)
 										{
 											// connexion inter pipe ET valve
 											nconn++;
@@ -539,9 +539,9 @@ namespace lorvenor
 
 										switch (ventype)
 										{
-											// Model 8 writes no records; the sizing pass still
-											// counted them if it saw type-2 contacts, so the final
-											// size check would then fail.
+											// Model 8 writes no records (nor model 1, which has no
+											// case); the sizing pass counts none for them, so the
+											// size check holds.
 											case 8:
 												break;
 
