@@ -12,9 +12,10 @@ namespace player
 	/// Builds the scene and plays SCRIPT, one plain line at a time (# starts a comment): move X Y
 	/// (mouse, screen pixels), down B / up B (0 left, 1 right, 2 middle), key NAME down|up (a
 	/// KeyCode name), wheel D, click NAME (a Button's GameObject), type NAME TEXT (an InputField's
-	/// GameObject), open FILE (a stored design, through the program's open path), wait N (frames)
-	/// and dump. Each line but dump and wait is followed by one frame. The program's log goes to
-	/// the output as it comes.
+	/// GameObject), open FILE (a stored design, through the program's open path), tree select PATH /
+	/// tree rename PATH NAME / tree delete PATH (the user's pick of a file browser item, by its full
+	/// name on the server), wait N (frames) and dump. Each line but dump and wait is followed by one
+	/// frame. The program's log goes to the output as it comes.
 	/// </summary>
 	public static class Program
 	{
@@ -102,6 +103,13 @@ namespace player
 				case "open":
 					s.main.open(System.IO.File.ReadAllBytes(w[1]));
 					break;
+				case "tree":
+					string[] t = w[2].Split(' ');
+					int n = s.files.dis.FindIndex(d => d.fullname == t[0]), id = n < 0 ? -1 : s.files.dis[n].id;
+					TreeViewControl tv = s.fb2.m_myTreeView;
+					if (!(w[1] == "select" ? tv.select(id) : w[1] == "rename" ? tv.renamemode(id, t[1]) : w[1] == "delete" && tv.deletemode(id)))
+						Console.Error.WriteLine("player: no tree item " + t[0] + " to " + w[1]);
+					break;
 				default:
 					return false;
 			}
@@ -112,7 +120,7 @@ namespace player
 		/// <summary>
 		/// What the program shows: mode, view and frame rate; each object (class, grid position,
 		/// rotation, selection, the values it answers) and what its layers hold; the axes and
-		/// selection layers; the open panel's rows; the file listing.
+		/// selection layers; the open panel's rows; the file browser's tree.
 		/// </summary>
 		public static string dump(Scene s)
 		{
@@ -152,8 +160,8 @@ namespace player
 					Text[] tt = row.gameObject.GetComponentsInChildren<Text>(true);
 					o.AppendLine("  row " + (tt[1].gameObject.activeSelf ? tt[1].text : "[" + tt[2].text + "]") + (i != null ? " = " + i.text : t != null ? " = " + t.isOn : ""));
 				}
-			foreach (cloud.diritem d in s.files.dis)
-				o.AppendLine(string.Format(inv, "  file {0} {1}{2} {3}", d.id, d.fullname, (d.stat & 1) != 0 ? "/" : "", d.len));
+			foreach (string l in s.fb2.m_myTreeView.dump())
+				o.AppendLine("  tree " + l);
 			return o.ToString();
 		}
 

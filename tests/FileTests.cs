@@ -24,13 +24,19 @@ namespace asi.Tests
 			StandInPlayer.Reset();
 			string seed = System.IO.Directory.CreateDirectory(Path.Combine(root, "seed")).FullName;
 			System.IO.File.WriteAllBytes(Path.Combine(seed, "relay.asi"), relay);
+			int port = freeport();
+			store = Path.Combine(root, "store");
+			srv = fileserver.server.start(port, store, seed);
+			cloud.endpoint = "http://127.0.0.1:" + port + "/";
+		}
+
+		static int freeport()
+		{
 			var l = new TcpListener(IPAddress.Loopback, 0);
 			l.Start();
 			int port = ((IPEndPoint)l.LocalEndpoint).Port;
 			l.Stop();
-			store = Path.Combine(root, "store");
-			srv = fileserver.server.start(port, store, seed);
-			cloud.endpoint = "http://127.0.0.1:" + port + "/";
+			return port;
 		}
 
 		public void Dispose()
@@ -176,6 +182,41 @@ namespace asi.Tests
 
 			fb.m_cancel.onClick.Invoke();
 			Assert.True(main.activeSelf && !fb.filebrowsercanvas.activeSelf);
+		}
+
+		// The program's scene on a file server seeded with samples/: the open button, a pick in the
+		// tree and OK bring the sample into the diagram; a stored file that is no design is refused
+		// and leaves the diagram as it was.
+		[Fact]
+		public void ThroughTheBrowserAndTheCloudTheChosenSampleOpensInTheDiagram()
+		{
+			int port = freeport();
+			string files = Path.Combine(root, "scene");
+			using (fileserver.server.start(port, files))
+			{
+				player.Scene s = player.Scene.Build("http://127.0.0.1:" + port + "/");
+				s.Frame(2);
+				TreeViewControl tree = s.fb2.m_myTreeView;
+				lorvenor.asi before = mainasi2.current.asi;
+				foreach (bool design in new[] { true, false })
+				{
+					player.Scene.Find("open").GetComponent<Button>().onClick.Invoke();
+					until(() => s.files.phase == 0 && tree.Items.Count > 0);
+					Assert.True(tree.select(id(s.files, "samples/relay.asi")));
+					player.Scene.Find("ok").GetComponent<Button>().onClick.Invoke();
+					until(() => s.files.phase == 0);
+					Assert.True(s.maincanvas.activeSelf && !s.filebrowsercanvas.activeSelf);
+					if (design)
+					{
+						Assert.NotSame(before, mainasi2.current.asi);
+						Assert.Equal("asi_alim24v asi_alim0v asi_contact asi_contact asi_coil asi_linkhelec asi_linkhelec asi_linkhelec asi_linkvelec asi_linkvelec",
+							string.Join(" ", mainasi2.current.asi.asiobjs.Select(o => o.GetType().Name)));
+						before = mainasi2.current.asi;
+						System.IO.File.WriteAllBytes(Path.Combine(files, "1", "samples", "relay.asi"), relay);
+					}
+				}
+				Assert.Same(before, mainasi2.current.asi);
+			}
 		}
 
 		[Fact]
