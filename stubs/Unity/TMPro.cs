@@ -14,9 +14,9 @@ namespace TMPro
         public VerticalAlignmentOptions verticalAlignment { get; set; }
         public HorizontalAlignmentOptions horizontalAlignment { get; set; }
 
-        /// <summary>Measured plainly: width 0.6 * fontSize per character, height 1.2 * fontSize.</summary>
+        /// <summary>Measured plainly, a world-space text being 0.1 unit per point: width 0.06 * fontSize per character, height 0.12 * fontSize.</summary>
         public Vector2 GetPreferredValues(string text) =>
-            new Vector2(0.6f * fontSize * (text ?? "").Length, 1.2f * fontSize);
+            new Vector2(0.06f * fontSize * (text ?? "").Length, 0.12f * fontSize);
     }
 
     public class TextMeshPro : TMP_Text { }
