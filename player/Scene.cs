@@ -116,7 +116,8 @@ namespace player
 			a.cancelbutton = button("cancelbutton", t, a.OnCancel).gameObject;
 			a.modeldropdown = dropdown("modeldropdown", t, a.onmodelselected);
 			a.selectedimg = image("selectedimg", t);
-			a.texturesetupcylinder = new Texture2D(300, 100);
+			// One picture per model: 2 cylinders, 9 valves.
+			a.texturesetupcylinder = new Texture2D(200, 100);
 			a.texturesetupvalve = new Texture2D(900, 100);
 
 			a.cylinderdlg = node("cylinderdlg", t);
@@ -163,6 +164,7 @@ namespace player
 			GameObject f = new GameObject("fieldmodel");
 			f.SetActive(false);
 			f.AddComponent<fieldoptions>();
+			f.AddComponent<rowname>();
 			node("InputField", f.transform, typeof(InputField));
 			node("Slider", f.transform, typeof(Slider));
 			node("Toggle", f.transform, typeof(Toggle));
@@ -215,6 +217,22 @@ namespace player
 			foreach (UIE.VisualElement c in children)
 				e.Add(c);
 			return e;
+		}
+
+		/// <summary>
+		/// Not part of the scene: names a panel row's text field after the data field the row edits
+		/// (its varname in asiproperties.thefields, e.g. pression___), so that a script can type
+		/// into it. The panel sets the row's label after showing it, hence Start.
+		/// </summary>
+		public class rowname : MonoBehaviour
+		{
+			void Start()
+			{
+				string label = GetComponentsInChildren<Text>(true)[1].text;
+				foreach (asiproperties._afield f in asiproperties.thefields)
+					if (f.varname != null && asilanguage.gettranslation(f.enlabel) == label)
+						GetComponentsInChildren<InputField>(true)[0].name = f.varname;
+			}
 		}
 
 		/// <summary>
