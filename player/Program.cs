@@ -12,9 +12,9 @@ namespace player
 	/// Builds the scene and plays SCRIPT, one plain line at a time (# starts a comment): move X Y
 	/// (mouse, screen pixels), down B / up B (0 left, 1 right, 2 middle), key NAME down|up (a
 	/// KeyCode name), wheel D, click NAME (a Button's GameObject), type NAME TEXT (an InputField's
-	/// GameObject), open FILE (a stored design, through the program's open path), wait N (frames)
-	/// and dump. Each line but dump and wait is followed by one frame. The program's log goes to
-	/// the output as it comes.
+	/// GameObject), open FILE (a stored design, through the program's open path), symbol NAME V
+	/// (sets a diagram symbol, as a valve's drive reads it), wait N (frames) and dump. Each line
+	/// but dump and wait is followed by one frame. The program's log goes to the output as it comes.
 	/// </summary>
 	public static class Program
 	{
@@ -98,6 +98,9 @@ namespace player
 						Console.Error.WriteLine("player: no field " + w[1]);
 					else
 						i.text = w.Length > 2 ? w[2] : "";
+					break;
+				case "symbol":
+					lorvenor.asi.WriteASISymbol(w[1].ToCharArray(), int.Parse(w[2], inv));
 					break;
 				case "open":
 					s.main.open(System.IO.File.ReadAllBytes(w[1]));

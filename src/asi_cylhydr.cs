@@ -176,6 +176,7 @@ internal class asi_cylhydr : lorvenor.asi.asiobj
             case 8: value = (object)D.desi___; return 1;
             case 9: value = (object)D.fourni___; return 1;
             case 100: value = (object)Math.Sign(D.speed___); return 1;
+            case 0x66000000: value = (object)D.position___; return 1;
             case 0x66000001: value = (object)D.storke___; return 1;
             case 0x66000002: value = (object)D.pidia___; return 1;
             case 0x66000003: value = (object)D.tidia___; return 1;

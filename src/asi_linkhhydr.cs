@@ -136,6 +136,7 @@ internal class asi_linkhhydr : lorvenor.asi.asiobj
             case 13: value = (object)D.c_false___; return 1;
             case 14: value = (object)D.l_style___; return 1;
             case 0x202: value = (object)D.intensity___; return 1;
+            case 0x60000000: value = (object)D.etat___; return 1;
 
             case 0x3E8: value = (object)0x000004D2; return 1;
             case 0x3E9: value = (object)3; return 1;// VERSION

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using SharpCircuit.src;
 using Xunit;
@@ -8,181 +7,130 @@ namespace asi.Tests
 {
 	public class HydraulicEngineTests
 	{
-		// Pump 0 at (0,0)-(0,1); pipe 1 to the valve's P (0,5); valve 2 with A (1,5), B (2,5), T (3,5);
-		// pipe 3 from A to the cap side (1,9), pipe 4 from B to the rod side (2,9) of cylinder 5; pipe 6
-		// from T to tank 7 at (3,7).
-		static byte[] init(int reason, bool powered, double position)
+		static int add(lorvenor.asi a, string aco, int x, int y, int rot, int width = 0)
 		{
-			var recs = new List<byte[]>();
-			recs.Add(rec(1, 0, 1, new[] { 0, 0 }));
-			recs.Add(rec(0, 0, 1, new[] { 0, 0, 0, 1 }, 1.0, 0.01));
-			recs.Add(rec(2, 1, 2, new[] { 0, 1, 0, 5 }));
-			recs.Add(rec(2, 3, 3, new[] { 1, 5, 1, 9 }));
-			recs.Add(rec(2, 4, 4, new[] { 2, 5, 2, 9 }));
-			recs.Add(rec(2, 6, 5, new[] { 3, 5, 3, 7 }));
-			recs.Add(rec(1, 7, 6, new[] { 3, 7 }));
-			recs.Add(rec(4, 5, 7, new[] { 1, 9, 2, 9 }, 200, 50, 20, 0, 2, 0, position));
-			int[] pa = powered ? new[] { 0, 5, 1, 5 } : new[] { 0, 5, 2, 5 };
-			int[] bt = powered ? new[] { 2, 5, 3, 5 } : new[] { 1, 5, 3, 5 };
-			recs.Add(rec(2, 2, 0x80000008u, pa));
-			recs.Add(rec(2, 2, 0x80000008u, bt));
-			var o = new MemoryStream();
-			var w = new BinaryWriter(o);
-			int size = 20;
-			foreach (byte[] r in recs) size += r.Length;
-			w.Write(0x1111AACCu); w.Write(size); w.Write(1); w.Write(reason); w.Write(recs.Count);
-			foreach (byte[] r in recs) w.Write(r);
-			return o.ToArray();
-		}
-
-		static byte[] rec(uint kind, uint obj, uint id, int[] pts, params double[] v)
-		{
-			var o = new MemoryStream();
-			var w = new BinaryWriter(o);
-			w.Write(1u); w.Write(kind); w.Write(obj); w.Write(id); w.Write(pts.Length / 2);
-			foreach (int p in pts) w.Write(p);
-			w.Write(v.Length);
-			foreach (double d in v) w.Write(d);
-			return o.ToArray();
-		}
-
-		static readonly byte[] runcmd = { 0x11, 0xAB, 0x11, 0x11, 16, 0, 0, 0, 2, 0, 0, 0, 0, 0, 0, 0 };
-
-		// Serves one request; returns the messages the engine put in fromyengine as (command, body).
-		static List<(uint, byte[])> serve(byte[] q)
-		{
-			lorvenor.asi.toyengine = q;
-			Program.serve();
-			Assert.Null(lorvenor.asi.toyengine);
-			return take();
-		}
-
-		static void ack((uint, byte[]) m)
-		{
-			Assert.Equal(0x2222AACCu, m.Item1);
-			Assert.Equal(new byte[8], m.Item2);
-		}
-
-		static List<(uint, byte[])> take()
-		{
-			var m = new List<(uint, byte[])>();
-			byte[] b = lorvenor.asi.fromyengine;
-			for (int p = lorvenor.asi.fromyenginepos; b != null && p < b.Length;)
-			{
-				int len = BitConverter.ToInt32(b, p + 4);
-				m.Add((BitConverter.ToUInt32(b, p), b[(p + 8)..(p + len)]));
-				p += len;
-			}
-			lorvenor.asi.fromyengine = null;
-			lorvenor.asi.fromyenginepos = 0;
-			return m;
-		}
-
-		// One run: es, and per object index its values.
-		static (double, Dictionary<uint, double[]>) step()
-		{
-			var m = serve(runcmd);
-			Assert.Single(m);
-			Assert.Equal(0x2222AB11u, m[0].Item1);
-			byte[] b = m[0].Item2;
-			Assert.Equal(0u, BitConverter.ToUInt32(b, 4));
-			var v = new Dictionary<uint, double[]>();
-			int n = BitConverter.ToInt32(b, 20), p = 24;
-			for (int r = 0; r < n; r++)
-			{
-				int k = BitConverter.ToInt32(b, p + 8);
-				double[] d = new double[k];
-				for (int i = 0; i < k; i++) d[i] = BitConverter.ToDouble(b, p + 12 + 8 * i);
-				v[BitConverter.ToUInt32(b, p + 4)] = d;
-				p += 12 + 8 * k;
-			}
-			Assert.Equal(b.Length, p);
-			return (BitConverter.ToDouble(b, 8), v);
-		}
-
-		static Dictionary<uint, double[]> rununtil(double position, out int steps)
-		{
-			var v = step().Item2;
-			for (steps = 1; v[5][0] != position && steps < 400; steps++) v = step().Item2;
-			return step().Item2;
-		}
-
-		[Fact]
-		public void CylinderExtendsToItsStopWherePressureRisesToThePumpMaximumAndRetractsOnTheOtherPosition()
-		{
-			// The ack stays unread, so the first run answer is appended behind it.
-			lorvenor.asi.fromyengine = null;
-			lorvenor.asi.toyengine = init(0, false, 0);
-			Program.serve();
-			var m = serve(runcmd);
-			Assert.Equal(2, m.Count);
-			ack(m[0]);
-			var (es, v) = step();
-			Assert.Equal(0.1, es, 9);
-			// Retracted and pushed in: held, the rod side at the pump's maximum, no flow.
-			Assert.Equal(new[] { 0.0, 0.0 }, v[5]);
-			Assert.InRange(v[4][1], 0.99, 1.01);
-			Assert.InRange(v[1][0], -1e-5, 1e-5);
-
-			m = serve(init(2, true, 0));
-			ack(m[0]);
-			v = step().Item2;
-			// 0.01 m3/min into a 50 mm piston over a 200 mm stroke: 0.4244 strokes per second.
-			Assert.Equal(0.4244, v[5][1], 3);
-			Assert.InRange(v[1][0], 0.0099, 0.0101);
-			Assert.InRange(v[4][0], -0.0085, -0.0083);
-			v = rununtil(1, out int steps);
-			Assert.InRange(steps, 46, 49);
-			Assert.Equal(new[] { 1.0, 0.0 }, v[5]);
-			foreach (uint pipe in new uint[] { 1, 3 })
-			{
-				Assert.InRange(v[pipe][1], 0.99, 1.01);
-				Assert.InRange(v[pipe][2], 0.99, 1.01);
-				Assert.InRange(v[pipe][0], -1e-5, 1e-5);
-			}
-			Assert.InRange(v[4][1], -0.01, 0.01);
-
-			// Back to the other position: the re-init carries the reached position, the rod retracts.
-			serve(init(2, false, 1));
-			v = step().Item2;
-			Assert.Equal(-0.4244 / 0.84, v[5][1], 3);
-			v = rununtil(0, out steps);
-			Assert.Equal(new[] { 0.0, 0.0 }, v[5]);
-			Assert.InRange(v[4][1], 0.99, 1.01);
-			Assert.InRange(v[3][1], -0.01, 0.01);
-		}
-
-		static uint cmd(byte[] q) { return BitConverter.ToUInt32(q, 0); }
-
-		[Fact]
-		public void ClientRunsPipesThroughInitRunAndReinit()
-		{
-			lorvenor.asi a = new lorvenor.asi();
 			string p = Path.GetTempFileName();
-			System.IO.File.WriteAllText(p, "//ASIITEM:BEGINOBJECT___0\n//ASIITEM___0:ACO=vlinkh.aco\n//ASIITEM:ENDOBJECT___0\n");
+			System.IO.File.WriteAllText(p, "//ASIITEM:BEGINOBJECT___0\n//ASIITEM___0:ACO=" + aco + "\n//ASIITEM:ENDOBJECT___0\n");
 			byte[] none = null;
 			uint[] num = new uint[128];
 			uint n = 0;
 			Assert.True(a.AddObject(p, ref none, ref num, ref n, false, false));
-			Assert.True(a.AddObject(p, ref none, ref num, ref n, false, false));
-			a.SetObjectPos(1, 0, 1, 0);
-			a.gotorunmode();
-			Assert.Equal(0x1111AACCu, cmd(lorvenor.asi.toyengine));
-			Assert.Equal(2, BitConverter.ToInt32(lorvenor.asi.toyengine, 16));
-			var sent = new List<(uint, int)>();
-			for (int i = 0; i < 6; i++)
+			int o = a.GetObjectNumber() - 1;
+			if (width > 0) a.asiobjs[o].setproperties___(0, width);
+			a.SetObjectPos((uint)o, x, y, rot);
+			return o;
+		}
+
+		static char[] sym(string s)
+		{
+			char[] c = new char[512];
+			s.CopyTo(0, c, 0, s.Length);
+			return c;
+		}
+
+		static int read(string s)
+		{
+			bool e = false;
+			uint i = 0;
+			return lorvenor.asi.ReadASISymbol(sym(s), ref e, ref i);
+		}
+
+		// What the player's dump shows: a pipe's state (pressure above 0.01 PU, its colour while
+		// running), a cylinder's position.
+		static object get(lorvenor.asi a, int o, int p)
+		{
+			object v = null;
+			Assert.Equal(1, a.asiobjs[o].getproperties___(p, ref v));
+			return v;
+		}
+
+		static int[] etat(lorvenor.asi a, params int[] o)
+		{
+			return Array.ConvertAll(o, p => (int)get(a, p, 0x60000000));
+		}
+
+		// Runs asi and the engine as the program's frames do until done holds; returns the
+		// simulated seconds that took.
+		static double rununtil(lorvenor.asi a, Func<bool> done)
+		{
+			double t0 = Program.ges;
+			for (int i = 0; i < 1000 && !done(); i++)
 			{
-				if (i == 3) a.ydynmodifrequired = 1;
-				Program.serve();
-				System.Threading.Thread.Sleep(60);
+				System.Threading.Thread.Sleep(10);
 				a.run();
-				byte[] q = lorvenor.asi.toyengine;
-				sent.Add((cmd(q), BitConverter.ToInt32(q, 12)));
+				Program.serve();
 			}
-			// The ack is taken (a run follows), each answer too (the next run follows), and a
-			// pending modification turns the next request into an init with reason 2.
-			Assert.Equal(new[] { (0x1111AB11u, 0), (0x1111AB11u, 0), (0x1111AB11u, 0), (0x1111AACCu, 2), (0x1111AB11u, 0), (0x1111AB11u, 0) }, sent);
+			Assert.True(done());
+			return Program.ges - t0;
+		}
+
+		// Pump, tank, a 4/3 valve driven by symbol Y1 (drive 10 on both sides; the spool follows
+		// Y1) and a double-acting cylinder, joined by pipes on the grid: P (21,16) down to the pump
+		// (21,22), T (24,16) down to the tank (24,20), A (21,10) up to the cap side (21,6), B (24,10)
+		// round to the rod side (29,6). Each spool change re-inits the engine (reason 2) with the
+		// valve's passages and the cylinder where it is.
+		[Fact]
+		public void ValveSymbolExtendsTheCylinderToItsEndUnderPressureAndRetractsIt()
+		{
+			lorvenor.asi a = new lorvenor.asi();
+			int v = add(a, "valvehydr.aco", 10, 10, 0), c = add(a, "cylinderhydr.aco", 20, 2, 0);
+			int pump = add(a, "alimhydr.aco", 19, 18, 0);
+			add(a, "exhausthydr.aco", 22, 20, 0);
+			int pp = add(a, "hlinkh.aco", 20, 16, 1, 60), pt = add(a, "hlinkh.aco", 23, 16, 1, 40);
+			int pa = add(a, "hlinkh.aco", 20, 6, 1, 40), pb = add(a, "hlinkh.aco", 23, 8, 1, 20);
+			add(a, "hlinkh.aco", 24, 8, 0, 50);
+			add(a, "hlinkh.aco", 28, 6, 1, 20);
+			var vd = (asi_valvehydr.datas)a.asiobjs[v].getD();
+			vd.drive1___ = vd.drive2___ = 10;
+			vd.drive1elecmecsymbol___ = sym("Y1");
+			vd.drive2elecmecsymbol___ = sym("Y2");
+			var cd = (asi_cylhydr.datas)a.asiobjs[c].getD();
+			cd.capteurminisymbol___ = sym("S0");
+			cd.capteurmaxisymbol___ = sym("S1");
+			// 40 l/min into a 50 mm piston over a 200 mm stroke: 0.589 s out, 0.442 s back.
+			((asi_alimhydr.datas)a.asiobjs[pump].getD()).flow___ = 40;
+			lorvenor.asi.WriteASISymbol(sym("Y1"), 0);
+			lorvenor.asi.WriteASISymbol(sym("Y2"), 0);
+			lorvenor.asi.WriteASISymbol(sym("S0"), 0);
+			a.gotorunmode();
+			// The first pass writes the retracted sensor.
+			rununtil(a, () => read("S0") == 1);
+
+			lorvenor.asi.WriteASISymbol(sym("Y1"), 1);
+			Assert.InRange(rununtil(a, () => read("S1") == 1), 0.59, 0.7);
+			Assert.Equal(1.0, get(a, c, 0x66000000));
+			Assert.Equal(0, read("S0"));
+			// At the stop the pressure side rises to the pump's 1 PU (node value 1000).
+			rununtil(a, () => cd.visuetat1___ == 1);
+			Assert.Equal((1, 1, 0), (vd.visuetat1___, vd.visuetat3___, vd.visuetat4___));
+			Assert.Equal(new[] { 1, 1, 0, 0 }, etat(a, pp, pa, pb, pt));
+
+			lorvenor.asi.WriteASISymbol(sym("Y1"), 0);
+			lorvenor.asi.WriteASISymbol(sym("Y2"), 1);
+			Assert.InRange(rununtil(a, () => read("S0") == 1), 0.44, 0.55);
+			Assert.Equal((0.0, 0), ((double)get(a, c, 0x66000000), read("S1")));
+			rununtil(a, () => cd.visuetat2___ == 1);
+			Assert.Equal((1, 0, 1), (vd.visuetat1___, vd.visuetat3___, vd.visuetat4___));
+			Assert.Equal(new[] { 1, 0, 1, 0 }, etat(a, pp, pa, pb, pt));
 			lorvenor.asi.toyengine = null;
+		}
+
+		[Fact]
+		public void AnswerIsAppendedBehindBytesTheClientHasNotRead()
+		{
+			byte[] init = new byte[20], run = new byte[16];
+			BitConverter.GetBytes(0x1111AACCu).CopyTo(init, 0);
+			BitConverter.GetBytes(20).CopyTo(init, 4);
+			BitConverter.GetBytes(0x1111AB11u).CopyTo(run, 0);
+			BitConverter.GetBytes(16).CopyTo(run, 4);
+			lorvenor.asi.fromyengine = null;
+			lorvenor.asi.toyengine = init;
+			Program.serve();
+			lorvenor.asi.toyengine = run;
+			Program.serve();
+			byte[] b = lorvenor.asi.fromyengine;
+			Assert.Equal((0x2222AACCu, 0x2222AB11u, 16 + 32), (BitConverter.ToUInt32(b, 0), BitConverter.ToUInt32(b, 16), b.Length));
+			lorvenor.asi.fromyengine = null;
 		}
 	}
 }
