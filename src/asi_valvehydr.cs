@@ -737,7 +737,7 @@ partial class asi_valvehydr : lorvenor.asi.asiobj
    public override void afterrun___()
      {
       int p=D.visuetat1___|D.visuetat2___<<1|D.visuetat3___<<2|D.visuetat4___<<3|D.visuetat5___<<4|D.visuetat6___<<5|(D.drive1elecmecvalue___|D.driveb1elecmecvalue___|D.drive2elecmecvalue___|D.driveb2elecmecvalue___)<<6;
-      if (D.etat___!=_lastetat && _lastetat!=0xFFFFFFFF) setydynmodified();
+      if (D.etat___!=_lastetat) setydynmodified();
       if (D.etat___!=_lastetat || p!=_lastpetat) {D.pleaseredraw___|=15;_lastetat=D.etat___;_lastpetat=p;}
      }
 
