@@ -272,7 +272,7 @@ namespace SharpCircuit
 		public override void stamp(Circuit sim)
 		{
 			sim.stampVoltageSource(lead_node[0], lead_node[1], voltSource, voltage);
-			sim.stampMatrix(sim.vsRow(voltSource), sim.vsRow(voltSource), -RINTERNAL);
+			sim.stampMatrix(sim.vsRow(voltSource), sim.vsRow(voltSource), RINTERNAL);
 		}
 	}
 
@@ -281,6 +281,19 @@ namespace SharpCircuit
 	{
 		public override bool isWire() { return true; }
 		public override bool leadsAreConnected(int leadX, int leadY) { return true; }
+	}
+
+	/// <summary>A wire while closed; open, it carries no current.</summary>
+	public class Switch : Wire
+	{
+		public bool closed;
+		public override bool leadsAreConnected(int leadX, int leadY) { return closed; }
+
+		public override void stamp(Circuit sim)
+		{
+			if (closed) base.stamp(sim);
+			else sim.stampMatrix(sim.vsRow(voltSource), sim.vsRow(voltSource), 1);
+		}
 	}
 
 	public class Ground : CircuitElement

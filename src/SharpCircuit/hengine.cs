@@ -44,7 +44,7 @@ namespace SharpCircuit.src
 				lorvenor.asi.toyengine = null;
 				reply(hydraulic.request(q), ref lorvenor.asi.fromyengine, ref lorvenor.asi.fromyenginepos);
 			}
-			// electric channel (issue #9): serve toyengine_e and toyenginefast_e into fromyengine_e here.
+			eengine.serve();
 		}
 
 		public static void reply(byte[] a, ref byte[] to, ref int pos)

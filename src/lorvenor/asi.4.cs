@@ -88,7 +88,7 @@ namespace lorvenor
                                         uint iunic = BitConverter.ToUInt32(b, g);
                                         g += 4;
                                         uint dwRegToRead = BitConverter.ToUInt32(b, g);
-                                        if (dwRegToRead > GetObjectNumber())
+                                        if (dwRegToRead >= GetObjectNumber())
                                         {
                                             yphase_e = 4;
                                             return;
@@ -125,14 +125,14 @@ namespace lorvenor
                                                         if (writeintensity(dwRegToRead, fval) == -1 && (dwReg == 0x80000001 || dwReg == 0x80000002))
                                                         {
                                                             // in that case we need to set update the materice output of the attwork Asi
-                                                            byte[] b2 = new byte[MAXCONTACT];
+                                                            byte[] b2 = new byte[28];
                                                             System.Array.Copy(BitConverter.GetBytes(0x1111AB12), 0, b2, 0, 4);
                                                             System.Array.Copy(BitConverter.GetBytes(28), 0, b2, 4, 4);
                                                             System.Array.Copy(BitConverter.GetBytes(1), 0, b2, 8, 4);
                                                             System.Array.Copy(BitConverter.GetBytes(unic), 0, b2, 12, 4);
                                                             System.Array.Copy(BitConverter.GetBytes(2), 0, b2, 16, 4);
                                                             System.Array.Copy(BitConverter.GetBytes((Double)(1)), 0, b2, 20, 8);
-                                                            writepipeclient_e(28, b2);
+                                                            writepipeclientfast_e(28, b2);
                                                         }
                                                     }
                                                     if (j == 2)
@@ -374,7 +374,7 @@ namespace lorvenor
                                                                         writeintensity(dwRegToRead, Math.Abs(fval));
                                                                         break;
                                                                     case 6:
-                                                                        setmatrixfuturevalue((int)cx8[(j - 2) / 3], (int)cy8[(j - 2) / 3], fval, asiid8[0]);
+                                                                        setmatrixfuturevalue((int)cx8[2], (int)cy8[2], fval, asiid8[0]);
                                                                         setintproperty((int)dwRegToRead, 0x50000003, (Math.Abs(fval) > 4.0) ? 1 : 0); ;
                                                                         break;
 
@@ -411,12 +411,12 @@ namespace lorvenor
                                                                             }
                                                                             break;
                                                                         case 1:
-                                                                            setmatrixfuturevalue((int)cx8[(j - 2) / 3], (int)cy8[(j - 2) / 3], fval, asiid8[0]);
+                                                                            setmatrixfuturevalue((int)cx8[(j - 2) / 3 * 2], (int)cy8[(j - 2) / 3 * 2], fval, asiid8[0]);
                                                                             setintproperty((int)dwRegToRead, (uint)(0x50000000 + j - 2), (Math.Abs(fval) > 4.0) ? 1 : 0);
 
                                                                             break;
                                                                         case 2:
-                                                                            setmatrixfuturevalue((int)cx8[(j - 2) / 3 + 1], (int)cy8[(j - 2) / 3 + 1], fval, asiid8[0]);
+                                                                            setmatrixfuturevalue((int)cx8[(j - 2) / 3 * 2 + 1], (int)cy8[(j - 2) / 3 * 2 + 1], fval, asiid8[0]);
                                                                             setintproperty((int)dwRegToRead, (uint)(0x50000000 + j - 2), (Math.Abs(fval) > 4.0) ? 1 : 0);
 
 

@@ -805,9 +805,9 @@ public partial class asi
                 (nmode1 >= 28 && nmode1 <= 32) ||
                 nmode1 == 43)
              {
-                 // The count field says nn*3 but only three points follow, so the byte size of
-                 // these modes stays fixed at 88.
-                 System.Array.Copy(BitConverter.GetBytes((uint)(nn * 3)),0,pipebuffer,writeoffset,4);
+                 // Three points follow whatever nn, so the byte size of these modes stays fixed
+                 // at 88.
+                 System.Array.Copy(BitConverter.GetBytes(3u),0,pipebuffer,writeoffset,4);
                  writeoffset += 4;
                  for(k=0;k<3;k++)
                  {

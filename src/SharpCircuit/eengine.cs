@@ -1,0 +1,325 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using SharpCircuit;
+using static SharpCircuit.src.hcste;
+
+namespace SharpCircuit.src
+{
+	/// <summary>
+	/// The electric channel (shared/engine-protocol.md): an init builds the circuit from the records
+	/// (supplies = voltage sources to ground, wires, coil and motor windings = resistors, contacts =
+	/// switches), fast events set the pushbuttons, each run command steps it by HSTEP and answers
+	/// every object's currents, point voltages and states in the order asi.4.cs reads them.
+	/// </summary>
+	internal class eengine
+	{
+		const uint Y_EDCV = 0, Y_EACV = 1, Y_EWIRE = 3, Y_ECOIL = 4, Y_ECONTACT = 5, Y_EMOT = 8;
+		// A coil pulls in at SEUIL volts across it (asi_coil.cs); a winding without a resistance of
+		// its own has ROHM ohms (asi_coil's resistance___). A motor's speed settles in about TAU
+		// seconds at its nominal speed for VDC (2 terminals) or VAC (3 phases) volts.
+		const double SEUIL = 6, ROHM = 100, TAU = 0.2, VDC = 24, VAC = 220;
+		// Contact models that conduct at rest (asi_contact.getlinkedconnexion___).
+		static readonly int[] NC = { 1, 3, 5, 7, 9, 11, 15, 18, 23, 27, 34, 36, 38, 40, 42 };
+		static eengine channel = new eengine();
+
+		/// <summary>
+		/// A state that follows on, after tempo seconds for an on-delay or an off-delay (coil models
+		/// 3-5, contact models 6-11); ton and toff are the times spent on and off.
+		/// </summary>
+		internal class etimer
+		{
+			public bool on, ondelay, offdelay;
+			public int state;
+			public double tempo, ton, toff;
+
+			public bool set(bool o)
+			{
+				if (o != on) { on = o; ton = toff = 0; }
+				int s = on ? (state != 0 || !ondelay || ton >= tempo - 1e-6 ? 1 : 0) : (state != 0 && offdelay && toff < tempo - 1e-6 ? 1 : 0);
+				bool c = s != state;
+				state = s;
+				return c;
+			}
+
+			public void advance(double dt) { if (on) ton += dt; else toff += dt; }
+		}
+
+		/// <summary>One record of the init and what the circuit made of it.</summary>
+		internal class epart
+		{
+			public uint kind, obj, id;
+			public (int x, int y)[] pt;
+			public double[] v;
+			public CircuitElement[] e;
+			// Contact: the terminals each switch joins and in which state (-1: any but 0).
+			public (int a, int b, int when)[] path;
+			public epart coil;
+			public etimer tm = new etimer();
+			// Contact: the state asked by the fast events; motor: speed and current.
+			public int ev;
+			public double speed, current;
+		}
+
+		Circuit sim;
+		double t;
+		Dictionary<long, Circuit.Lead> at = new Dictionary<long, Circuit.Lead>();
+		List<epart> parts = new List<epart>();
+		Dictionary<uint, Queue<int>> events = new Dictionary<uint, Queue<int>>();
+
+		/// <summary>Takes the fast events, then the requests, and appends the answers for the client.</summary>
+		public static void serve()
+		{
+			byte[] f = lorvenor.asi.toyenginefast_e, q = lorvenor.asi.toyengine_e;
+			lorvenor.asi.toyenginefast_e = lorvenor.asi.toyengine_e = null;
+			MemoryStream o = new MemoryStream();
+			BinaryWriter w = new BinaryWriter(o);
+			if (f != null) channel.request(f, w);
+			if (q != null) channel.request(q, w);
+			Program.reply(o.ToArray(), ref lorvenor.asi.fromyengine_e, ref lorvenor.asi.fromyenginepos_e);
+		}
+
+		void request(byte[] q, BinaryWriter w)
+		{
+			uint len;
+			for (int p = 0; p + 8 <= q.Length && (len = BitConverter.ToUInt32(q, p + 4)) >= 8 && len <= q.Length - p; p += (int)len)
+			{
+				switch (BitConverter.ToUInt32(q, p))
+				{
+					case 0x1111AACC:
+						init(q, p);
+						w.Write(0x2222AACCu); w.Write(16u); w.Write(0u); w.Write(0u);
+						break;
+					case 0x1111AB11:
+						run(w);
+						break;
+					case 0x1111BBFF:
+						sim = null;
+						break;
+					case 0x1111AB12:
+						// Only property 0 (a contact's asked state) is for the engine; the
+						// over-current notice (property 2) names no object it could act on (O5).
+						if (len < 28 || BitConverter.ToUInt32(q, p + 16) != 0) break;
+						uint id = BitConverter.ToUInt32(q, p + 12) & 0x7FFFFFFF;
+						if (!events.ContainsKey(id)) events[id] = new Queue<int>();
+						events[id].Enqueue((int)BitConverter.ToDouble(q, p + 20));
+						break;
+				}
+			}
+		}
+
+		void attach(Circuit.Lead l, (int x, int y) pt)
+		{
+			long k = ((long)pt.x << 32) | (uint)pt.y;
+			if (at.TryGetValue(k, out Circuit.Lead n)) sim.Connect(n, l);
+			else at[k] = l;
+		}
+
+		double volt((int x, int y) pt)
+		{
+			return at.TryGetValue(((long)pt.x << 32) | (uint)pt.y, out Circuit.Lead n) ? n.elem.getLeadVoltage(n.ndx) : 0;
+		}
+
+		T element<T>(epart r, int k, int a, int b) where T : CircuitElement, new()
+		{
+			T e = sim.Create<T>();
+			r.e[k] = e;
+			if (a < r.pt.Length) attach(e.leadIn, r.pt[a]);
+			if (b < r.pt.Length) attach(e.leadOut, r.pt[b]);
+			return e;
+		}
+
+		/// <summary>The terminal pairs of a contact model that may conduct (asi_contact.getlinkedconnexion___).</summary>
+		static (int, int, int)[] paths(int model, int pairs)
+		{
+			if (model >= 28 && model <= 32) return new[] { (1, 2, -1) };
+			// Changeovers: 0 is the common; 13 and 25 join 0 with 2 in state 1 and with 1 in state 2.
+			if (model == 12 || model == 24 || model == 43) return new[] { (0, 1, 0), (0, 2, -1) };
+			if (model == 13 || model == 25) return new[] { (0, 1, 2), (0, 2, 1) };
+			var p = new (int, int, int)[pairs];
+			for (int c = 0; c < pairs; c++) p[c] = (2 * c, 2 * c + 1, Array.IndexOf(NC, model) >= 0 ? 0 : -1);
+			return p;
+		}
+
+		static bool conducts(int when, int state) { return when < 0 ? state != 0 : state == when; }
+
+		void init(byte[] q, int p)
+		{
+			int reason = BitConverter.ToInt32(q, p + 12), n = BitConverter.ToInt32(q, p + 16);
+			var old = new Dictionary<uint, epart>();
+			foreach (epart r in parts) old[r.obj] = r;
+			if (reason == 0) { t = 0; old.Clear(); }
+			sim = new Circuit();
+			sim.timeStep = HSTEP;
+			at.Clear();
+			parts = new List<epart>();
+			Ground g = sim.Create<Ground>();
+			int o = p + 20;
+			for (int i = 0; i < n; i++)
+			{
+				epart r = new epart { kind = BitConverter.ToUInt32(q, o + 4), obj = BitConverter.ToUInt32(q, o + 8), id = BitConverter.ToUInt32(q, o + 12) };
+				int np = BitConverter.ToInt32(q, o + 16);
+				r.pt = new (int, int)[np];
+				for (int k = 0; k < np; k++) r.pt[k] = (BitConverter.ToInt32(q, o + 20 + 8 * k), BitConverter.ToInt32(q, o + 24 + 8 * k));
+				r.v = new double[BitConverter.ToInt32(q, o + 20 + 8 * np)];
+				for (int k = 0; k < r.v.Length; k++) r.v[k] = BitConverter.ToDouble(q, o + 24 + 8 * np + 8 * k);
+				o += 24 + 8 * np + 8 * r.v.Length;
+				if (old.TryGetValue(r.obj, out epart was) && was.kind == r.kind) { r.tm = was.tm; r.ev = was.ev; r.speed = was.speed; }
+				else if (r.kind == Y_ECONTACT) r.ev = (int)r.v[4];
+				switch (r.kind)
+				{
+					case Y_EDCV:
+					case Y_EACV:
+						r.e = new CircuitElement[1];
+						VoltageSource vs = element<VoltageSource>(r, 0, 1, 0);
+						vs.voltage = r.kind == Y_EDCV ? r.v[0] : 0;
+						sim.Connect(vs.leadIn, g.leadIn);
+						break;
+					case Y_EWIRE:
+						r.e = new CircuitElement[1];
+						element<Wire>(r, 0, 0, 1);
+						break;
+					case Y_ECOIL:
+						r.e = new CircuitElement[np / 2];
+						for (int k = 0; k < r.e.Length; k++) element<Resistor>(r, k, 2 * k, 2 * k + 1).resistance = ROHM;
+						r.tm.tempo = r.v[1];
+						r.tm.ondelay = r.v[0] == 3 || r.v[0] == 5;
+						r.tm.offdelay = r.v[0] == 4 || r.v[0] == 5;
+						break;
+					case Y_ECONTACT:
+						{
+							int model = (int)r.v[2];
+							r.path = paths(model, Math.Min((int)r.v[1], np / 2));
+							r.e = new CircuitElement[r.path.Length];
+							for (int k = 0; k < r.path.Length; k++) element<Switch>(r, k, r.path[k].a, r.path[k].b);
+							r.tm.tempo = r.v[3];
+							r.tm.ondelay = model == 6 || model == 7 || model == 10 || model == 11;
+							r.tm.offdelay = model >= 8 && model <= 11;
+						}
+						break;
+					case Y_EMOT:
+						{
+							// Two terminals: one winding; three: a star of three; six: windings k to k + 3.
+							r.e = new CircuitElement[np == 2 ? 1 : 3];
+							Circuit.Lead star = null;
+							for (int k = 0; k < r.e.Length; k++)
+							{
+								Resistor w = element<Resistor>(r, k, k, np == 6 ? k + 3 : np == 2 ? 1 : np);
+								w.resistance = r.v[2] > 0 ? r.v[2] : ROHM;
+								if (np == 3 && star != null) sim.Connect(star, w.leadOut);
+								star = w.leadOut;
+							}
+						}
+						break;
+				}
+				parts.Add(r);
+			}
+			foreach (epart r in parts)
+				if (r.kind == Y_ECONTACT && r.v[0] >= 0) r.coil = parts.Find(c => c.kind == Y_ECOIL && c.id == (uint)r.v[0]);
+		}
+
+		/// <summary>
+		/// Solves with the contacts as the coils leave them, until no coil changes state (a relay
+		/// then closes its own contacts in the step it pulls in).
+		/// </summary>
+		void step()
+		{
+			foreach (epart r in parts)
+			{
+				r.tm.advance(HSTEP);
+				if (r.kind == Y_ECONTACT && events.TryGetValue(r.id, out Queue<int> e) && e.Count > 0) r.ev = e.Dequeue();
+				if (r.kind == Y_EACV)
+					((VoltageSource)r.e[0]).voltage = r.v[0] * Math.Sin(2 * Math.PI * r.v[1] * Program.ges + r.v[2] * Math.PI / 180);
+			}
+			for (int i = 0; i < 10; i++)
+			{
+				foreach (epart r in parts)
+				{
+					if (r.kind != Y_ECONTACT) continue;
+					if (r.coil != null) r.tm.set(r.coil.tm.state != 0);
+					for (int k = 0; k < r.e.Length; k++) ((Switch)r.e[k]).closed = conducts(r.path[k].when, state(r));
+				}
+				sim.doTick();
+				bool changed = false;
+				foreach (epart r in parts)
+				{
+					if (r.kind != Y_ECOIL) continue;
+					bool on = Math.Abs(r.e[0].getVoltageDelta()) >= SEUIL;
+					// Model 2 has two windings that drive one state.
+					if (r.v[0] == 2 && r.e.Length > 1) on |= Math.Abs(r.e[1].getVoltageDelta()) >= SEUIL;
+					changed |= r.tm.set(on);
+				}
+				if (!changed) break;
+			}
+			foreach (epart r in parts)
+			{
+				if (r.kind != Y_EMOT) continue;
+				double a = 0;
+				foreach (CircuitElement w in r.e) a += Math.Abs(w.getCurrent());
+				r.current = r.e.Length == 1 ? a : a / 2;
+				double target = r.v[1] * r.current * ((Resistor)r.e[0]).resistance / (r.e.Length == 1 ? VDC : VAC);
+				r.speed += (target - r.speed) * Math.Min(1, HSTEP / TAU);
+			}
+		}
+
+		static int state(epart r) { return r.coil != null ? r.tm.state : r.ev; }
+
+		double[] values(epart r)
+		{
+			switch (r.kind)
+			{
+				case Y_EDCV:
+				case Y_EACV:
+					return new[] { r.id, r.e[0].getCurrent(), volt(r.pt[0]) };
+				case Y_EWIRE:
+					return new[] { r.e[0].getCurrent(), volt(r.pt[0]), volt(r.pt[1]) };
+				case Y_ECOIL:
+					{
+						var a = new List<double> { r.e[0].getCurrent(), volt(r.pt[0]), volt(r.pt[1]), r.tm.state, r.tm.toff, r.tm.ton, 0 };
+						for (int k = 2; k < r.pt.Length; k++) a.Add(volt(r.pt[k]));
+						return a.ToArray();
+					}
+				case Y_ECONTACT:
+					{
+						int model = (int)r.v[2], s = state(r);
+						if (model >= 28 && model <= 32)
+							return new[] { s, Math.Abs(r.e[0].getCurrent()), volt(r.pt[0]), volt(r.pt[1]), volt(r.pt[2]) };
+						if (model == 12 || model == 13 || model == 24 || model == 25 || model == 43)
+							return new[] { s, Math.Abs(r.e[0].getCurrent()), volt(r.pt[0]), volt(r.pt[1]), Math.Abs(r.e[1].getCurrent()), 0, volt(r.pt[2]) };
+						var a = new List<double> { r.path.Length, s };
+						for (int c = 0; c < r.path.Length; c++) a.AddRange(new[] { r.e[c].getCurrent(), volt(r.pt[2 * c]), volt(r.pt[2 * c + 1]) });
+						return a.ToArray();
+					}
+				case Y_EMOT:
+					return new[] { r.speed / 10, r.current };
+			}
+			return new double[0];
+		}
+
+		void run(BinaryWriter a)
+		{
+			t += HSTEP;
+			Program.ges = t;
+			MemoryStream o = new MemoryStream();
+			BinaryWriter w = new BinaryWriter(o);
+			w.Write(0u);
+			w.Write(0u);
+			w.Write(t);
+			if (sim != null) step();
+			w.Write(sim == null ? 0 : sim.matrixSize);
+			w.Write(sim == null ? 0 : parts.Count);
+			if (sim != null)
+			{
+				foreach (epart r in parts)
+				{
+					double[] v = values(r);
+					w.Write(r.id); w.Write(r.obj); w.Write(v.Length);
+					foreach (double d in v) w.Write(d);
+				}
+			}
+			a.Write(0x2222AB11u);
+			a.Write((uint)o.Length + 8);
+			a.Write(o.ToArray());
+		}
+	}
+}
