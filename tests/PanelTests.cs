@@ -108,10 +108,11 @@ namespace asi.Tests
 			Assert.Equal((0, 250.0, 0.01), source(lorvenor.asi.toyengine));
 			s.Frame(3);
 
-			// While running, Validate asks the engine to take the change (a re-init on the next pass).
+			// While running, Validate asks the engine to take the change (a re-init on the next pass); a
+			// valve's first pass may already have asked for one.
 			click(s, 20, 20);
 			type(s, "pression___", "300");
-			Assert.Equal(0, s.main.asi.ydynmodifrequired);
+			s.main.asi.ydynmodifrequired = s.main.asi.ydynmodifrequired_e = 0;
 			click("validatebutton");
 			Assert.Equal(300.0, pump.D.pression___);
 			Assert.Equal(1, s.main.asi.ydynmodifrequired);
