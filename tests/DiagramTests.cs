@@ -1,4 +1,3 @@
-using System.IO;
 using Xunit;
 
 // The Unity stand-in, the engine buffers and the symbol table are static: tests run one at a time.
@@ -8,13 +7,6 @@ namespace asi.Tests
 {
 	public class DiagramTests
 	{
-		static string oneobject(string aco)
-		{
-			string p = Path.GetTempFileName();
-			System.IO.File.WriteAllText(p, "//ASIITEM:BEGINOBJECT___0\n//ASIITEM___0:ACO=" + aco + "\n//ASIITEM:ENDOBJECT___0\n");
-			return p;
-		}
-
 		[Fact]
 		public void AddObjectCreatesEachNamedObjectWithItsSize()
 		{
@@ -22,8 +14,8 @@ namespace asi.Tests
 			byte[] none = null;
 			uint[] num = new uint[128];
 			uint n = 0;
-			Assert.True(a.AddObject(oneobject("coil.aco"), ref none, ref num, ref n, false, false));
-			Assert.True(a.AddObject(oneobject("contact.aco"), ref none, ref num, ref n, false, false));
+			Assert.True(a.AddObject(Designs.oneobject("coil.aco"), ref none, ref num, ref n, false, false));
+			Assert.True(a.AddObject(Designs.oneobject("contact.aco"), ref none, ref num, ref n, false, false));
 			Assert.Equal(2, a.GetObjectNumber());
 			Assert.Equal("asi_coil", a.asiobjs[0].GetType().Name);
 			Assert.Equal("asi_contact", a.asiobjs[1].GetType().Name);

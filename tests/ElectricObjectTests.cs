@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using TMPro;
 using UnityEngine;
@@ -10,49 +9,6 @@ namespace asi.Tests
 {
 	public class ElectricObjectTests
 	{
-		// Opens a design of one object per name (as DiagramTests does) and wires each object's four
-		// drawing layers the way the program's start does.
-		static lorvenor.asi open(params string[] acos)
-		{
-			StandInPlayer.Reset();
-			lorvenor.asi a = new lorvenor.asi();
-			byte[] none = null;
-			uint[] num = new uint[128];
-			uint n = 0;
-			foreach (string aco in acos)
-			{
-				string p = Path.GetTempFileName();
-				System.IO.File.WriteAllText(p, "//ASIITEM:BEGINOBJECT___0\n//ASIITEM___0:ACO=" + aco + "\n//ASIITEM:ENDOBJECT___0\n");
-				Assert.True(a.AddObject(p, ref none, ref num, ref n, false, false));
-				System.IO.File.Delete(p);
-			}
-			GameObject textmodel = new GameObject("text");
-			textmodel.AddComponent<TextMeshPro>();
-			foreach (lorvenor.asi.asiobj o in a.asiobjs)
-			{
-				GameObject g = new GameObject("object");
-				global::asiobj w = g.AddComponent<global::asiobj>();
-				w.refasiobj = o;
-				draw2d[] l = new draw2d[4];
-				for (int k = 0; k < 4; k++)
-				{
-					GameObject c = new GameObject("layer");
-					c.transform.SetParent(g.transform);
-					c.AddComponent<MeshFilter>();
-					c.AddComponent<MeshRenderer>();
-					l[k] = c.AddComponent<draw2d>();
-					l[k].textmodel = textmodel;
-				}
-				o.d2ddrawstatic = w.d2ddrawstatic = l[0];
-				o.d2ddrawdynamic = w.d2ddrawdynamic = l[1];
-				o.d2dvisudrawstatic = w.d2dvisudrawstatic = l[2];
-				o.d2dvisudrawdynamic = w.d2dvisudrawdynamic = l[3];
-				o.linkedo = g;
-			}
-			a.asiobjs[0].d2ddrawstatic.init();
-			return a;
-		}
-
 		// The element records of the electric init packet: kind, object index, points (x, y, ...), parameters.
 		static List<(uint kind, uint obj, int[] pts, double[] prm)> records(byte[] b)
 		{
@@ -102,17 +58,15 @@ namespace asi.Tests
 				("mot.aco", 0x80000010, 8, 60, 60, new[] { 10, 0, 30, 0, 50, 0 }, "M"),
 				("static.aco", 0, 0, 100, 50, new int[0], null),
 			};
-			lorvenor.asi a = open(parts.Select(p => p.aco).ToArray());
-			Assert.Equal(typeof(lorvenor.asi).Assembly.GetType("asi_dummy"), a.asiobjs[7].GetType());
+			lorvenor.asi a = null;
 			for (int rot = 0; rot < 2; rot++)
 			{
+				// Opening moves the row at grid y 5 to y 0.
+				lorvenor.asi d = new lorvenor.asi();
 				for (int i = 0; i < parts.Length; i++)
-				{
-					a.SetObjectPos((uint)i, 12 * i, 5, rot);
-					a.asiobjs[i].setproperties___(0x4FFFFFFF, 1);
-				}
-				a.loop(0, 0, false, false);
-				StandInPlayer.Frame(0f);
+					Designs.add(d, parts[i].aco, 12 * i, 5, rot);
+				a = Designs.open(d).main.asi;
+				Assert.Equal(typeof(lorvenor.asi).Assembly.GetType("asi_dummy"), a.asiobjs[7].GetType());
 				Assert.True(a.gotorunmode());
 				var recs = records(lorvenor.asi.toyengine_e);
 				a.gotostopmode();
@@ -124,7 +78,7 @@ namespace asi.Tests
 					Assert.Equal(0, a.asiobjs[i].getproperties___(0x66778899, ref v));
 					Assert.Equal(p.code != 0 ? 1 : 0, a.asiobjs[i].getproperties___(0x55667788, ref v));
 					// A quarter turn maps local (u, v) to (h - v, u) and swaps the box's sides.
-					int x0 = 120 * i, y0 = 50, bw = rot == 0 ? p.w : p.h, bh = rot == 0 ? p.h : p.w;
+					int x0 = 120 * i, y0 = 0, bw = rot == 0 ? p.w : p.h, bh = rot == 0 ? p.h : p.w;
 					int[] at = new int[p.pts.Length];
 					for (int k = 0; k < at.Length; k += 2)
 					{
@@ -148,7 +102,7 @@ namespace asi.Tests
 			}
 			// The turned frame fills its 50 x 100 box (Rectangle_ keeps the far edges one unit in).
 			var frame = shapes(a.asiobjs[7].d2ddrawstatic, out _).SelectMany(c => c).ToList();
-			Assert.Equal((841f, 890f, 50f, 149f), (frame.Min(q => q.x), frame.Max(q => q.x), frame.Min(q => q.y), frame.Max(q => q.y)));
+			Assert.Equal((841f, 890f, 0f, 99f), (frame.Min(q => q.x), frame.Max(q => q.x), frame.Min(q => q.y), frame.Max(q => q.y)));
 		}
 
 		[Theory]
@@ -161,7 +115,8 @@ namespace asi.Tests
 		[InlineData(6, 3)]
 		public void MotorModelGivesTheEngineItsTerminals(int model, int n)
 		{
-			lorvenor.asi a = open("mot.aco");
+			lorvenor.asi a = new lorvenor.asi();
+			Designs.add(a, "mot.aco");
 			object d = a.asiobjs[0].GetType().GetField("D", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(a.asiobjs[0]);
 			d.GetType().GetField("model___").SetValue(d, model);
 			a.gotorunmode();
@@ -175,36 +130,17 @@ namespace asi.Tests
 			Assert.All(r.pts.Chunk(2), c => Assert.Contains(c[1], new[] { 0, (int)h / 10 }));
 		}
 
-		static byte[] answer(params (uint obj, double[] v)[] recs)
-		{
-			var b = new List<byte>();
-			b.AddRange(BitConverter.GetBytes(0x2222AB11u));
-			b.AddRange(BitConverter.GetBytes(0u));
-			b.AddRange(BitConverter.GetBytes(0u));
-			b.AddRange(BitConverter.GetBytes(0u));
-			b.AddRange(BitConverter.GetBytes(0d));
-			b.AddRange(BitConverter.GetBytes(0));
-			b.AddRange(BitConverter.GetBytes(recs.Length));
-			foreach (var r in recs)
-			{
-				b.AddRange(BitConverter.GetBytes(0u));
-				b.AddRange(BitConverter.GetBytes(r.obj));
-				b.AddRange(BitConverter.GetBytes(r.v.Length));
-				foreach (double x in r.v) b.AddRange(BitConverter.GetBytes(x));
-			}
-			byte[] a = b.ToArray();
-			BitConverter.GetBytes(a.Length).CopyTo(a, 4);
-			return a;
-		}
-
 		[Fact]
 		public void EngineAnswersShowInTheRunLayers()
 		{
-			lorvenor.asi a = open("alim24v.aco", "ehlink.aco", "mot.aco");
-			for (int i = 0; i < 3; i++) a.SetObjectPos((uint)i, 10 * i, 0, 0);
+			lorvenor.asi d = new lorvenor.asi();
+			Designs.add(d, "alim24v.aco", 0, 0);
+			Designs.add(d, "ehlink.aco", 10, 0);
+			Designs.add(d, "mot.aco", 20, 0);
+			lorvenor.asi a = Designs.open(d).main.asi;
 			a.gotorunmode();
 			lorvenor.asi.toyengine_e = null;
-			lorvenor.asi.fromyengine_e = answer((0, new[] { 1, 2.0, 24 }), (1, new[] { 2.0, 24, 24 }), (2, new[] { 150, 2.0 }));
+			lorvenor.asi.fromyengine_e = Designs.answer(0, (0, new[] { 1, 2.0, 24 }), (1, new[] { 2.0, 24, 24 }), (2, new[] { 150, 2.0 }));
 			lorvenor.asi.fromyenginepos_e = 0;
 			Assert.True(a.run());
 			a.loop(0, 0, false, false);
@@ -220,7 +156,7 @@ namespace asi.Tests
 			Assert.Equal(40, Math.Sqrt(Math.Pow(bar[0].x - bar[^1].x, 2) + Math.Pow(bar[0].y - bar[^1].y, 2)), 0);
 			// An over-current makes the supply flash orange, then it is back to its state colour.
 			System.Threading.Thread.Sleep(60);
-			lorvenor.asi.fromyengine_e = answer((0, new[] { 1, 1e8, 24 }));
+			lorvenor.asi.fromyengine_e = Designs.answer(0, (0, new[] { 1, 1e8, 24 }));
 			lorvenor.asi.fromyenginepos_e = 0;
 			Assert.True(a.run());
 			a.loop(0, 0, false, false);

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using SharpCircuit.src;
 using Xunit;
 
@@ -9,15 +8,8 @@ namespace asi.Tests
 	{
 		static int add(lorvenor.asi a, string aco, int x, int y, int rot, int width = 0)
 		{
-			string p = Path.GetTempFileName();
-			System.IO.File.WriteAllText(p, "//ASIITEM:BEGINOBJECT___0\n//ASIITEM___0:ACO=" + aco + "\n//ASIITEM:ENDOBJECT___0\n");
-			byte[] none = null;
-			uint[] num = new uint[128];
-			uint n = 0;
-			Assert.True(a.AddObject(p, ref none, ref num, ref n, false, false));
-			int o = a.GetObjectNumber() - 1;
+			int o = Designs.add(a, aco, x, y, rot);
 			if (width > 0) a.asiobjs[o].setproperties___(0, width);
-			a.SetObjectPos((uint)o, x, y, rot);
 			return o;
 		}
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -9,48 +8,6 @@ namespace asi.Tests
 {
 	public class HydraulicObjectTests
 	{
-		// Opens a design with one object per library name, as AddObject reads a saved text, then
-		// gives each object the GameObject and four draw2d layers that the program's start builds.
-		static lorvenor.asi open(params string[] acos)
-		{
-			StandInPlayer.Reset();
-			lorvenor.asi a = new lorvenor.asi();
-			byte[] none = null;
-			uint[] num = new uint[128];
-			uint n = 0;
-			foreach (string aco in acos)
-			{
-				string p = Path.GetTempFileName();
-				System.IO.File.WriteAllText(p, "//ASIITEM:BEGINOBJECT___0\n//ASIITEM___0:ACO=" + aco + "\n//ASIITEM:ENDOBJECT___0\n");
-				Assert.True(a.AddObject(p, ref none, ref num, ref n, false, false));
-				System.IO.File.Delete(p);
-			}
-			foreach (lorvenor.asi.asiobj o in a.asiobjs)
-			{
-				GameObject g = new GameObject("object");
-				global::asiobj c = g.AddComponent<global::asiobj>();
-				draw2d[] l = new draw2d[4];
-				for (int k = 0; k < 4; k++)
-				{
-					GameObject layer = new GameObject("layer");
-					layer.transform.SetParent(g.transform);
-					layer.AddComponent<MeshFilter>();
-					layer.AddComponent<MeshRenderer>();
-					l[k] = layer.AddComponent<draw2d>();
-					l[k].textmodel = new GameObject("text");
-					l[k].textmodel.AddComponent<TMPro.TextMeshPro>();
-				}
-				c.refasiobj = o;
-				c.d2ddrawstatic = o.d2ddrawstatic = l[0];
-				c.d2ddrawdynamic = o.d2ddrawdynamic = l[1];
-				c.d2dvisudrawstatic = o.d2dvisudrawstatic = l[2];
-				c.d2dvisudrawdynamic = o.d2dvisudrawdynamic = l[3];
-				o.linkedo = g;
-				l[0].init();
-			}
-			return a;
-		}
-
 		// What a layer cooked, in drawing units (y down): each shape's points and colour.
 		static List<(Vector2[] p, Color c)> shapes(draw2d d)
 		{
@@ -78,7 +35,9 @@ namespace asi.Tests
 		[InlineData("cylinderhydr.aco", "asi_cylhydr", 0xC0000004u, "10,40 90,40", "0,0,110,40")]
 		public void EachHydraulicObjectOpensWithItsPointsCodeAndDrawing(string aco, string cls, uint code, string points, string drawn)
 		{
-			lorvenor.asi a = open(aco);
+			lorvenor.asi a = new lorvenor.asi();
+			Designs.add(a, aco);
+			a = Designs.open(a).main.asi;
 			lorvenor.asi.asiobj o = a.asiobjs[0];
 			Assert.Equal(cls, o.GetType().Name);
 			object v = null;
@@ -89,7 +48,6 @@ namespace asi.Tests
 			o.getconnexion___(ref n, ref t, ref x, ref y);
 			Assert.Equal(points, string.Join(" ", Enumerable.Range(0, n[0]).Select(i => $"{x[i]},{y[i]}")));
 			Assert.All(t.Take(n[0]), k => Assert.Equal(3, k));
-			a.loop(0, 0, false, false);
 			Assert.Equal(drawn, box(shapes(o.d2ddrawstatic).SelectMany(s => s.p)));
 			// Saving marshals the object's data block.
 			Assert.NotEmpty(a.save());
@@ -111,34 +69,17 @@ namespace asi.Tests
 			throw new Exception("no record for object " + obj);
 		}
 
-		static byte[] answer(int changed, params (int obj, double[] v)[] records)
-		{
-			List<byte> b = new List<byte>();
-			b.AddRange(BitConverter.GetBytes(0x2222AB11u));
-			b.AddRange(BitConverter.GetBytes(0));
-			b.AddRange(BitConverter.GetBytes(0));
-			b.AddRange(BitConverter.GetBytes(changed));
-			b.AddRange(BitConverter.GetBytes(0.05));
-			b.AddRange(BitConverter.GetBytes(0));
-			b.AddRange(BitConverter.GetBytes(records.Length));
-			foreach (var r in records)
-			{
-				b.AddRange(BitConverter.GetBytes(0));
-				b.AddRange(BitConverter.GetBytes(r.obj));
-				b.AddRange(BitConverter.GetBytes(r.v.Length));
-				foreach (double d in r.v) b.AddRange(BitConverter.GetBytes(d));
-			}
-			byte[] a = b.ToArray();
-			BitConverter.GetBytes(a.Length).CopyTo(a, 4);
-			return a;
-		}
-
 		[Theory]
 		[InlineData(0u, 2)]
 		[InlineData(1u, 1)]
 		public void CylinderRodAndSensorsFollowTheEngineAnswer(uint model, int ports)
 		{
-			lorvenor.asi a = open("cylinderhydr.aco", "hlinkh.aco", "alimhydr.aco");
+			// The pipe's point 0 on the cylinder's port 0.
+			lorvenor.asi a = new lorvenor.asi();
+			Designs.add(a, "cylinderhydr.aco");
+			Designs.add(a, "hlinkh.aco", 1, 4);
+			Designs.add(a, "alimhydr.aco");
+			a = Designs.open(a).main.asi;
 			lorvenor.asi.asiobj cyl = a.asiobjs[0], pipe = a.asiobjs[1];
 			// The panel: symbols written into getD() by name, the model from the model strip.
 			object d = cyl.getD();
@@ -150,11 +91,6 @@ namespace asi.Tests
 			cyl.setconf___(model, d);
 			Assert.Equal(model == 0 ? 0 : 2, cyl.setconf___(0xffffffff, d));
 			Assert.Equal(0, cyl.setconf___(0xffffffff, d));
-			// The pipe's point 0 on the cylinder's port 0.
-			cyl.setproperties___(5, 0);
-			cyl.setproperties___(6, 0);
-			pipe.setproperties___(5, 1);
-			pipe.setproperties___(6, 4);
 
 			a.gotorunmode();
 			(int n, double[] p) = record(lorvenor.asi.toyengine, 0, 4);
@@ -166,7 +102,7 @@ namespace asi.Tests
 			// The engine takes the init and answers: rod at the extended end and moving, port 0
 			// pressurised through the pipe, and a change that asks for a re-init.
 			lorvenor.asi.toyengine = null;
-			lorvenor.asi.fromyengine = answer(1, (0, new[] { 1.0, 0.5 }), (1, new[] { 0.01, 0.9, 0.9 }));
+			lorvenor.asi.fromyengine = Designs.answer(1, (0, new[] { 1.0, 0.5 }), (1, new[] { 0.01, 0.9, 0.9 }));
 			Assert.True(a.run());
 			Assert.Equal((0, 1, 100), (symbol("HYDRcapteurminisymbol___"), symbol("HYDRcapteurmaxisymbol___"), symbol("HYDRpossymbol___")));
 			Assert.Equal(2, BitConverter.ToInt32(lorvenor.asi.toyengine, 12));

@@ -14,51 +14,26 @@ namespace asi.Tests
 	public class PanelTests
 	{
 		/// <summary>
-		/// Pump at grid (0,0) (drawing units 0..40), cylinder at (10,0), valve at (30,0), stored as
-		/// the file browser stores a save.
+		/// Pump at grid (0,0) (drawing units 0..40), cylinder at (10,0), valve at (30,0).
 		/// </summary>
-		static byte[] design()
+		static lorvenor.asi design()
 		{
 			lorvenor.asi a = new lorvenor.asi();
-			string[] acos = { "alimhydr.aco", "cylinderhydr.aco", "valvehydr.aco" };
-			byte[] none = null;
-			uint[] num = new uint[128];
-			uint n = 0;
-			for (int i = 0; i < 3; i++)
-			{
-				string p = System.IO.Path.GetTempFileName();
-				System.IO.File.WriteAllText(p, "//ASIITEM:BEGINOBJECT___0\n//ASIITEM___0:ACO=" + acos[i] + "\n//ASIITEM:ENDOBJECT___0\n");
-				Assert.True(a.AddObject(p, ref none, ref num, ref n, false, false));
-				System.IO.File.Delete(p);
-				a.SetObjectPos((uint)i, new[] { 0, 10, 30 }[i], 0, 0);
-			}
-			return CompressString.StringCompressor.Compress(a.save());
+			Designs.add(a, "alimhydr.aco", 0, 0);
+			Designs.add(a, "cylinderhydr.aco", 10, 0);
+			Designs.add(a, "valvehydr.aco", 30, 0);
+			return a;
 		}
 
 		/// <summary>
-		/// The scene with the design open and the object under drawing units (u,v) clicked (at zoom
-		/// 1 a drawing unit is a pixel from the centre of the 1920x1080 screen).
+		/// The scene with the design open and the object under drawing units (u,v) clicked.
 		/// </summary>
 		static Scene clicked(float u, float v)
 		{
-			Scene s = Scene.Build(null);
-			s.Frame(2);
-			Assert.True(s.main.open(design()));
-			s.Frame();
-			click(s, u, v);
+			Scene s = Designs.open(design());
+			Designs.click(s, u, v);
 			return s;
 		}
-
-		static void click(Scene s, float u, float v)
-		{
-			Input.mousePosition = new Vector3(960 + u, 540 - v, 0);
-			Input.SetMouseButton(0, true);
-			s.Frame();
-			Input.SetMouseButton(0, false);
-			s.Frame();
-		}
-
-		static void click(string name) => Scene.Find(name).GetComponent<Button>().onClick.Invoke();
 
 		// As the player's "type NAME TEXT" line does it, then its frame.
 		static InputField type(Scene s, string name, string text)
@@ -101,19 +76,19 @@ namespace asi.Tests
 			Assert.Equal(250.0, pump.D.pression___);
 			Assert.True(Scene.Find("validatebutton").activeInHierarchy);
 			Assert.True(Scene.Find("cancelbutton").activeInHierarchy);
-			click("validatebutton");
+			Designs.click("validatebutton");
 			Assert.False(s.AP.gameObject.activeSelf);
 			Assert.True(buttons());
-			click("run");
+			Designs.click("run");
 			Assert.Equal((0, 250.0, 0.01), source(lorvenor.asi.toyengine));
 			s.Frame(3);
 
 			// While running, Validate asks the engine to take the change (a re-init on the next pass); a
 			// valve's first pass may already have asked for one.
-			click(s, 20, 20);
+			Designs.click(s, 20, 20);
 			type(s, "pression___", "300");
 			s.main.asi.ydynmodifrequired = s.main.asi.ydynmodifrequired_e = 0;
-			click("validatebutton");
+			Designs.click("validatebutton");
 			Assert.Equal(300.0, pump.D.pression___);
 			Assert.Equal(1, s.main.asi.ydynmodifrequired);
 			Assert.Equal(1, s.main.asi.ydynmodifrequired_e);
@@ -148,7 +123,7 @@ namespace asi.Tests
 			s.Frame();
 			Assert.Equal((320.0, 80.0, 1, "C1", 3u, 2u, 1), (c.D.storke___, c.D.pidia___, c.D.hidedetails___, asiproperties.cstos(c.D.desi___), c.D.amor___, c.D.tige___, c.D.btige___));
 			Assert.Contains("Piston diameter (mm) = 80", rows(s));
-			click("cancelbutton");
+			Designs.click("cancelbutton");
 			Assert.Equal((200.0, 50.0, 0, "", 0u, 0u, 0), (c.D.storke___, c.D.pidia___, c.D.hidedetails___, asiproperties.cstos(c.D.desi___), c.D.amor___, c.D.tige___, c.D.btige___));
 			Assert.False(s.AP.gameObject.activeSelf);
 			Assert.True(buttons());

@@ -15,54 +15,19 @@ namespace asi.Tests
 	public class StartTests
 	{
 		/// <summary>
-		/// Coil at grid (0,0), contact at (20,0), vertical link at (10,10), stored as the file browser
-		/// stores a save. Opening moves a design so its lowest x and y are 0, so these stay put.
+		/// Coil at grid (0,0), contact at (20,0), vertical link at (10,10). Opening moves a design so
+		/// its lowest x and y are 0, so these stay put.
 		/// </summary>
-		static byte[] design()
+		static lorvenor.asi design()
 		{
 			lorvenor.asi a = new lorvenor.asi();
-			string[] acos = { "coil.aco", "contact.aco", "evlink.aco" };
-			int[] at = { 0, 0, 20, 0, 10, 10 };
-			byte[] none = null;
-			uint[] num = new uint[128];
-			uint n = 0;
-			for (int i = 0; i < 3; i++)
-			{
-				string p = System.IO.Path.GetTempFileName();
-				System.IO.File.WriteAllText(p, "//ASIITEM:BEGINOBJECT___0\n//ASIITEM___0:ACO=" + acos[i] + "\n//ASIITEM:ENDOBJECT___0\n");
-				Assert.True(a.AddObject(p, ref none, ref num, ref n, false, false));
-				System.IO.File.Delete(p);
-				a.SetObjectPos((uint)i, at[2 * i], at[2 * i + 1], 0);
-			}
-			return CompressString.StringCompressor.Compress(a.save());
+			Designs.add(a, "coil.aco", 0, 0);
+			Designs.add(a, "contact.aco", 20, 0);
+			Designs.add(a, "evlink.aco", 10, 10);
+			return a;
 		}
 
-		static Scene start()
-		{
-			Scene s = Scene.Build("http://127.0.0.1:9/");
-			s.Frame(2);
-			Assert.True(s.main.open(design()));
-			s.Frame();
-			return s;
-		}
-
-		// At zoom 1 and orgpos 0 a drawing unit is a pixel from the centre of the 1920x1080 screen.
-		static void at(float u, float v) => Input.mousePosition = new Vector3(960 + u, 540 - v, 0);
-
-		static void button(Scene s, int b, bool down)
-		{
-			Input.SetMouseButton(b, down);
-			s.Frame();
-		}
-
-		static void click(Scene s, float u, float v)
-		{
-			at(u, v);
-			button(s, 0, true);
-			button(s, 0, false);
-		}
-
-		static void click(string name) => Scene.Find(name).GetComponent<Button>().onClick.Invoke();
+		static Scene start() => Designs.open(design(), "http://127.0.0.1:9/");
 
 		static bool[] selected(Scene s) => s.main.asi.asiobjs.Select(o => { object v = 0; o.getproperties___(2, ref v); return (uint)v != 0; }).ToArray();
 
@@ -84,7 +49,7 @@ namespace asi.Tests
 		{
 			Scene s = Scene.Build("http://127.0.0.1:9/");
 			s.Frame(2);
-			s.files.data = design();
+			s.files.data = Designs.stored(design());
 			s.files.phase = 2;
 			s.Frame(2);
 			lorvenor.asi a = s.main.asi;
@@ -117,29 +82,29 @@ namespace asi.Tests
 		public void ClickShiftClickBandAndDragSelectAndMoveByWholeGridUnits()
 		{
 			Scene s = start();
-			click(s, 35, 35);
+			Designs.click(s, 35, 35);
 			Assert.Equal(new[] { true, false, false }, selected(s));
 			Input.SetKey(KeyCode.LeftShift, true);
-			click(s, 235, 20);
+			Designs.click(s, 235, 20);
 			Input.SetKey(KeyCode.LeftShift, false);
 			Assert.Equal(new[] { true, true, false }, selected(s));
 
-			at(90, -30);
-			button(s, 0, true);
-			at(100, -20);
+			Designs.at(90, -30);
+			Designs.button(s, 0, true);
+			Designs.at(100, -20);
 			s.Frame();
-			at(290, 160);
+			Designs.at(290, 160);
 			s.Frame();
-			button(s, 0, false);
+			Designs.button(s, 0, false);
 			Assert.Equal(new[] { false, true, true }, selected(s));
 
-			at(235, 20);
-			button(s, 0, true);
-			at(245, 20);
+			Designs.at(235, 20);
+			Designs.button(s, 0, true);
+			Designs.at(245, 20);
 			s.Frame();
-			at(270, 20);
+			Designs.at(270, 20);
 			s.Frame();
-			button(s, 0, false);
+			Designs.button(s, 0, false);
 			Assert.Equal(new[] { (0, 0), (22, 0), (12, 10) }, places(s));
 			Assert.Equal(220 * draw2d.screencoef.x, placed(s, 1).x, 4);
 		}
@@ -150,10 +115,10 @@ namespace asi.Tests
 			Scene s = start();
 			float k = draw2d.screencoef.x;
 			Input.mousePosition = new Vector3(500, 500, 0);
-			button(s, 2, true);
+			Designs.button(s, 2, true);
 			Input.mousePosition = new Vector3(600, 450, 0);
 			s.Frame();
-			button(s, 2, false);
+			Designs.button(s, 2, false);
 			Assert.Equal(100 * k, mainasi.orgpos.x, 4);
 			Assert.Equal(-50 * k, mainasi.orgpos.y, 4);
 			Assert.Equal(mainasi.orgpos.x + 200 * k, placed(s, 1).x, 4);
@@ -173,13 +138,13 @@ namespace asi.Tests
 			Scene s = start();
 			s.main.asi.SetObjectPos(2, 15, 12, 0);
 			var before = places(s);
-			click("save");
+			Designs.click("save");
 			Assert.True(s.fb2.thisissave);
 			Assert.True(s.filebrowsercanvas.activeSelf);
 			Assert.False(Scene.Find("open").GetComponent<Button>().interactable);
 			// What the browser's OK sends to the file server.
 			byte[] stored = CompressString.StringCompressor.Compress(s.fb2.tobesaved);
-			click("cancel");
+			Designs.click("cancel");
 			Assert.True(s.maincanvas.activeSelf);
 			Assert.True(s.main.open(stored));
 			s.Frame();
@@ -191,11 +156,11 @@ namespace asi.Tests
 		public void RunAndStopSwitchTheDiagramsMode()
 		{
 			Scene s = start();
-			click("run");
+			Designs.click("run");
 			s.Frame(3);
 			Assert.True(s.main.asi.runing);
 			Assert.NotEmpty(s.main.asi.asiobjs[2].d2dvisudrawstatic.GetComponent<MeshFilter>().mesh.geometries);
-			click("stop");
+			Designs.click("stop");
 			s.Frame();
 			Assert.False(s.main.asi.runing);
 		}

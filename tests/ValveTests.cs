@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using Xunit;
 
 namespace asi.Tests
@@ -9,13 +8,7 @@ namespace asi.Tests
 	{
 		static asi_valvehydr added(lorvenor.asi a)
 		{
-			string p = Path.GetTempFileName();
-			System.IO.File.WriteAllText(p, "//ASIITEM:BEGINOBJECT___0\n//ASIITEM___0:ACO=valvehydr.aco\n//ASIITEM:ENDOBJECT___0\n");
-			byte[] none = null;
-			uint[] num = new uint[128];
-			uint n = 0;
-			Assert.True(a.AddObject(p, ref none, ref num, ref n, false, false));
-			return (asi_valvehydr)a.asiobjs[a.asiobjs.Count - 1];
+			return (asi_valvehydr)a.asiobjs[Designs.add(a, "valvehydr.aco")];
 		}
 
 		// One pass as asi.run does it: connection points, then run___ on 128-entry arrays. Returns
