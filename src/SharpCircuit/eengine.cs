@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using SharpCircuit;
 using static SharpCircuit.src.hcste;
 
@@ -12,7 +11,7 @@ namespace SharpCircuit.src
 	/// switches), fast events set the pushbuttons, each run command steps it by HSTEP and answers
 	/// every object's currents, point voltages and states in the order asi.4.cs reads them.
 	/// </summary>
-	internal class eengine
+	internal class eengine : ychannel<eengine.epart>
 	{
 		const uint Y_EDCV = 0, Y_EACV = 1, Y_EWIRE = 3, Y_ECOIL = 4, Y_ECONTACT = 5, Y_EMOT = 8;
 		// A coil pulls in at SEUIL volts across it (asi_coil.cs); a winding without a resistance of
@@ -21,7 +20,6 @@ namespace SharpCircuit.src
 		const double SEUIL = 6, ROHM = 100, TAU = 0.2, VDC = 24, VAC = 220;
 		// Contact models that conduct at rest (asi_contact.getlinkedconnexion___).
 		static readonly int[] NC = { 1, 3, 5, 7, 9, 11, 15, 18, 23, 27, 34, 36, 38, 40, 42 };
-		static eengine channel = new eengine();
 
 		/// <summary>
 		/// A state that follows on, after tempo seconds for an on-delay or an off-delay (coil models
@@ -46,11 +44,8 @@ namespace SharpCircuit.src
 		}
 
 		/// <summary>One record of the init and what the circuit made of it.</summary>
-		internal class epart
+		internal class epart : yrecord
 		{
-			public uint kind, obj, id;
-			public (int x, int y)[] pt;
-			public double[] v;
 			public CircuitElement[] e;
 			// Contact: the terminals each switch joins and in which state (-1: any but 0).
 			public (int a, int b, int when)[] path;
@@ -61,71 +56,23 @@ namespace SharpCircuit.src
 			public double speed, current;
 		}
 
-		Circuit sim;
-		double t;
-		Dictionary<long, Circuit.Lead> at = new Dictionary<long, Circuit.Lead>();
 		List<epart> parts = new List<epart>();
 		Dictionary<uint, Queue<int>> events = new Dictionary<uint, Queue<int>>();
 
-		/// <summary>Takes the fast events, then the requests, and appends the answers for the client.</summary>
-		public static void serve()
+		protected override void packet(uint cmd, byte[] q, int p, uint len)
 		{
-			byte[] f = lorvenor.asi.toyenginefast_e, q = lorvenor.asi.toyengine_e;
-			lorvenor.asi.toyenginefast_e = lorvenor.asi.toyengine_e = null;
-			MemoryStream o = new MemoryStream();
-			BinaryWriter w = new BinaryWriter(o);
-			if (f != null) channel.request(f, w);
-			if (q != null) channel.request(q, w);
-			Program.reply(o.ToArray(), ref lorvenor.asi.fromyengine_e, ref lorvenor.asi.fromyenginepos_e);
-		}
-
-		void request(byte[] q, BinaryWriter w)
-		{
-			uint len;
-			for (int p = 0; p + 8 <= q.Length && (len = BitConverter.ToUInt32(q, p + 4)) >= 8 && len <= q.Length - p; p += (int)len)
-			{
-				switch (BitConverter.ToUInt32(q, p))
-				{
-					case 0x1111AACC:
-						init(q, p);
-						w.Write(0x2222AACCu); w.Write(16u); w.Write(0u); w.Write(0u);
-						break;
-					case 0x1111AB11:
-						run(w);
-						break;
-					case 0x1111BBFF:
-						sim = null;
-						break;
-					case 0x1111AB12:
-						// Only property 0 (a contact's asked state) is for the engine; the
-						// over-current notice (property 2) names no object it could act on (O5).
-						if (len < 28 || BitConverter.ToUInt32(q, p + 16) != 0) break;
-						uint id = BitConverter.ToUInt32(q, p + 12) & 0x7FFFFFFF;
-						if (!events.ContainsKey(id)) events[id] = new Queue<int>();
-						events[id].Enqueue((int)BitConverter.ToDouble(q, p + 20));
-						break;
-				}
-			}
-		}
-
-		void attach(Circuit.Lead l, (int x, int y) pt)
-		{
-			long k = ((long)pt.x << 32) | (uint)pt.y;
-			if (at.TryGetValue(k, out Circuit.Lead n)) sim.Connect(n, l);
-			else at[k] = l;
-		}
-
-		double volt((int x, int y) pt)
-		{
-			return at.TryGetValue(((long)pt.x << 32) | (uint)pt.y, out Circuit.Lead n) ? n.elem.getLeadVoltage(n.ndx) : 0;
+			// Only property 0 (a contact's asked state) is for the engine; the over-current notice
+			// (property 2) names no object it could act on (O5).
+			if (cmd != 0x1111AB12 || len < 28 || BitConverter.ToUInt32(q, p + 16) != 0) return;
+			uint id = BitConverter.ToUInt32(q, p + 12) & 0x7FFFFFFF;
+			if (!events.ContainsKey(id)) events[id] = new Queue<int>();
+			events[id].Enqueue((int)BitConverter.ToDouble(q, p + 20));
 		}
 
 		T element<T>(epart r, int k, int a, int b) where T : CircuitElement, new()
 		{
-			T e = sim.Create<T>();
+			T e = element<T>(r.pt, a, b);
 			r.e[k] = e;
-			if (a < r.pt.Length) attach(e.leadIn, r.pt[a]);
-			if (b < r.pt.Length) attach(e.leadOut, r.pt[b]);
 			return e;
 		}
 
@@ -143,27 +90,15 @@ namespace SharpCircuit.src
 
 		static bool conducts(int when, int state) { return when < 0 ? state != 0 : state == when; }
 
-		void init(byte[] q, int p)
+		protected override void build(int reason, List<epart> records)
 		{
-			int reason = BitConverter.ToInt32(q, p + 12), n = BitConverter.ToInt32(q, p + 16);
 			var old = new Dictionary<uint, epart>();
-			foreach (epart r in parts) old[r.obj] = r;
-			if (reason == 0) { t = 0; old.Clear(); }
-			sim = new Circuit();
-			sim.timeStep = HSTEP;
-			at.Clear();
-			parts = new List<epart>();
+			if (reason != 0) foreach (epart r in parts) old[r.obj] = r;
+			parts = records;
 			Ground g = sim.Create<Ground>();
-			int o = p + 20;
-			for (int i = 0; i < n; i++)
+			foreach (epart r in parts)
 			{
-				epart r = new epart { kind = BitConverter.ToUInt32(q, o + 4), obj = BitConverter.ToUInt32(q, o + 8), id = BitConverter.ToUInt32(q, o + 12) };
-				int np = BitConverter.ToInt32(q, o + 16);
-				r.pt = new (int, int)[np];
-				for (int k = 0; k < np; k++) r.pt[k] = (BitConverter.ToInt32(q, o + 20 + 8 * k), BitConverter.ToInt32(q, o + 24 + 8 * k));
-				r.v = new double[BitConverter.ToInt32(q, o + 20 + 8 * np)];
-				for (int k = 0; k < r.v.Length; k++) r.v[k] = BitConverter.ToDouble(q, o + 24 + 8 * np + 8 * k);
-				o += 24 + 8 * np + 8 * r.v.Length;
+				int np = r.pt.Length;
 				if (old.TryGetValue(r.obj, out epart was) && was.kind == r.kind) { r.tm = was.tm; r.ev = was.ev; r.speed = was.speed; }
 				else if (r.kind == Y_ECONTACT) r.ev = (int)r.v[4];
 				switch (r.kind)
@@ -212,7 +147,6 @@ namespace SharpCircuit.src
 						}
 						break;
 				}
-				parts.Add(r);
 			}
 			foreach (epart r in parts)
 				if (r.kind == Y_ECONTACT && r.v[0] >= 0) r.coil = parts.Find(c => c.kind == Y_ECOIL && c.id == (uint)r.v[0]);
@@ -222,7 +156,7 @@ namespace SharpCircuit.src
 		/// Solves with the contacts as the coils leave them, until no coil changes state (a relay
 		/// then closes its own contacts in the step it pulls in).
 		/// </summary>
-		void step()
+		protected override void step()
 		{
 			foreach (epart r in parts)
 			{
@@ -296,30 +230,9 @@ namespace SharpCircuit.src
 			return new double[0];
 		}
 
-		void run(BinaryWriter a)
+		protected override IEnumerable<(uint id, uint obj, double[] v)> answers()
 		{
-			t += HSTEP;
-			Program.ges = t;
-			MemoryStream o = new MemoryStream();
-			BinaryWriter w = new BinaryWriter(o);
-			w.Write(0u);
-			w.Write(0u);
-			w.Write(t);
-			if (sim != null) step();
-			w.Write(sim == null ? 0 : sim.matrixSize);
-			w.Write(sim == null ? 0 : parts.Count);
-			if (sim != null)
-			{
-				foreach (epart r in parts)
-				{
-					double[] v = values(r);
-					w.Write(r.id); w.Write(r.obj); w.Write(v.Length);
-					foreach (double d in v) w.Write(d);
-				}
-			}
-			a.Write(0x2222AB11u);
-			a.Write((uint)o.Length + 8);
-			a.Write(o.ToArray());
+			foreach (epart r in parts) yield return (r.id, r.obj, values(r));
 		}
 	}
 }

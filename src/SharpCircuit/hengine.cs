@@ -35,19 +35,18 @@ namespace SharpCircuit.src
 	{
 		public static double ges;
 		static hengine hydraulic = new hengine();
+		static eengine electric = new eengine();
 
 		public static void serve()
 		{
-			byte[] q = lorvenor.asi.toyengine;
-			if (q != null)
-			{
-				lorvenor.asi.toyengine = null;
-				reply(hydraulic.request(q), ref lorvenor.asi.fromyengine, ref lorvenor.asi.fromyenginepos);
-			}
-			eengine.serve();
+			byte[] q = lorvenor.asi.toyengine, f = lorvenor.asi.toyenginefast_e, e = lorvenor.asi.toyengine_e;
+			lorvenor.asi.toyengine = lorvenor.asi.toyenginefast_e = lorvenor.asi.toyengine_e = null;
+			reply(hydraulic.request(q), ref lorvenor.asi.fromyengine, ref lorvenor.asi.fromyenginepos);
+			// The fast events first, so that a run in the same frame steps with them.
+			reply(electric.request(f, e), ref lorvenor.asi.fromyengine_e, ref lorvenor.asi.fromyenginepos_e);
 		}
 
-		public static void reply(byte[] a, ref byte[] to, ref int pos)
+		static void reply(byte[] a, ref byte[] to, ref int pos)
 		{
 			if (a.Length == 0) return;
 			if (to != null && pos < to.Length)
@@ -62,50 +61,146 @@ namespace SharpCircuit.src
 		}
 	}
 
+	/// <summary>One record of an init (shared/engine-protocol.md 2.2).</summary>
+	internal class yrecord
+	{
+		public uint kind, obj, id;
+		public (int x, int y)[] pt;
+		public double[] v;
+	}
+
+	/// <summary>
+	/// What both channels share: the requests of a buffer, the init's acknowledgement and records,
+	/// grid points as nodes (points at the same place are one node), the run answer's frame. A
+	/// channel builds its circuit from the records, steps it and says what to answer.
+	/// </summary>
+	internal abstract class ychannel<R> where R : yrecord, new()
+	{
+		protected Circuit sim;
+		protected double t;
+		Dictionary<long, Circuit.Lead> at = new Dictionary<long, Circuit.Lead>();
+
+		/// <summary>Builds the circuit (sim, new and empty) from the records of an init.</summary>
+		protected abstract void build(int reason, List<R> records);
+		/// <summary>Steps the circuit by HSTEP.</summary>
+		protected abstract void step();
+		/// <summary>The records of the run answer: unic id, object index, values.</summary>
+		protected abstract IEnumerable<(uint id, uint obj, double[] v)> answers();
+		/// <summary>A request other than init, run and uninit.</summary>
+		protected virtual void packet(uint cmd, byte[] q, int p, uint len) {}
+
+		/// <summary>Serves the requests of the buffers (null: none) in turn; returns the answers.</summary>
+		public byte[] request(params byte[][] qs)
+		{
+			MemoryStream o = new MemoryStream();
+			BinaryWriter w = new BinaryWriter(o);
+			foreach (byte[] q in qs)
+			{
+				if (q == null) continue;
+				uint len;
+				for (int p = 0; p + 8 <= q.Length && (len = BitConverter.ToUInt32(q, p + 4)) >= 8 && len <= q.Length - p; p += (int)len)
+				{
+					uint cmd = BitConverter.ToUInt32(q, p);
+					if (cmd == 0x1111AACC)
+					{
+						init(q, p);
+						w.Write(0x2222AACCu); w.Write(16u); w.Write(0u); w.Write(0u);
+					}
+					else if (cmd == 0x1111AB11)
+						run(w);
+					else if (cmd == 0x1111BBFF)
+						sim = null;
+					else
+						packet(cmd, q, p, len);
+				}
+			}
+			return o.ToArray();
+		}
+
+		void init(byte[] q, int p)
+		{
+			int reason = BitConverter.ToInt32(q, p + 12), n = BitConverter.ToInt32(q, p + 16);
+			if (reason == 0) t = 0;
+			sim = new Circuit();
+			at.Clear();
+			var records = new List<R>();
+			for (int i = 0, o = p + 20; i < n; i++)
+			{
+				R r = new R { kind = BitConverter.ToUInt32(q, o + 4), obj = BitConverter.ToUInt32(q, o + 8), id = BitConverter.ToUInt32(q, o + 12) };
+				int np = BitConverter.ToInt32(q, o + 16);
+				r.pt = new (int, int)[np];
+				for (int k = 0; k < np; k++) r.pt[k] = (BitConverter.ToInt32(q, o + 20 + 8 * k), BitConverter.ToInt32(q, o + 24 + 8 * k));
+				r.v = new double[BitConverter.ToInt32(q, o + 20 + 8 * np)];
+				for (int k = 0; k < r.v.Length; k++) r.v[k] = BitConverter.ToDouble(q, o + 24 + 8 * np + 8 * k);
+				o += 24 + 8 * np + 8 * r.v.Length;
+				records.Add(r);
+			}
+			build(reason, records);
+		}
+
+		void run(BinaryWriter a)
+		{
+			t += HSTEP;
+			Program.ges = t;
+			var rs = new List<(uint id, uint obj, double[] v)>();
+			if (sim != null)
+			{
+				step();
+				rs.AddRange(answers());
+			}
+			MemoryStream o = new MemoryStream();
+			BinaryWriter w = new BinaryWriter(o);
+			w.Write(0u);
+			w.Write(0u);
+			w.Write(t);
+			w.Write(sim == null ? 0 : sim.matrixSize);
+			w.Write(rs.Count);
+			foreach (var r in rs)
+			{
+				w.Write(r.id); w.Write(r.obj); w.Write(r.v.Length);
+				foreach (double d in r.v) w.Write(d);
+			}
+			a.Write(0x2222AB11u);
+			a.Write((uint)o.Length + 8);
+			a.Write(o.ToArray());
+		}
+
+		static long key((int x, int y) pt) { return ((long)pt.x << 32) | (uint)pt.y; }
+
+		protected void attach(Circuit.Lead l, (int x, int y) pt)
+		{
+			if (at.TryGetValue(key(pt), out Circuit.Lead n)) sim.Connect(n, l);
+			else at[key(pt)] = l;
+		}
+
+		/// <summary>The voltage (pressure) of the node at a grid point; 0 where nothing is.</summary>
+		protected double volt((int x, int y) pt)
+		{
+			return at.TryGetValue(key(pt), out Circuit.Lead n) ? n.elem.getLeadVoltage(n.ndx) : 0;
+		}
+
+		/// <summary>A new element, its leadIn at point a and its leadOut at point b where the record has them.</summary>
+		protected T element<T>((int x, int y)[] pt, int a, int b) where T : CircuitElement, new()
+		{
+			T e = sim.Create<T>();
+			if (a < pt.Length) attach(e.leadIn, pt[a]);
+			if (b < pt.Length) attach(e.leadOut, pt[b]);
+			return e;
+		}
+	}
+
 	/// <summary>
 	/// The hydraulic channel (shared/engine-protocol.md): an init builds the circuit from the records
 	/// (reservoir = ground, pump = hsource with a relief valve at its maximum pressure, pipes and valve
 	/// passages = wires and resistors, cylinder = hcylinder), each run command steps it by HSTEP and
 	/// answers each pipe's flow and end pressures and each cylinder's position and speed.
 	/// </summary>
-	internal class hengine
+	internal class hengine : ychannel<yrecord>
 	{
 		const uint Y_HSOURCE = 0, Y_HRESERVOIR = 1, Y_HWIRE = 2, Y_HRESISTOR = 3, Y_HDACYLINDER = 4;
-		Circuit sim;
-		double t;
-		Dictionary<long, Circuit.Lead> at = new Dictionary<long, Circuit.Lead>();
 		List<(uint obj, uint id, Wire w)> pipes = new List<(uint, uint, Wire)>();
 		List<(uint obj, uint id, hcylinder c)> cyls = new List<(uint, uint, hcylinder)>();
 		Dictionary<uint, hsource> pumps = new Dictionary<uint, hsource>();
-
-		public byte[] request(byte[] q)
-		{
-			MemoryStream o = new MemoryStream();
-			BinaryWriter w = new BinaryWriter(o);
-			for (int p = 0; p + 8 <= q.Length;)
-			{
-				uint cmd = BitConverter.ToUInt32(q, p), len = BitConverter.ToUInt32(q, p + 4);
-				if (len < 8 || len > q.Length - p) break;
-				if (cmd == 0x1111AACC)
-				{
-					init(q, p);
-					w.Write(0x2222AACCu); w.Write(16u); w.Write(0u); w.Write(0u);
-				}
-				else if (cmd == 0x1111AB11)
-					run(w);
-				else if (cmd == 0x1111BBFF)
-					sim = null;
-				p += (int)len;
-			}
-			return o.ToArray();
-		}
-
-		void attach(Circuit.Lead l, (int x, int y) pt)
-		{
-			long k = ((long)pt.x << 32) | (uint)pt.y;
-			if (at.TryGetValue(k, out Circuit.Lead n)) sim.Connect(n, l);
-			else at[k] = l;
-		}
 
 		Ground ground((int, int) pt)
 		{
@@ -114,70 +209,49 @@ namespace SharpCircuit.src
 			return g;
 		}
 
-		void init(byte[] q, int p)
+		protected override void build(int reason, List<yrecord> records)
 		{
-			int reason = BitConverter.ToInt32(q, p + 12), n = BitConverter.ToInt32(q, p + 16);
 			Dictionary<uint, hsource> old = pumps;
-			if (reason == 0) t = 0;
-			sim = new Circuit();
-			sim.timeStep = HSTEP;
-			at.Clear(); pipes.Clear(); cyls.Clear();
+			pipes.Clear(); cyls.Clear();
 			pumps = new Dictionary<uint, hsource>();
-			int o = p + 20;
-			for (int r = 0; r < n; r++)
+			foreach (yrecord r in records)
 			{
-				uint kind = BitConverter.ToUInt32(q, o + 4), obj = BitConverter.ToUInt32(q, o + 8), id = BitConverter.ToUInt32(q, o + 12);
-				int np = BitConverter.ToInt32(q, o + 16);
-				var pt = new (int, int)[np];
-				for (int i = 0; i < np; i++) pt[i] = (BitConverter.ToInt32(q, o + 20 + 8 * i), BitConverter.ToInt32(q, o + 24 + 8 * i));
-				int m = BitConverter.ToInt32(q, o + 20 + 8 * np);
-				double[] v = new double[m];
-				for (int i = 0; i < m; i++) v[i] = BitConverter.ToDouble(q, o + 24 + 8 * np + 8 * i);
-				o += 24 + 8 * np + 8 * m;
-				switch (kind)
+				switch (r.kind)
 				{
 					case Y_HRESERVOIR:
-						ground(pt[0]);
+						ground(r.pt[0]);
 						break;
 					case Y_HSOURCE:
 						{
 							// Record point 0 is the pump's own reservoir node, point 1 its outlet.
-							Ground g = ground(pt[0]);
-							hsource s = new hsource(sim, v[1], v[0], g, obj);
-							attach(s.leadin(), pt[0]);
-							attach(s.leadout(), pt[1]);
+							Ground g = ground(r.pt[0]);
+							hsource s = new hsource(sim, r.v[1], r.v[0], g, r.obj);
+							attach(s.leadin(), r.pt[0]);
+							attach(s.leadout(), r.pt[1]);
 							hrelief rv = sim.Create<hrelief>();
-							rv.threshold = v[0];
-							attach(rv.leadIn, pt[1]);
+							rv.threshold = r.v[0];
+							attach(rv.leadIn, r.pt[1]);
 							sim.Connect(rv.leadOut, g.leadIn);
-							if (reason == 2 && old.TryGetValue(obj, out hsource was)) s.setpersistentdata(was.getpersistentdata());
-							pumps[obj] = s;
+							if (reason == 2 && old.TryGetValue(r.obj, out hsource was)) s.setpersistentdata(was.getpersistentdata());
+							pumps[r.obj] = s;
 						}
 						break;
 					case Y_HWIRE:
 						{
-							Wire w = sim.Create<Wire>();
-							attach(w.leadIn, pt[0]);
-							attach(w.leadOut, pt[1]);
+							Wire w = element<Wire>(r.pt, 0, 1);
 							// Valve passages (bit 31) are no object of their own: nothing to answer.
-							if ((id & 0x80000000) == 0) pipes.Add((obj, id, w));
+							if ((r.id & 0x80000000) == 0) pipes.Add((r.obj, r.id, w));
 						}
 						break;
 					case Y_HRESISTOR:
-						{
-							Resistor rs = sim.Create<Resistor>();
-							rs.resistance = v[0];
-							attach(rs.leadIn, pt[0]);
-							attach(rs.leadOut, pt[1]);
-						}
+						element<Resistor>(r.pt, 0, 1).resistance = r.v[0];
 						break;
 					case Y_HDACYLINDER:
 						{
-							hcylinder c = sim.Create<hcylinder>();
-							c.set(v[0], v[1], v[2], v[3], np == 2, reason == 2 ? v[6] : v[5]);
-							attach(c.leadIn, pt[0]);
-							if (np == 2) attach(c.leadOut, pt[1]);
-							cyls.Add((obj, id, c));
+							// With one port (no "debitmetre") leadOut stays unattached.
+							hcylinder c = element<hcylinder>(r.pt, 0, 1);
+							c.set(r.v[0], r.v[1], r.v[2], r.v[3], r.pt.Length == 2, reason == 2 ? r.v[6] : r.v[5]);
+							cyls.Add((r.obj, r.id, c));
 						}
 						break;
 				}
@@ -186,39 +260,18 @@ namespace SharpCircuit.src
 
 		internal static double flow(double current) { return Math.Sign(current) * Math.Sqrt(Math.Abs(current)); }
 
-		void run(BinaryWriter a)
+		protected override void step()
 		{
-			t += HSTEP;
-			Program.ges = t;
-			if (sim != null)
-			{
-				sim.doTick();
-				foreach (var c in cyls) c.c.move(HSTEP);
-				foreach (hsource s in pumps.Values) s.Process(HSTEP);
-			}
-			MemoryStream o = new MemoryStream();
-			BinaryWriter w = new BinaryWriter(o);
-			w.Write(0u);
-			w.Write(0u);
-			w.Write(t);
-			w.Write(sim == null ? 0 : sim.matrixSize);
-			w.Write(sim == null ? 0 : pipes.Count + cyls.Count);
-			if (sim != null)
-			{
-				foreach (var p in pipes)
-				{
-					w.Write(p.id); w.Write(p.obj); w.Write(3);
-					w.Write(flow(p.w.current)); w.Write(p.w.lead_volt[0]); w.Write(p.w.lead_volt[1]);
-				}
-				foreach (var c in cyls)
-				{
-					w.Write(c.id); w.Write(c.obj); w.Write(2);
-					w.Write(c.c.pos); w.Write(c.c.speed);
-				}
-			}
-			a.Write(0x2222AB11u);
-			a.Write((uint)o.Length + 8);
-			a.Write(o.ToArray());
+			sim.doTick();
+			foreach (var c in cyls) c.c.move(HSTEP);
+			foreach (hsource s in pumps.Values) s.Process(HSTEP);
+		}
+
+		/// <summary>Each pipe's flow and end pressures, each cylinder's position and speed.</summary>
+		protected override IEnumerable<(uint id, uint obj, double[] v)> answers()
+		{
+			foreach (var p in pipes) yield return (p.id, p.obj, new[] { flow(p.w.current), p.w.lead_volt[0], p.w.lead_volt[1] });
+			foreach (var c in cyls) yield return (c.id, c.obj, new[] { c.c.pos, c.c.speed });
 		}
 	}
 
