@@ -68,8 +68,6 @@ namespace SharpCircuit
 					if (!node.TryGetValue(r, out int n)) node[r] = n = nodeCount++;
 					e.setLeadNode(i, n);
 				}
-				for (int i = 0; i < e.getInternalLeadCount(); i++)
-					e.setLeadNode(e.getLeadCount() + i, nodeCount++);
 			}
 			int vs = 0;
 			foreach (ICircuitElement e in elements)
@@ -115,7 +113,6 @@ namespace SharpCircuit
 		public void doTick()
 		{
 			if (!analyzed) analyze();
-			foreach (ICircuitElement e in elements) e.beginStep(this);
 			for (int iter = 0; iter < 20; iter++)
 			{
 				converged = true;
@@ -130,7 +127,7 @@ namespace SharpCircuit
 				double[] x = solve();
 				foreach (ICircuitElement e in elements)
 				{
-					for (int i = 0; i < e.getLeadCount() + e.getInternalLeadCount(); i++)
+					for (int i = 0; i < e.getLeadCount(); i++)
 					{
 						int n = e.getLeadNode(i);
 						e.setLeadVoltage(i, n == 0 ? 0 : x[n - 1]);
@@ -201,14 +198,11 @@ namespace SharpCircuit
 		public Circuit.Lead leadOut { get { return lead(1); } }
 		public void setname(string s) { name = s; }
 
-		public virtual void beginStep(Circuit sim) {}
 		public virtual void step(Circuit sim) {}
 		public virtual void stamp(Circuit sim) {}
-		public virtual void reset() { Array.Clear(lead_volt); current = 0; }
 		public int getLeadNode(int lead_ndx) { return lead_node[lead_ndx]; }
 		public void setLeadNode(int lead_ndx, int node_ndx) { lead_node[lead_ndx] = node_ndx; }
 		public int getLeadCount() { return lead_node.Length; }
-		public virtual int getInternalLeadCount() { return 0; }
 		public double getLeadVoltage(int leadX) { return lead_volt[leadX]; }
 		public void setLeadVoltage(int leadX, double vValue) { lead_volt[leadX] = vValue; }
 		public virtual double getCurrent() { return current; }
@@ -216,10 +210,15 @@ namespace SharpCircuit
 		public double getVoltageDelta() { return lead_volt[0] - lead_volt[1]; }
 		public virtual int getVoltageSourceCount() { return 0; }
 		public void setVoltageSource(int leadX, int voltSourceNdx) { voltSource = voltSourceNdx; }
-		public virtual bool leadsAreConnected(int leadX, int leadY) { return false; }
 		public virtual bool leadIsGround(int leadX) { return false; }
-		public virtual bool isWire() { return false; }
-		public virtual bool nonLinear() { return false; }
+
+		// Interface members the solver does not use (no element has internal leads).
+		public void beginStep(Circuit sim) {}
+		public void reset() { Array.Clear(lead_volt); current = 0; }
+		public int getInternalLeadCount() { return 0; }
+		public bool leadsAreConnected(int leadX, int leadY) { return false; }
+		public bool isWire() { return false; }
+		public bool nonLinear() { return false; }
 
 		public int getpersistendaralength() { return lead_volt.Length + 1; }
 
@@ -277,17 +276,12 @@ namespace SharpCircuit
 	}
 
 	/// <summary>A source of 0 V, so that its current is known.</summary>
-	public class Wire : VoltageSource
-	{
-		public override bool isWire() { return true; }
-		public override bool leadsAreConnected(int leadX, int leadY) { return true; }
-	}
+	public class Wire : VoltageSource {}
 
 	/// <summary>A wire while closed; open, it carries no current.</summary>
 	public class Switch : Wire
 	{
 		public bool closed;
-		public override bool leadsAreConnected(int leadX, int leadY) { return closed; }
 
 		public override void stamp(Circuit sim)
 		{

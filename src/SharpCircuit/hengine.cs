@@ -299,7 +299,6 @@ namespace SharpCircuit.src
 		}
 
 		public override int getVoltageSourceCount() { return 1; }
-		public override bool nonLinear() { return true; }
 
 		public override void step(Circuit sim)
 		{
@@ -332,7 +331,6 @@ namespace SharpCircuit.src
 		bool open;
 
 		public hrelief() : base(2) {}
-		public override bool nonLinear() { return true; }
 
 		public override void step(Circuit sim)
 		{
