@@ -518,7 +518,7 @@ public partial class asi
 			public double[] futurevalues = new double[64];
 		}
 
-		public partial class asiobj : MonoBehaviour {
+		public class asiobj : MonoBehaviour {
 
 			public draw2d d2ddrawstatic = null;
 			public draw2d d2ddrawdynamic = null;
@@ -812,7 +812,7 @@ public partial class asi
 			rotaterect_(param,ref testrect.left,ref testrect.top,ref testrect.right,ref testrect.bottom);
 			// The offset per rotation must match the switch applied to rt[j] below, or the two
 			// sets of rectangles will not line up.
-			switch ((uint)param & 3) {
+			switch(param & 3) {
 				case (int)ASI_ROTATION_0:
 					break;
 				case (int)ASI_ROTATION_90:
@@ -865,7 +865,7 @@ public partial class asi
 					Rect newrect = new Rect();
 
 					rotaterect_(param,ref rt[j].left,ref rt[j].top,ref rt[j].right,ref rt[j].bottom);
-					switch ((uint)param & 3) {
+					switch(param & 3) {
 						case (int)ASI_ROTATION_0:
 							break;
 						case (int)ASI_ROTATION_90:
