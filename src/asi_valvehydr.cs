@@ -759,8 +759,6 @@ partial class asi_valvehydr : lorvenor.asi.asiobj
          case 9: value=(object)D.fourni___;return 1;
          case 0x4FFFFFFF: value=(object)D.pleaseredraw___;return 1;
          case 0x66778899: value=(object)0xC0000007u;return 1;
-         case 0x50000021: value=(object)D.forcemode___;return 1;
-         case 0x50000022: value=(object)D.forcepos___;return 1;
          case 0x50000025: value=(object)(int)D.model___;return 1;
          case 0x50000026: value=(object)D.proportionnal___;return 1;
          case 0x50000028: value=(object)D.opening___;return 1;
@@ -782,7 +780,6 @@ partial class asi_valvehydr : lorvenor.asi.asiobj
          case 0x4FFFFFFF: D.pleaseredraw___=(int)value;return 1;
          case 0x50000021: D.forcemode___=(int)value;return 1;
          case 0x50000022: D.forcepos___=(int)value;return 1;
-         case 0x50000028: D.opening___=(float)value;return 1;
         }
       return 0;
      }
