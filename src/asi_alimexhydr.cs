@@ -78,11 +78,6 @@ internal class asi_alimexhydr : lorvenor.asi.asiobj
         return 0;
     }
 
-    public override void getactionzones___(int rotation, ref decimal[] nactionzones, ref int[] rect, ref int[] id)
-    {
-        nactionzones[0] = 0;
-    }
-
     public override void init___()
     {
         D.pleaseredraw___ |= 1;

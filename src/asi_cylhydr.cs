@@ -222,11 +222,6 @@ internal class asi_cylhydr : lorvenor.asi.asiobj
         return 0;
     }
 
-    public override void getactionzones___(int rotation, ref decimal[] nactionzones, ref int[] rect, ref int[] id)
-    {
-        nactionzones[0] = 0;
-    }
-
     /// <summary>
     /// Back to the initial position, at rest, with every symbol due to be written on the first run.
     /// </summary>
@@ -288,7 +283,6 @@ internal class asi_cylhydr : lorvenor.asi.asiobj
         D.storke___ = 200.0;
         D.pidia___ = 50.0;
         D.tidia___ = 25.0;
-        D.lastdrawpos___ = pistonx();
         datasize = (uint)Marshal.SizeOf<datas>(D);
         nint structure = Marshal.AllocHGlobal((int)datasize);
         Marshal.StructureToPtr<asi_cylhydr.datas>(D, structure, false);

@@ -16,11 +16,6 @@ internal class asi_dummy : asi_part<asi_dummy.datas>
         Rectangle_(rotation, Decimal.Zero, Decimal.Zero, (Decimal)D.largeur___, (Decimal)D.hauteur___);
     }
 
-    public override void getconnexion___(ref int[] nconnexion, ref int[] connexiontype, ref Decimal[] connexionsx, ref Decimal[] connexionsy)
-    {
-        nconnexion[0] = 0;
-    }
-
     public override int setproperties___(int propertie, object value)
     {
         switch (propertie)

@@ -103,10 +103,6 @@ internal class asi_linkhhydr : lorvenor.asi.asiobj
         }
         else d2d.gameObject.SetActive(false);
     }
-    public override void animate___()
-    {
-
-    }
     public override void getconnexion___(ref int[] nconnexion, ref int[] connexiontype, ref decimal[] connexionsx, ref decimal[] connexionsy)
     {
         nconnexion[0] = 2;
@@ -130,16 +126,8 @@ internal class asi_linkhhydr : lorvenor.asi.asiobj
             case 4: value = (object)D.rotation___; return 1;
             case 5: value = (object)D.posx___; return 1;
             case 6: value = (object)D.posy___; return 1;
-            case 10: value = (object)D.usecustomcolor___; return 1;
-            case 11: value = (object)D.c_static___; return 1;
-            case 12: value = (object)D.c_true___; return 1;
-            case 13: value = (object)D.c_false___; return 1;
-            case 14: value = (object)D.l_style___; return 1;
             case 0x202: value = (object)D.intensity___; return 1;
             case 0x60000000: value = (object)D.etat___; return 1;
-
-            case 0x3E8: value = (object)0x000004D2; return 1;
-            case 0x3E9: value = (object)3; return 1;// VERSION
         }
         return 0;
     }
@@ -156,12 +144,6 @@ internal class asi_linkhhydr : lorvenor.asi.asiobj
             case 4: D.rotation___ = (int)value; return 1;
             case 5: D.posx___ = (int)value; return 1;
             case 6: D.posy___ = (int)value; return 1;
-
-            case 10: D.usecustomcolor___ = (int)value; return 1;
-            case 11: D.c_static___ = (uint)(int)value; return 1;
-            case 12: D.c_true___ = (uint)(int)value; return 1;
-            case 13: D.c_false___ = (uint)(int)value; return 1;
-            case 14: D.l_style___ = (int)value; return 1;
             case 0x202: D.intensity___ = (float)value; return 1;
             // A change of state sets all four redraw bits.
             case 0x60000000:
@@ -177,17 +159,10 @@ internal class asi_linkhhydr : lorvenor.asi.asiobj
         }
         return 0;
     }
-    public override void getactionzones___(int rotation, ref decimal[] nactionzones, ref int[] rect, ref int[] id)
-    {
-        nactionzones[0] = 0;
-    }
     public override void init___()
     {
         D.lastangle___ = 180.0f;
         D.pleaseredraw___ |= 1;
-    }
-    public override void mouseevent___(int _event, int zone)
-    {
     }
     public override System.IntPtr dllinit___(lorvenor.asi asi, ref uint datasize)
     {
@@ -195,14 +170,9 @@ internal class asi_linkhhydr : lorvenor.asi.asiobj
         D.largeur___ = 50;
         D.hauteur___ = 10;
         D.etat___ = -1;
-        D.selectionne___ = 0;
-        D.usecustomcolor___ = 0;
         D.c_static___ = lorvenor.asi.RGB(0, 0, 0);
         D.c_true___ = lorvenor.asi.RGB(255, 0, 0);
         D.c_false___ = lorvenor.asi.RGB(0, 0, 255);
-        D.p_false___ = null;
-        D.p_true___ = null;
-        D.p_static___ = null;
         datasize = (uint)System.Runtime.InteropServices.Marshal.SizeOf<datas>(D);
         System.IntPtr ptr = System.Runtime.InteropServices.Marshal.AllocHGlobal((int)datasize);
         System.Runtime.InteropServices.Marshal.StructureToPtr<datas>(D, ptr, false);
@@ -212,9 +182,6 @@ internal class asi_linkhhydr : lorvenor.asi.asiobj
     public override void afterloadinit___()
     {
         D.pleaseredraw___ |= 1;
-        D.p_false___ = null;
-        D.p_static___ = null;
-        D.p_true___ = null;
     }
     public override void validatedata___(bool read)
     {
