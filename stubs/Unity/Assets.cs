@@ -16,15 +16,11 @@ namespace UnityEngine
         public Texture2D(int width, int height) { this.width = width; this.height = height; }
     }
 
-    public class Material : Object
-    {
-        public Material() { }
-    }
+    public class Material : Object { }
 
     /// <summary>Holds what VectorUtils.FillMesh put into it, so a program can read a layer back.</summary>
     public class Mesh : Object
     {
-        public Mesh() { }
         public List<VectorUtils.Geometry> geometries { get; } = new List<VectorUtils.Geometry>();
     }
 
@@ -33,12 +29,10 @@ namespace UnityEngine
         public Mesh mesh { get; set; }
     }
 
-    public class Renderer : Component
+    public class MeshRenderer : Component
     {
         public Material material { get; set; }
     }
-
-    public class MeshRenderer : Renderer { }
 
     /// <summary>Only here so that `using static UnityEngine.GraphicsBuffer;` compiles.</summary>
     public sealed class GraphicsBuffer

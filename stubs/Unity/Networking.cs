@@ -54,26 +54,21 @@ namespace UnityEngine.Networking
 
     /// <summary>
     /// Real HTTP through one HttpClient. SendWebRequest starts the request as a Task; the returned
-    /// operation is done when it ends. A failure leaves downloadHandler empty and sets error; nothing throws.
+    /// operation is done when it ends. A failure leaves downloadHandler empty; nothing throws.
     /// </summary>
     public class UnityWebRequest : IDisposable
     {
-        public enum Result { InProgress, Success, ConnectionError, ProtocolError }
-
         // No proxy: the program only talks to its own file server.
         static readonly HttpClient client = new HttpClient(new HttpClientHandler { UseProxy = false }) { Timeout = Timeout.InfiniteTimeSpan };
 
+        string url, method;
         WWWForm form;
         Task task;
         CancellationTokenSource cancel;
 
-        public string url { get; set; }
-        public string method { get; set; } = "GET";
         /// <summary>Seconds; 0 waits forever.</summary>
         public int timeout { get; set; }
-        public DownloadHandler downloadHandler { get; set; } = new DownloadHandler();
-        public Result result { get; private set; } = Result.InProgress;
-        public string error { get; private set; }
+        public DownloadHandler downloadHandler { get; } = new DownloadHandler();
 
         public static UnityWebRequest Get(string uri) => new UnityWebRequest { url = uri, method = "GET" };
         public static UnityWebRequest Post(string uri, WWWForm formData) => new UnityWebRequest { url = uri, method = "POST", form = formData };
@@ -91,21 +86,16 @@ namespace UnityEngine.Networking
 
         async Task Run()
         {
-            var handler = downloadHandler ?? new DownloadHandler();
             try
             {
                 using var message = new HttpRequestMessage(new HttpMethod(method), url);
                 if (form != null) message.Content = form.ToContent();
                 using var response = await client.SendAsync(message, cancel.Token);
-                handler.data = await response.Content.ReadAsByteArrayAsync(cancel.Token);
-                if (response.IsSuccessStatusCode) result = Result.Success;
-                else { result = Result.ProtocolError; error = "HTTP/1.1 " + (int)response.StatusCode + " " + response.ReasonPhrase; }
+                downloadHandler.data = await response.Content.ReadAsByteArrayAsync(cancel.Token);
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                handler.data = new byte[0];
-                result = Result.ConnectionError;
-                error = e is OperationCanceledException ? "Request timeout" : e.Message;
+                downloadHandler.data = new byte[0];
             }
         }
 

@@ -28,7 +28,7 @@ namespace UnityEngine
 
         /// <summary>Takes effect at the end of the current StandInPlayer.Frame.</summary>
         public static void Destroy(Object obj) => StandInPlayer.ScheduleDestroy(obj);
-        public static T Instantiate<T>(T original, Transform parent) where T : Object => StandInPlayer.Clone(original, parent);
+        public static GameObject Instantiate(GameObject original, Transform parent) => StandInPlayer.Clone(original, parent);
         public static T[] FindObjectsOfType<T>() where T : Object => StandInPlayer.FindObjectsOfType<T>();
     }
 
@@ -48,26 +48,13 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>(bool includeInactive) => go != null ? go.GetComponentsInChildren<T>(includeInactive) : new T[0];
     }
 
-    public class Behaviour : Component
-    {
-        internal bool _enabled = true;
-        public bool enabled
-        {
-            get => _enabled;
-            set { if (_enabled == value) return; _enabled = value; StandInPlayer.EnabledChanged(this); }
-        }
-    }
-
-    public class MonoBehaviour : Behaviour
+    public class MonoBehaviour : Component
     {
         internal bool awoken, started, enableSent;
         public Coroutine StartCoroutine(IEnumerator routine) => StandInPlayer.StartCoroutine(this, routine);
     }
 
-    public class ScriptableObject : Object
-    {
-        public ScriptableObject() { }
-    }
+    public class ScriptableObject : Object { }
 
     [AttributeUsage(AttributeTargets.Field)]
     public sealed class SerializeField : Attribute { }
@@ -80,7 +67,6 @@ namespace UnityEngine
         /// <summary>Always a RectTransform, so GetComponent&lt;RectTransform&gt;() finds it.</summary>
         public Transform transform { get; }
 
-        public GameObject() : this("New Game Object") { }
         public GameObject(string name)
         {
             this.name = name;
@@ -144,24 +130,17 @@ namespace UnityEngine
     {
         internal Transform _parent;
         internal readonly List<Transform> children = new List<Transform>();
-        Vector3 euler;
 
         public Vector3 localPosition { get; set; }
         public Vector3 localScale { get; set; } = new Vector3(1f, 1f, 1f);
-        /// <summary>Each angle is kept in [0, 360).</summary>
-        public Vector3 localEulerAngles
-        {
-            get => euler;
-            set => euler = new Vector3(Wrap(value.x), Wrap(value.y), Wrap(value.z));
-        }
-        static float Wrap(float a) => ((a % 360f) + 360f) % 360f;
-        public void Rotate(Vector3 eulers) => localEulerAngles = new Vector3(euler.x + eulers.x, euler.y + eulers.y, euler.z + eulers.z);
+        /// <summary>Nothing reads a rotation back (nothing is rendered), so none is kept.</summary>
+        public void Rotate(Vector3 eulers) { }
 
-        public Transform parent { get => _parent; set => SetParent(value); }
+        public Transform parent => _parent;
         public int childCount => children.Count;
         public Transform GetChild(int index) => children[index];
 
-        /// <summary>Keeps the local position, rotation and scale; fires OnEnable/OnDisable if the move changes activeInHierarchy.</summary>
+        /// <summary>Keeps the local position and scale; fires OnEnable/OnDisable if the move changes activeInHierarchy.</summary>
         public void SetParent(Transform parent)
         {
             bool was = go != null && go.activeInHierarchy;

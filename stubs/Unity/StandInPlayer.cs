@@ -32,8 +32,6 @@ namespace UnityEngine
         /// <summary>Exceptions thrown by messages and coroutines; like Unity, they are logged (stderr) and the loop goes on.</summary>
         public static readonly List<Exception> exceptions = new List<Exception>();
 
-        /// <summary>Live GameObjects without a parent, in creation order.</summary>
-        public static IEnumerable<GameObject> roots => objects.Where(g => !g.destroyed && g.transform.parent == null).ToArray();
         /// <summary>Every live GameObject, in creation order.</summary>
         public static IEnumerable<GameObject> AllGameObjects() => objects.Where(g => !g.destroyed).ToArray();
 
@@ -58,7 +56,7 @@ namespace UnityEngine
             foreach (var r in routines.ToArray())
             {
                 if (r.stopped || r.frame == Time.frameCount) continue;
-                if (!Live(r.owner, false)) { Finish(r); continue; }
+                if (!Live(r.owner)) { Finish(r); continue; }
                 if (r.wait is AsyncOperation op && !op.isDone) continue;
                 if (r.wait is Coroutine co && !co.done) continue;
                 if (!Step(r)) Finish(r);
@@ -67,7 +65,7 @@ namespace UnityEngine
             Input.EndFrame();
         }
 
-        /// <summary>Forgets every GameObject and coroutine; Input, Screen (1920x1080), Time and Camera.main back to defaults.</summary>
+        /// <summary>Forgets every GameObject and coroutine; Input and Time back to defaults.</summary>
         public static void Reset()
         {
             objects.Clear();
@@ -76,16 +74,12 @@ namespace UnityEngine
             pending.Clear();
             exceptions.Clear();
             Input.Reset();
-            Screen.width = 1920;
-            Screen.height = 1080;
             Time.deltaTime = 0f;
             Time.frameCount = 0;
-            Camera.main = new Camera();
             UI.InputField.focused = null;
         }
 
-        static bool Live(MonoBehaviour mb, bool needEnabled = true) =>
-            !mb.destroyed && (!needEnabled || mb.enabled) && mb.go != null && mb.go.activeInHierarchy;
+        static bool Live(MonoBehaviour mb) => !mb.destroyed && mb.go != null && mb.go.activeInHierarchy;
 
         static object Send(MonoBehaviour mb, string message)
         {
@@ -111,18 +105,12 @@ namespace UnityEngine
         {
             if (!(c is MonoBehaviour mb) || mb.destroyed) return;
             if (!mb.awoken) { mb.awoken = true; Send(mb, "Awake"); }
-            if (mb.enabled && !mb.enableSent && Live(mb)) { mb.enableSent = true; Send(mb, "OnEnable"); }
+            if (!mb.enableSent && Live(mb)) { mb.enableSent = true; Send(mb, "OnEnable"); }
         }
 
         static void Sleep(Component c)
         {
             if (c is MonoBehaviour mb && mb.enableSent) { mb.enableSent = false; Send(mb, "OnDisable"); }
-        }
-
-        internal static void EnabledChanged(Behaviour b)
-        {
-            if (b.go == null || !b.go.activeInHierarchy) return;
-            if (b.enabled) Wake(b); else Sleep(b);
         }
 
         internal static void ActiveChanged(GameObject g, bool was)
@@ -145,7 +133,7 @@ namespace UnityEngine
         internal static Coroutine StartCoroutine(MonoBehaviour mb, IEnumerator routine)
         {
             if (routine == null) throw new ArgumentNullException(nameof(routine));
-            if (!Live(mb, false))
+            if (!Live(mb))
             {
                 Debug.LogError("Coroutine couldn't be started because the game object '" + mb.name + "' is inactive!");
                 return null;
@@ -234,29 +222,23 @@ namespace UnityEngine
             return found.ToArray();
         }
 
-        // Clones a GameObject (or a component's GameObject) with its children and components.
-        internal static T Clone<T>(T original, Transform parent) where T : Object
+        // Clones a GameObject with its children and components.
+        internal static GameObject Clone(GameObject original, Transform parent)
         {
-            GameObject src = original as GameObject ?? (original as Component)?.gameObject;
-            if (src == null) throw new ArgumentException("Instantiate takes a GameObject or a component here", nameof(original));
-            var map = new Dictionary<Object, Object>(ReferenceEqualityComparer.Instance);
             var pairs = new List<(Component from, Component to)>();
-            GameObject copy = CopyTree(src, map, pairs);
-            copy.name = src.name + "(Clone)";
-            foreach (var (from, to) in pairs) CopyFields(from, to, map);
+            GameObject copy = CopyTree(original, pairs);
+            copy.name = original.name + "(Clone)";
+            foreach (var (from, to) in pairs) CopyFields(from, to);
             copy.transform.Reparent(parent);
             if (copy.activeInHierarchy) Walk(copy, true);
-            return original is GameObject ? (T)(Object)copy : (T)map[original];
+            return copy;
         }
 
-        static GameObject CopyTree(GameObject src, Dictionary<Object, Object> map, List<(Component, Component)> pairs)
+        static GameObject CopyTree(GameObject src, List<(Component, Component)> pairs)
         {
             var g = new GameObject(src.name) { active = src.active };
-            map[src] = g;
             Transform st = src.transform, dt = g.transform;
-            map[st] = dt;
             dt.localPosition = st.localPosition;
-            dt.localEulerAngles = st.localEulerAngles;
             dt.localScale = st.localScale;
             if (st is RectTransform sr && dt is RectTransform dr)
             {
@@ -269,41 +251,22 @@ namespace UnityEngine
                 if (c is Transform) continue;
                 var n = (Component)Activator.CreateInstance(c.GetType(), true);
                 g.Attach(n);
-                map[c] = n;
                 pairs.Add((c, n));
             }
-            foreach (var child in st.children) CopyTree(child.go, map, pairs).transform.Reparent(dt);
+            foreach (var child in st.children) CopyTree(child.go, pairs).transform.Reparent(dt);
             return g;
         }
 
-        // Every field (public and private, up the base types), shallow, with the in-hierarchy references remapped.
-        static void CopyFields(Component from, Component to, Dictionary<Object, Object> map)
+        // Every field (public and private, up the base types), shallow; a UnityEvent is made anew, without listeners.
+        // The prefabs instantiated here hold no references, arrays or lists to remap.
+        static void CopyFields(Component from, Component to)
         {
-            if (from is Behaviour b) ((Behaviour)to)._enabled = b._enabled;
-            for (var t = from.GetType(); t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component); t = t.BaseType)
+            for (var t = from.GetType(); t != typeof(MonoBehaviour) && t != typeof(Component); t = t.BaseType)
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    f.SetValue(to, Remap(f.GetValue(from), map));
-        }
-
-        // Arrays and List<> get a fresh container (as Unity's serialized copy would) with their elements remapped.
-        static object Remap(object v, Dictionary<Object, Object> map)
-        {
-            switch (v)
-            {
-                case null: return null;
-                case Object o: return map.TryGetValue(o, out var m) ? m : o;
-                case Events.UnityEventBase e: return Activator.CreateInstance(e.GetType());
-                case Array a when a.Rank == 1:
-                    var copy = (Array)a.Clone();
-                    if (!a.GetType().GetElementType().IsValueType)
-                        for (int i = 0; i < copy.Length; i++) copy.SetValue(Remap(copy.GetValue(i), map), i);
-                    return copy;
-                case IList l when v.GetType().IsGenericType && v.GetType().GetGenericTypeDefinition() == typeof(List<>):
-                    var list = (IList)Activator.CreateInstance(v.GetType());
-                    foreach (var x in l) list.Add(Remap(x, map));
-                    return list;
-                default: return v;
-            }
+                {
+                    object v = f.GetValue(from);
+                    f.SetValue(to, v is Events.UnityEventBase ? Activator.CreateInstance(v.GetType()) : v);
+                }
         }
     }
 }

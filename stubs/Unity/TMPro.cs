@@ -7,7 +7,7 @@ namespace TMPro
     public enum VerticalAlignmentOptions { Top, Middle, Bottom }
     public enum HorizontalAlignmentOptions { Left, Center, Right }
 
-    public class TMP_Text : MaskableGraphic
+    public class TextMeshPro : Graphic
     {
         public float fontSize { get; set; } = 36f;
         public string text { get; set; } = "";
@@ -18,6 +18,4 @@ namespace TMPro
         public Vector2 GetPreferredValues(string text) =>
             new Vector2(0.06f * fontSize * (text ?? "").Length, 0.12f * fontSize);
     }
-
-    public class TextMeshPro : TMP_Text { }
 }

@@ -17,14 +17,12 @@ namespace UnityEngine.UI
         public RectTransform rectTransform => transform as RectTransform;
     }
 
-    public class MaskableGraphic : Graphic { }
-
-    public class Text : MaskableGraphic
+    public class Text : Graphic
     {
         public virtual string text { get; set; } = "";
     }
 
-    public class RawImage : MaskableGraphic
+    public class RawImage : Graphic
     {
         public Texture texture { get; set; }
         public Rect uvRect { get; set; } = new Rect(0f, 0f, 1f, 1f);
@@ -45,7 +43,6 @@ namespace UnityEngine.UI
     {
         public class OptionData
         {
-            public OptionData() { }
             public OptionData(string text) { this.text = text; }
             public string text { get; set; }
         }
@@ -89,13 +86,9 @@ namespace UnityEngine.UI
             }
         }
 
-        /// <summary>One field at a time has the focus; the driver may set it.</summary>
-        public bool isFocused
-        {
-            get => focused == this;
-            set { if (value) focused = this; else if (focused == this) focused = null; }
-        }
-        public void ActivateInputField() => isFocused = true;
+        /// <summary>One field at a time has the focus.</summary>
+        public bool isFocused => focused == this;
+        public void ActivateInputField() => focused = this;
     }
 
     public class Toggle : Selectable

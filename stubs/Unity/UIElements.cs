@@ -9,21 +9,9 @@ namespace UnityEngine.UIElements
     {
         readonly List<VisualElement> children = new List<VisualElement>();
 
-        public struct Hierarchy
-        {
-            readonly VisualElement owner;
-            internal Hierarchy(VisualElement owner) { this.owner = owner; }
-            public VisualElement parent => owner.parent;
-            public int childCount => owner.children.Count;
-            public void Add(VisualElement child) => owner.Add(child);
-            public VisualElement ElementAt(int index) => owner.children[index];
-            public IEnumerable<VisualElement> Children() => owner.Children();
-        }
-
         public string name { get; set; }
         public object userData { get; set; }
-        public VisualElement parent { get; private set; }
-        public Hierarchy hierarchy => new Hierarchy(this);
+        VisualElement parent;
         public int childCount => children.Count;
         public VisualElement this[int index] => children[index];
         public IEnumerable<VisualElement> Children() => children.ToArray();
@@ -42,7 +30,7 @@ namespace UnityEngine.UIElements
         }
 
         public bool enabledSelf { get; private set; } = true;
-        public bool enabledInHierarchy => enabledSelf && (parent == null || parent.enabledInHierarchy);
+        internal bool enabledInHierarchy => enabledSelf && (parent == null || parent.enabledInHierarchy);
         public void SetEnabled(bool value) => enabledSelf = value;
     }
 
@@ -70,16 +58,15 @@ namespace UnityEngine.UIElements
 
     public class Clickable
     {
-        public Clickable(Action handler) { if (handler != null) clicked += handler; }
         public event Action clicked;
         internal void Invoke() => clicked?.Invoke();
     }
 
     public class Button : TextElement
     {
-        public Clickable clickable { get; set; } = new Clickable(null);
+        public Clickable clickable { get; } = new Clickable();
         /// <summary>For the driver: a click, which does nothing while the button is disabled (SetEnabled(false)).</summary>
-        public void Click() { if (enabledInHierarchy) clickable?.Invoke(); }
+        public void Click() { if (enabledInHierarchy) clickable.Invoke(); }
     }
 
     public class TemplateContainer : VisualElement { }
@@ -117,13 +104,12 @@ namespace UnityEngine.UIElements
 
     public readonly struct TreeViewItemData<T>
     {
+        /// <summary>The id is not kept: nothing here looks an item up by it.</summary>
         public TreeViewItemData(int id, T data, List<TreeViewItemData<T>> children = null)
         {
-            this.id = id;
             this.data = data;
             this.children = children ?? new List<TreeViewItemData<T>>();
         }
-        public int id { get; }
         public T data { get; }
         public IEnumerable<TreeViewItemData<T>> children { get; }
     }
@@ -178,8 +164,8 @@ namespace UnityEngine.UIElements
             onSelectionChange?.Invoke(index < 0 ? new object[0] : new[] { rows[index].data });
         }
 
-        /// <summary>Remakes and rebinds the rows.</summary>
-        public void Rebuild()
+        // Remakes and rebinds the rows.
+        void Rebuild()
         {
             rows.Clear();
             void Flatten(List<Node> nodes) { foreach (var n in nodes) { rows.Add(n); if (n.expanded) Flatten(n.children); } }

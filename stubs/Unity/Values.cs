@@ -100,16 +100,12 @@ namespace UnityEngine
 
     public static class Screen
     {
-        public static int width { get; set; } = 1920;
-        public static int height { get; set; } = 1080;
+        public static int width => 1920;
+        public static int height => 1080;
         public static Rect safeArea => new Rect(0f, 0f, width, height);
     }
 
-    public enum KeyCode
-    {
-        None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32, Delete = 127,
-        RightShift = 303, LeftShift = 304, RightControl = 305, LeftControl = 306,
-    }
+    public enum KeyCode { Tab = 9, LeftShift = 304 }
 
     public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
 
@@ -142,11 +138,11 @@ namespace UnityEngine
         internal static void Reset() { buttons.Clear(); keys.Clear(); down.Clear(); axes.Clear(); mousePosition = default; }
     }
 
-    /// <summary>Orthographic, centred on the origin; its pixel size is the Screen's.</summary>
-    public class Camera : Behaviour
+    /// <summary>Orthographic (size 5), centred on the origin; its pixel size is the Screen's.</summary>
+    public class Camera : Component
     {
-        public static Camera main { get; internal set; } = new Camera();
-        public float orthographicSize { get; set; } = 5f;
+        const float orthographicSize = 5f;
+        public static Camera main { get; } = new Camera();
         public int pixelWidth => Screen.width;
         public int pixelHeight => Screen.height;
         public Vector3 ScreenToWorldPoint(Vector3 position)

@@ -36,13 +36,9 @@ namespace Unity.VectorGraphics
         public bool Closed;
     }
 
-    public class Filled
+    public class Shape
     {
         public IFill Fill;
-    }
-
-    public class Shape : Filled
-    {
         public BezierContour[] Contours;
         public PathProperties PathProps;
     }
@@ -67,7 +63,6 @@ namespace Unity.VectorGraphics
         /// <summary>One shape's outline, flattened: the points along each contour, in order.</summary>
         public class Geometry
         {
-            public Shape Shape;
             public List<Vector2[]> Contours = new List<Vector2[]>();
             /// <summary>The fill's colour for a filled shape, else the stroke's.</summary>
             public Color Color;
@@ -114,7 +109,7 @@ namespace Unity.VectorGraphics
             float tolerance = tessellationOptions.MaxCordDeviation > 0 ? tessellationOptions.MaxCordDeviation : 0.05f;
             foreach (var shape in scene?.Root?.Shapes ?? new List<Shape>())
             {
-                var g = new Geometry { Shape = shape };
+                var g = new Geometry();
                 if (shape.Fill is SolidFill f) g.Color = f.Color;
                 else if (shape.PathProps.Stroke != null) g.Color = shape.PathProps.Stroke.Color;
                 foreach (var contour in shape.Contours ?? new BezierContour[0])
