@@ -71,7 +71,6 @@ namespace player
 			Transform fc = s.filebrowsercanvas.transform;
 			filebrowser2 fb = s.fb2 = s.filebrowsercanvas.GetComponent<filebrowser2>();
 			fb.m_myTreeView = s.filebrowsercanvas.GetComponent<TreeViewControl>();
-			fb.m_myTreeView.fb2 = fb;
 			fb.maincanvas = s.maincanvas;
 			fb.filebrowsercanvas = s.filebrowsercanvas;
 			fb.cloud = s.files;
