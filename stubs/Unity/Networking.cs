@@ -15,13 +15,13 @@ namespace UnityEngine
         readonly List<(string name, HttpContent content, string fileName)> parts = new List<(string, HttpContent, string)>();
 
         public void AddField(string fieldName, string value) =>
-            parts.Add((fieldName, new StringContent(value ?? "", Encoding.UTF8), null));
+            parts.Add((fieldName, new StringContent(value, Encoding.UTF8), null));
 
-        public void AddBinaryData(string fieldName, byte[] contents, string fileName = null, string mimeType = null)
+        public void AddBinaryData(string fieldName, byte[] contents, string fileName, string mimeType)
         {
-            var c = new ByteArrayContent(contents ?? new byte[0]);
-            c.Headers.TryAddWithoutValidation("Content-Type", mimeType ?? "application/octet-stream");
-            parts.Add((fieldName, c, fileName ?? fieldName + ".dat"));
+            var c = new ByteArrayContent(contents);
+            c.Headers.TryAddWithoutValidation("Content-Type", mimeType);
+            parts.Add((fieldName, c, fileName));
         }
 
         internal HttpContent ToContent()
