@@ -157,8 +157,8 @@ public class mainasi : MonoBehaviour
 			oldp.x -= orgpos.x;
 			oldp.y -= orgpos.y;
 			// Moves the origin so the point under the cursor or pinch stays put as zoom changes.
-			orgpos.x += oldp.x * (oz - zoom) / zoom;
-			orgpos.y += oldp.y * (oz - zoom) / zoom;
+			orgpos.x += oldp.x * (oz - zoom) / oz;
+			orgpos.y += oldp.y * (oz - zoom) / oz;
 
 		}
 

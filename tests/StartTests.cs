@@ -124,9 +124,14 @@ namespace asi.Tests
 			Assert.Equal(mainasi.orgpos.x + 200 * k, placed(s, 1).x, 4);
 			Assert.Contains(s.axes.GetComponent<MeshFilter>().mesh.geometries, g => g.Contours[0].All(p => System.Math.Abs(p.x - mainasi.orgpos.x) < 1e-4));
 
+			// The wheel zooms around the point under the cursor, here the contact's corner.
+			Vector3 corner = placed(s, 1);
+			Input.mousePosition = new Vector3(960 + corner.x / k, 540 + corner.y / draw2d.screencoef.y, 0);
 			Input.SetAxis("Mouse ScrollWheel", 0.5f);
 			s.Frame();
 			Assert.Equal(1.5f, mainasi.zoom);
+			Assert.Equal(corner.x, placed(s, 1).x, 4);
+			Assert.Equal(corner.y, placed(s, 1).y, 4);
 			Assert.Equal(1.5f, s.main.asi.asiobjs[1].linkedo.transform.localScale.x);
 			Assert.Equal(mainasi.orgpos.x + 1.5f * 200 * k, placed(s, 1).x, 4);
 			Assert.Equal(mainasi.orgpos.y - 1.5f * 100 * k, placed(s, 2).y, 4);
