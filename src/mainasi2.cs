@@ -184,10 +184,20 @@ public class mainasi2 : MonoBehaviour
 			asi.gotorunmode();
 	}
 
+	/// <summary>
+	/// While stopped the diagram draws no run layer, so what the run left there is cleared.
+	/// </summary>
 	public void onstop()
 	{
-		if (asi.runing)
-			asi.gotostopmode();
+		if (!asi.runing)
+			return;
+		asi.gotostopmode();
+		foreach (GameObject g in objs)
+		{
+			asiobj c = g.GetComponent<asiobj>();
+			c.d2dvisudrawstatic.clear();
+			c.d2dvisudrawdynamic.clear();
+		}
 	}
 
 	/// <summary>

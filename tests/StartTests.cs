@@ -168,6 +168,13 @@ namespace asi.Tests
 			Designs.click("stop");
 			s.Frame();
 			Assert.False(s.main.asi.runing);
+			// Stopped, no run layer shows what the run drew: no shape, no label.
+			foreach (lorvenor.asi.asiobj o in s.main.asi.asiobjs)
+				foreach (draw2d d in new[] { o.d2dvisudrawstatic, o.d2dvisudrawdynamic })
+				{
+					Assert.Null(d.GetComponent<MeshFilter>().mesh);
+					Assert.Equal(0, d.transform.childCount);
+				}
 		}
 	}
 }
