@@ -153,14 +153,14 @@ namespace lorvenor
                                                         if (writeintensity(dwRegToRead, fval) == -1)
                                                         {
                                                             // in that case we need to set update the materice output of the attwork Asi
-                                                            byte[] b2 = new byte[MAXCONTACT];
+                                                            byte[] b2 = new byte[28];
                                                             System.Array.Copy(BitConverter.GetBytes(0x1111AB12), 0, b2, 0, 4);
                                                             System.Array.Copy(BitConverter.GetBytes(28), 0, b2, 4, 4);
                                                             System.Array.Copy(BitConverter.GetBytes(1), 0, b2, 8, 4);
                                                             System.Array.Copy(BitConverter.GetBytes(unic), 0, b2, 12, 4);
                                                             System.Array.Copy(BitConverter.GetBytes(2), 0, b2, 16, 4);
                                                             System.Array.Copy(BitConverter.GetBytes((Double)(1)), 0, b2, 20, 8);
-                                                            writepipeclient_e(28, b2);
+                                                            writepipeclientfast_e(28, b2);
                                                         }
                                                     }
                                                     if (j == 2)
@@ -181,14 +181,14 @@ namespace lorvenor
                                                         if (writeintensity(dwRegToRead, fval) == -1)
                                                         {
                                                             // in that case we need to set update the materice output of the attwork Asi
-                                                            byte[] b2 = new byte[MAXCONTACT];
+                                                            byte[] b2 = new byte[28];
                                                             System.Array.Copy(BitConverter.GetBytes(0x1111AB12), 0, b2, 0, 4);
                                                             System.Array.Copy(BitConverter.GetBytes(28), 0, b2, 4, 4);
                                                             System.Array.Copy(BitConverter.GetBytes(1), 0, b2, 8, 4);
                                                             System.Array.Copy(BitConverter.GetBytes(unic), 0, b2, 12, 4);
                                                             System.Array.Copy(BitConverter.GetBytes(2), 0, b2, 16, 4);
                                                             System.Array.Copy(BitConverter.GetBytes((Double)(1)), 0, b2, 20, 8);
-                                                            writepipeclient_e(28, b2);
+                                                            writepipeclientfast_e(28, b2);
                                                         }
                                                     }
                                                     if (j == 2)
@@ -209,14 +209,14 @@ namespace lorvenor
                                                         if (writeintensity(dwRegToRead, fval) == -1)
                                                         {
                                                             // in that case we need to set update the materice output of the attwork Asi
-                                                            byte[] b2 = new byte[MAXCONTACT];
+                                                            byte[] b2 = new byte[28];
                                                             System.Array.Copy(BitConverter.GetBytes(0x1111AB12), 0, b2, 0, 4);
                                                             System.Array.Copy(BitConverter.GetBytes(28), 0, b2, 4, 4);
                                                             System.Array.Copy(BitConverter.GetBytes(1), 0, b2, 8, 4);
                                                             System.Array.Copy(BitConverter.GetBytes(unic), 0, b2, 12, 4);
                                                             System.Array.Copy(BitConverter.GetBytes(2), 0, b2, 16, 4);
                                                             System.Array.Copy(BitConverter.GetBytes((Double)(1)), 0, b2, 20, 8);
-                                                            writepipeclient_e(28, b2);
+                                                            writepipeclientfast_e(28, b2);
                                                         }
                                                     }
                                                     if (j == 2)
