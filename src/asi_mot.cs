@@ -143,12 +143,13 @@ internal class asi_mot : asi_part<asi_mot.datas>
     {
         switch (propertie)
         {
-            // The engine's speed (answer j0 times 10); the state is turning or standing.
+            // The engine's speed (answer j0 times 10); the state is turning or standing, as the
+            // speed shows.
             case 0x50000000:
                 D.speed___ = (float)value;
-                D.etat___ = D.speed___ != 0f ? 1 : 0;
-                newstate(D.etat___, ref D.lastetat___);
                 newshown(D.speed___, 1, ref D.shownspeed___);
+                D.etat___ = D.shownspeed___ != 0f ? 1 : 0;
+                newstate(D.etat___, ref D.lastetat___);
                 return 1;
             // The engine's current (answer j1).
             case 0x50000001:

@@ -156,13 +156,17 @@ namespace asi.Tests
 			Assert.Equal(40, Math.Sqrt(Math.Pow(bar[0].x - bar[^1].x, 2) + Math.Pow(bar[0].y - bar[^1].y, 2)), 0);
 			// An over-current makes the supply flash orange, then it is back to its state colour.
 			System.Threading.Thread.Sleep(60);
-			lorvenor.asi.fromyengine_e = Designs.answer(0, (0, new[] { 1, 1e8, 24 }));
+			// Meanwhile the motor only leaks: it shows n=0 and stands, in blue.
+			lorvenor.asi.fromyengine_e = Designs.answer(0, (0, new[] { 1, 1e8, 24 }), (2, new[] { 1e-12, 1e-10 }));
 			lorvenor.asi.fromyenginepos_e = 0;
 			Assert.True(a.run());
 			a.loop(0, 0, false, false);
 			Assert.All(a.asiobjs[0].d2dvisudrawstatic.GetComponent<MeshFilter>().mesh.geometries, g => Assert.Equal(((byte)255, (byte)128, (byte)0), rgb(g.Color)));
 			a.loop(0, 0, false, false);
 			Assert.All(a.asiobjs[0].d2dvisudrawstatic.GetComponent<MeshFilter>().mesh.geometries, g => Assert.Equal(red, rgb(g.Color)));
+			shapes(a.asiobjs[2].d2dvisudrawstatic, out texts);
+			Assert.Equal(new[] { "n=0", "I=0A" }, texts.TakeLast(2));
+			Assert.All(a.asiobjs[2].d2dvisudrawstatic.GetComponent<MeshFilter>().mesh.geometries, g => Assert.Equal(((byte)0, (byte)0, byte.MaxValue), rgb(g.Color)));
 		}
 	}
 }
