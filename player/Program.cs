@@ -171,8 +171,8 @@ namespace player
 		}
 
 		/// <summary>
-		/// Shape count and the bounding box of the layer's points in world units; the layers of an
-		/// object sit in its GameObject, which is moved and scaled (their rotation is left out).
+		/// Shape count and the bounding box of the layer's points in world units, as the layer is
+		/// turned; the layers of an object sit in its GameObject, which is moved and scaled.
 		/// </summary>
 		static string layer(draw2d d)
 		{
@@ -194,7 +194,8 @@ namespace player
 					foreach (Vector2[] c in g.Contours)
 						foreach (Vector2 v in c)
 						{
-							float x = px + k * (t.localPosition.x + v.x), y = py + k * (t.localPosition.y + v.y);
+							Vector3 r = t.localRotation * new Vector3(v.x, v.y, 0f);
+							float x = px + k * (t.localPosition.x + r.x), y = py + k * (t.localPosition.y + r.y);
 							x0 = Math.Min(x0, x);
 							y0 = Math.Min(y0, y);
 							x1 = Math.Max(x1, x);

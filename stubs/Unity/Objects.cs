@@ -133,8 +133,10 @@ namespace UnityEngine
 
         public Vector3 localPosition { get; set; }
         public Vector3 localScale { get; set; } = new Vector3(1f, 1f, 1f);
-        /// <summary>Nothing reads a rotation back (nothing is rendered), so none is kept.</summary>
-        public void Rotate(Vector3 eulers) { }
+        /// <summary>Nothing is rendered; the rotation is kept so that a turned layer can be read back.</summary>
+        public Quaternion localRotation { get; set; } = Quaternion.identity;
+        /// <summary>About the transform's own axes.</summary>
+        public void Rotate(Vector3 eulers) => localRotation = localRotation * Quaternion.Euler(eulers);
 
         public Transform parent => _parent;
         public int childCount => children.Count;

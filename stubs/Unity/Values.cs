@@ -31,6 +31,32 @@ namespace UnityEngine
         public override string ToString() => string.Format(CultureInfo.InvariantCulture, "({0:F2}, {1:F2}, {2:F2})", x, y, z);
     }
 
+    /// <summary>A rotation, kept so that what a turned layer holds can be read back.</summary>
+    public struct Quaternion
+    {
+        public float x, y, z, w;
+        public Quaternion(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
+        public static Quaternion identity => new Quaternion(0f, 0f, 0f, 1f);
+        /// <summary>Degrees about Z, then X, then Y, the order in which Unity turns them.</summary>
+        public static Quaternion Euler(Vector3 e) => about(0f, 1f, 0f, e.y) * about(1f, 0f, 0f, e.x) * about(0f, 0f, 1f, e.z);
+        static Quaternion about(float ax, float ay, float az, float degrees)
+        {
+            double h = degrees * Math.PI / 360, s = Math.Sin(h);
+            return new Quaternion((float)(ax * s), (float)(ay * s), (float)(az * s), (float)Math.Cos(h));
+        }
+        public static Quaternion operator *(Quaternion a, Quaternion b) => new Quaternion(
+            a.w * b.x + a.x * b.w + a.y * b.z - a.z * b.y,
+            a.w * b.y - a.x * b.z + a.y * b.w + a.z * b.x,
+            a.w * b.z + a.x * b.y - a.y * b.x + a.z * b.w,
+            a.w * b.w - a.x * b.x - a.y * b.y - a.z * b.z);
+        /// <summary>The point turned: v + 2w(u x v) + 2u x (u x v), u being the vector part.</summary>
+        public static Vector3 operator *(Quaternion q, Vector3 v)
+        {
+            float cx = q.y * v.z - q.z * v.y, cy = q.z * v.x - q.x * v.z, cz = q.x * v.y - q.y * v.x;
+            return new Vector3(v.x + 2 * (q.w * cx + q.y * cz - q.z * cy), v.y + 2 * (q.w * cy + q.z * cx - q.x * cz), v.z + 2 * (q.w * cz + q.x * cy - q.y * cx));
+        }
+    }
+
     public struct Color
     {
         public float r, g, b, a;
