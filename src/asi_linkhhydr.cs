@@ -83,25 +83,50 @@ internal class asi_linkhhydr : lorvenor.asi.asiobj
         D.lasttick___ = t;
         float i = D.intensity___;
         // As in the vertical link, positive intensity selects orientation 0. Here the flip is a
-        // half turn about Y, moved back by largeur___ in X so the arrow stays on the segment, and
-        // the spin turns about X, the link's own axis.
+        // half turn across the pipe, moved back by its length along it so the arrow stays on the
+        // pipe, and the spin turns about the pipe's own axis.
         if (i >= 0.001)
         {
             if (D.lastangle___ == 180.0f)
-                d2d.transform.localPosition = new UnityEngine.Vector3(d2d.transform.localPosition.x + D.largeur___ * draw2d.screencoef.x, d2d.transform.localPosition.y, d2d.transform.localPosition.z);
-            d2d.transform.Rotate(new UnityEngine.Vector3(0.2f * dt, D.lastangle___ == 180 ? 180 : 0, 0));
+                shift(d2d, rotation, 1);
+            turn(d2d, rotation, 0.2f * dt, D.lastangle___ == 180 ? 180 : 0);
             D.lastangle___ = 0;
             d2d.gameObject.SetActive(true);
         }
         else if (i <= -0.001)
         {
             if (D.lastangle___ == 0.0f)
-                d2d.transform.localPosition = new UnityEngine.Vector3(d2d.transform.localPosition.x - D.largeur___ * draw2d.screencoef.x, d2d.transform.localPosition.y, d2d.transform.localPosition.z);
-            d2d.transform.Rotate(new UnityEngine.Vector3(0.2f * dt, D.lastangle___ == 0 ? 180 : 0, 0));
+                shift(d2d, rotation, -1);
+            turn(d2d, rotation, 0.2f * dt, D.lastangle___ == 0 ? 180 : 0);
             D.lastangle___ = 180;
             d2d.gameObject.SetActive(true);
         }
         else d2d.gameObject.SetActive(false);
+    }
+    /// <summary>
+    /// Moves the arrow's layer by the pipe's length, from point 0 towards point 1 (dir 1) or back
+    /// (dir -1), the way the rotation lays the pipe.
+    /// </summary>
+    private void shift(draw2d d2d, int rotation, int dir)
+    {
+        UnityEngine.Vector3 p = d2d.transform.localPosition;
+        float l = dir * D.largeur___;
+        switch (rotation & 3)
+        {
+            case 0: p.x += l * draw2d.screencoef.x; break;
+            case 1: p.y -= l * draw2d.screencoef.y; break;
+            case 2: p.x -= l * draw2d.screencoef.x; break;
+            case 3: p.y += l * draw2d.screencoef.y; break;
+        }
+        d2d.transform.localPosition = p;
+    }
+    /// <summary>
+    /// Spins the arrow about the pipe and flips it across: X and Y while the pipe lies along X,
+    /// swapped in rotations 1 and 3.
+    /// </summary>
+    private static void turn(draw2d d2d, int rotation, float spin, float flip)
+    {
+        d2d.transform.Rotate((rotation & 1) == 0 ? new UnityEngine.Vector3(spin, flip, 0) : new UnityEngine.Vector3(flip, spin, 0));
     }
     public override void getconnexion___(ref int[] nconnexion, ref int[] connexiontype, ref decimal[] connexionsx, ref decimal[] connexionsy)
     {

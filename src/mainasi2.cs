@@ -185,7 +185,8 @@ public class mainasi2 : MonoBehaviour
 	}
 
 	/// <summary>
-	/// While stopped the diagram draws no run layer, so what the run left there is cleared.
+	/// While stopped the diagram draws no run layer, so what the run left there is cleared. The
+	/// links turn and move their arrow's layer while running, and start each run with it as drawn.
 	/// </summary>
 	public void onstop()
 	{
@@ -197,6 +198,8 @@ public class mainasi2 : MonoBehaviour
 			asiobj c = g.GetComponent<asiobj>();
 			c.d2dvisudrawstatic.clear();
 			c.d2dvisudrawdynamic.clear();
+			c.d2dvisudrawdynamic.transform.localPosition = new Vector3(0, 0, 0);
+			c.d2dvisudrawdynamic.transform.localRotation = Quaternion.identity;
 		}
 	}
 

@@ -129,5 +129,41 @@ namespace asi.Tests
 				Assert.Equal((mini, maxi, pc), (symbol("HYDRcapteurminisymbol___"), symbol("HYDRcapteurmaxisymbol___"), symbol("HYDRpossymbol___")));
 			}
 		}
+
+		[Fact]
+		public void APipesArrowSitsOnItsPipeAtEveryRunAndInEveryRotation()
+		{
+			lorvenor.asi d = new lorvenor.asi();
+			for (int r = 0; r < 4; r++)
+				Designs.add(d, "hlinkh.aco", 10 * r, 10, r);
+			player.Scene s = Designs.open(d);
+			lorvenor.asi a = s.main.asi;
+			for (int run = 0; run < 2; run++)
+			{
+				Designs.click("run");
+				// Each pipe lit, its flow positive: the arrow turns half a turn across the pipe.
+				lorvenor.asi.toyengine = null;
+				lorvenor.asi.fromyengine = Designs.answer(0, Enumerable.Range(0, 4).Select(o => (o, new[] { 0.01, 0.9, 0.9 })).ToArray());
+				lorvenor.asi.fromyenginepos = 0;
+				System.Threading.Thread.Sleep(60);
+				Assert.True(a.run());
+				a.loop(0, 0, false, false);
+				foreach (lorvenor.asi.asiobj o in a.asiobjs)
+				{
+					// In drawing units of the object, as the arrow's layer is turned and moved.
+					Transform t = o.d2dvisudrawdynamic.transform;
+					var arrow = o.d2dvisudrawdynamic.GetComponent<MeshFilter>().mesh.geometries.SelectMany(g => g.Contours).SelectMany(c => c).Select(v => t.localRotation * new Vector3(v.x, v.y, 0)).Select(v =>
+						new Vector2((v.x + t.localPosition.x) / draw2d.screencoef.x, -(v.y + t.localPosition.y) / draw2d.screencoef.y)).ToList();
+					var pipe = shapes(o.d2ddrawstatic).SelectMany(q => q.p).ToList();
+					Assert.NotEmpty(arrow);
+					Assert.All(arrow, v =>
+					{
+						Assert.InRange(v.x, pipe.Min(p => p.x) - 5.01, pipe.Max(p => p.x) + 5.01);
+						Assert.InRange(v.y, pipe.Min(p => p.y) - 5.01, pipe.Max(p => p.y) + 5.01);
+					});
+				}
+				Designs.click("stop");
+			}
+		}
 	}
 }
