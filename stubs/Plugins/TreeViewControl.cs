@@ -1,3 +1,5 @@
+// Stand-in of a third-party asset (a tree view widget) that filebrowser2 uses for its file tree; it
+// draws nothing. It uses filebrowser2 and Unity's UI, so it is compiled with src/ (see src/asi.csproj).
 using System;
 using System.Collections.Generic;
 using UnityEngine;
