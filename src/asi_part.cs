@@ -2,8 +2,8 @@ using System;
 using System.Runtime.InteropServices;
 
 /// <summary>
-/// What the static frame, the supplies, the horizontal link and the motor share of the contract every object honours
-/// (shared/gaps.md B): the data block D, marshalled by dllinit___/validatedata___, and properties
+/// What the static frame, the supplies, the horizontal link and the motor share of the contract every object honours:
+/// the data block D, marshalled by dllinit___/validatedata___, and properties
 /// 0..9 and 0x4FFFFFFF. Each part's datas derives from basedatas, whose fields come first in its
 /// block; a part sets its defaults in dllinit___ before calling this one.
 /// </summary>

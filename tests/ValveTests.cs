@@ -80,8 +80,9 @@ namespace asi.Tests
 
 		// Run start sends the hydraulic init: a proportional 4/3 valve gives one resistor per
 		// passage of its side positions (tags 0 and 2; the closed centre, tag 1, none), each with the
-		// resistance of its own position (F11); a proportional 3/3 valve, for which the writer sends
-		// nothing, must not be counted either (F12) or no init is sent at all.
+		// resistance of its own position; a proportional 3/3 valve, for which the writer sends
+		// nothing, must not be counted in the init's size either, or the size check fails and no
+		// init is sent at all.
 		[Fact]
 		public void RunStartSendsTheProportionalValveResistorsOfEachPosition()
 		{

@@ -6,7 +6,7 @@ using static SharpCircuit.src.hcste;
 namespace SharpCircuit.src
 {
 	/// <summary>
-	/// The electric channel (shared/engine-protocol.md): an init builds the circuit from the records
+	/// The electric channel: an init builds the circuit from the records
 	/// (supplies = voltage sources to ground, wires, coil and motor windings = resistors, contacts =
 	/// switches), fast events set the pushbuttons, each run command steps it by HSTEP and answers
 	/// every object's currents, point voltages and states in the order asi.4.cs reads them.
@@ -62,7 +62,8 @@ namespace SharpCircuit.src
 		protected override void packet(uint cmd, byte[] q, int p, uint len)
 		{
 			// Only property 0 (a contact's asked state) is for the engine; the over-current notice
-			// (property 2) names no object it could act on (O5).
+			// (property 2) names no object it could act on: its target is the client's hydraulic id
+			// counter, not the id of the object that sent it.
 			if (cmd != 0x1111AB12 || len < 28 || BitConverter.ToUInt32(q, p + 16) != 0) return;
 			uint id = BitConverter.ToUInt32(q, p + 12) & 0x7FFFFFFF;
 			if (!events.ContainsKey(id)) events[id] = new Queue<int>();

@@ -61,7 +61,7 @@ namespace SharpCircuit.src
 		}
 	}
 
-	/// <summary>One record of an init (shared/engine-protocol.md 2.2).</summary>
+	/// <summary>One record of an init: its kind, object index and id, its points and its parameters.</summary>
 	internal class yrecord
 	{
 		public uint kind, obj, id;
@@ -190,7 +190,7 @@ namespace SharpCircuit.src
 	}
 
 	/// <summary>
-	/// The hydraulic channel (shared/engine-protocol.md): an init builds the circuit from the records
+	/// The hydraulic channel: an init builds the circuit from the records
 	/// (reservoir = ground, pump = hsource with a relief valve at its maximum pressure, pipes and valve
 	/// passages = wires and resistors, cylinder = hcylinder), each run command steps it by HSTEP and
 	/// answers each pipe's flow and end pressures and each cylinder's position and speed.
