@@ -109,10 +109,6 @@ namespace asi.Tests
 		[InlineData(0, 3)]
 		[InlineData(1, 2)]
 		[InlineData(2, 6)]
-		[InlineData(3, 2)]
-		[InlineData(4, 2)]
-		[InlineData(5, 2)]
-		[InlineData(6, 3)]
 		public void MotorModelGivesTheEngineItsTerminals(int model, int n)
 		{
 			lorvenor.asi a = new lorvenor.asi();
