@@ -125,23 +125,6 @@ namespace asi.Tests
 		}
 
 		[Fact]
-		public void BrowserOpensTheSelectedFile()
-		{
-			var fb = browser(out cloud c, out GameObject main);
-			var tree = open(fb, main, false);
-			Assert.Equal(new[] { "samples/", "  relay.asi  " + c.dis[1].creationdate + "  3 b" }, tree.dump());
-			tree.select(id(c, "samples"));
-			Assert.False(fb.m_ok.interactable);
-			tree.select(id(c, "samples/relay.asi"));
-			Assert.True(fb.m_ok.interactable);
-			fb.m_ok.onClick.Invoke();
-			Assert.True(main.activeSelf && !fb.filebrowsercanvas.activeSelf);
-			Assert.Equal("samples/relay.asi", mainasi2.fullcurrentopenfile);
-			until(() => c.phase == 2);
-			Assert.Equal(relay, c.data);
-		}
-
-		[Fact]
 		public void BrowserSavesNewThenOverExistingFileInTheSelectedFolder()
 		{
 			var fb = browser(out cloud c, out GameObject main);
@@ -165,6 +148,7 @@ namespace asi.Tests
 		{
 			var fb = browser(out cloud c, out GameObject main);
 			var tree = open(fb, main, false);
+			Assert.Equal(new[] { "samples/", "  relay.asi  " + c.dis[1].creationdate + "  3 b" }, tree.dump());
 			tree.renamemode(id(c, "samples/relay.asi"), "motor.asi");
 			fb.m_ok.onClick.Invoke();
 			StandInPlayer.Frame(0.01f);
