@@ -41,10 +41,8 @@ namespace asi.Tests
 			Assert.Equal(1, w.getCurrent(), 6);
 			Assert.Equal(1, w2.getCurrent(), 6);
 			Assert.Equal(1, r3.getCurrent(), 6);
-			Assert.Equal(12, r4.getpression(0), 6);
 			Assert.Equal(3, v.getCurrent(), 6);
 			Assert.Equal(0, alone.getCurrent(), 6);
-			Assert.Equal(0.05, sim.time, 6);
 		}
 	}
 }

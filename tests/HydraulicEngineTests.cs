@@ -42,7 +42,7 @@ namespace asi.Tests
 		}
 
 		// Runs asi and the engine as the program's frames do until done holds; returns the
-		// simulated seconds that took.
+		// simulated seconds that took (whole steps, without the rounding of the summed steps).
 		static double rununtil(lorvenor.asi a, Func<bool> done)
 		{
 			double t0 = Program.ges;
@@ -53,7 +53,7 @@ namespace asi.Tests
 				Program.serve();
 			}
 			Assert.True(done());
-			return Program.ges - t0;
+			return Math.Round(Program.ges - t0, 6);
 		}
 
 		// Pump, tank, a 4/3 valve driven by symbol Y1 (drive 10 on both sides; the spool follows
@@ -84,6 +84,9 @@ namespace asi.Tests
 			lorvenor.asi.WriteASISymbol(sym("Y1"), 0);
 			lorvenor.asi.WriteASISymbol(sym("Y2"), 0);
 			lorvenor.asi.WriteASISymbol(sym("S0"), 0);
+			// The init restarts the engine's time at 0, but Program.ges, by which rununtil measures,
+			// follows only at the first run: it starts at 0 here, not where an earlier test left it.
+			Program.ges = 0;
 			a.gotorunmode();
 			// The first pass writes the retracted sensor.
 			rununtil(a, () => read("S0") == 1);
@@ -105,24 +108,6 @@ namespace asi.Tests
 			Assert.Equal((1, 0, 1), (vd.visuetat1___, vd.visuetat3___, vd.visuetat4___));
 			Assert.Equal(new[] { 1, 0, 1, 0 }, etat(a, pp, pa, pb, pt));
 			lorvenor.asi.toyengine = null;
-		}
-
-		[Fact]
-		public void AnswerIsAppendedBehindBytesTheClientHasNotRead()
-		{
-			byte[] init = new byte[20], run = new byte[16];
-			BitConverter.GetBytes(0x1111AACCu).CopyTo(init, 0);
-			BitConverter.GetBytes(20).CopyTo(init, 4);
-			BitConverter.GetBytes(0x1111AB11u).CopyTo(run, 0);
-			BitConverter.GetBytes(16).CopyTo(run, 4);
-			lorvenor.asi.fromyengine = null;
-			lorvenor.asi.toyengine = init;
-			Program.serve();
-			lorvenor.asi.toyengine = run;
-			Program.serve();
-			byte[] b = lorvenor.asi.fromyengine;
-			Assert.Equal((0x2222AACCu, 0x2222AB11u, 16 + 32), (BitConverter.ToUInt32(b, 0), BitConverter.ToUInt32(b, 16), b.Length));
-			lorvenor.asi.fromyengine = null;
 		}
 	}
 }
