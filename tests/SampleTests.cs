@@ -33,13 +33,14 @@ namespace asi.Tests
 			return Enumerable.Range(0, (int)(uint)p[1]).Select(k => (((int[])p[4])[k], (int)((decimal[])p[2])[k], (int)((decimal[])p[3])[k])).ToArray();
 		}
 
-		// Class, symbol (for the valve: the one its side 1 follows) and, for a contact, its model.
+		// Class, symbol (for the valve: its drive kinds, side 1/side 2, then the symbol its side 1
+		// follows, if any) and, for a contact, its model.
 		static string part(lorvenor.asi.asiobj o)
 		{
 			object v = null;
 			string s = o.GetType().Name;
 			if (o is asi_valvehydr h)
-				return s + ":" + lorvenor.asi.asiobj.tostr(h.D.drive1elecmecsymbol___);
+				return s + ":" + h.D.drive1___ + "/" + h.D.drive2___ + (h.D.drive1elecmecsymbol___[0] != 0 ? ":" + lorvenor.asi.asiobj.tostr(h.D.drive1elecmecsymbol___) : "");
 			if (o.getproperties___(0x500, ref v) == 1 && v is char[] c)
 				s += ":" + lorvenor.asi.asiobj.tostr(c);
 			if (o is asi_contact && o.getproperties___(0x50000000, ref v) == 1)
@@ -50,12 +51,13 @@ namespace asi.Tests
 		/// <summary>
 		/// parts: the objects other than wires and pipes; nets: which of their points ("part.point")
 		/// the wires and pipes join. Contact model 4 is a pushbutton, 0 a relay contact following the
-		/// coil of its symbol; valve ports are P, T, A, B; cylinder ports cap side, rod side.
+		/// coil of its symbol; valve drive 17 is a lever, 10 follows a symbol, 1 a spring; valve ports
+		/// are P, T, A, B; cylinder ports cap side, rod side.
 		/// </summary>
 		[Theory]
 		[InlineData("relay.asi", "asi_alim24v asi_alim0v asi_contact:S1:4 asi_contact:K1:0 asi_coil:K1", "0.0 2.0 3.0|1.0 4.1|2.1 3.1 4.0")]
-		[InlineData("hydraulic.asi", "asi_alimhydr asi_alimexhydr asi_valvehydr:Y1 asi_cylhydr", "0.0 2.0|1.0 2.1|2.2 3.0|2.3 3.1")]
-		[InlineData("relayvalve.asi", "asi_alim24v asi_alim0v asi_contact:S1:4 asi_contact:K1:0 asi_coil:K1 asi_alimhydr asi_alimexhydr asi_valvehydr:K1 asi_cylhydr",
+		[InlineData("hydraulic.asi", "asi_alimhydr asi_alimexhydr asi_valvehydr:17/17 asi_cylhydr", "0.0 2.0|1.0 2.1|2.2 3.0|2.3 3.1")]
+		[InlineData("relayvalve.asi", "asi_alim24v asi_alim0v asi_contact:S1:4 asi_contact:K1:0 asi_coil:K1 asi_alimhydr asi_alimexhydr asi_valvehydr:10/1:K1 asi_cylhydr",
 			"0.0 2.0 3.0|1.0 4.1|2.1 3.1 4.0|5.0 7.0|6.0 7.1|7.2 8.0|7.3 8.1")]
 		public void OpeningASampleDrawsEachObjectAtItsPlaceWithItsPointsJoined(string file, string parts, string nets)
 		{
@@ -94,6 +96,36 @@ namespace asi.Tests
 			Assert.Equal(parts, string.Join(" ", named));
 			var byname = all.Where((p, i) => !a.asiobjs[i].GetType().Name.StartsWith("asi_link")).SelectMany(p => p).ToArray();
 			Assert.Equal(nets, string.Join("|", at.Select((n, k) => (n, net: find(byname[k]))).GroupBy(q => q.net).Select(q => string.Join(" ", q.Select(e => e.n)))));
+		}
+
+		/// <summary>
+		/// The hydraulic sample is worked by hand: in run mode a press on its valve's left lever
+		/// (drawing units 40, 130 as opened) moves the spool to side 1 and the cylinder out to its end;
+		/// a press on the right lever (210, 130) brings it back.
+		/// </summary>
+		[Fact]
+		public void InRunModeAPressOnALeverOfTheHydraulicSampleMovesItsCylinderOutAndBack()
+		{
+			Scene s = Scene.Build(null);
+			s.Frame(2);
+			Assert.True(s.main.open(System.IO.File.ReadAllBytes(sample("hydraulic.asi"))));
+			Designs.click("run");
+			s.Frame(10);
+			lorvenor.asi.asiobj cyl = s.main.asi.asiobjs[3];
+			double pos()
+			{
+				object v = null;
+				cyl.getproperties___(0x66000000, ref v);
+				return (double)v;
+			}
+			Assert.Equal(0.0, pos());
+			foreach (var (u, end) in new[] { (40, 1.0), (210, 0.0) })
+			{
+				Designs.click(s, u, 130);
+				for (int i = 0; i < 600 && pos() != end; i++)
+					s.Frame();
+				Assert.Equal(end, pos());
+			}
 		}
 	}
 }
