@@ -14,10 +14,8 @@ namespace player
 	/// KeyCode name), wheel D, click NAME (a Button's GameObject), type NAME TEXT (an InputField's
 	/// GameObject), open FILE (a stored design, through the program's open path), tree select PATH /
 	/// tree rename PATH NAME / tree delete PATH (the user's pick of a file browser item, by its full
-	/// name on the server), symbol NAME V (sets a diagram symbol, as a valve's drive reads it: the
-	/// hydraulic sample's valve is driven by symbols that no part of it sets), wait N (frames) and
-	/// dump. Each line but dump and wait is followed by one frame. The program's log goes to the
-	/// output as it comes.
+	/// name on the server), wait N (frames) and dump. Each line but dump and wait is followed by one
+	/// frame. The program's log goes to the output as it comes.
 	/// </summary>
 	public static class Program
 	{
@@ -101,9 +99,6 @@ namespace player
 						Console.Error.WriteLine("player: no field " + w[1]);
 					else
 						i.text = w.Length > 2 ? w[2] : "";
-					break;
-				case "symbol":
-					lorvenor.asi.WriteASISymbol(w[1].ToCharArray(), int.Parse(w[2], inv));
 					break;
 				case "open":
 					s.main.open(System.IO.File.ReadAllBytes(w[1]));
