@@ -57,16 +57,16 @@ internal class asi_linkhelec : asi_part<asi_linkhelec.datas>
 		if (i <= -0.001)
 		{
 			if (D.lastangle___ == 180.0f)
-				d2d.transform.localPosition = new UnityEngine.Vector3(d2d.transform.localPosition.x + D.largeur___ * draw2d.screencoef.x, d2d.transform.localPosition.y, d2d.transform.localPosition.z);
-			d2d.transform.Rotate(new UnityEngine.Vector3(0.2f * dt * i * 1000, D.lastangle___ == 180 ? 180 : 0, 0));
+				asi_linkhhydr.shift(d2d, rotation, D.largeur___);
+			asi_linkhhydr.turn(d2d, rotation, 0.2f * dt * i * 1000, D.lastangle___ == 180 ? 180 : 0);
 			D.lastangle___ = 0;
 			d2d.gameObject.SetActive(true);
 		}
 		else if (i >= 0.001)
 		{
 			if (D.lastangle___ == 0.0f)
-				d2d.transform.localPosition = new UnityEngine.Vector3(d2d.transform.localPosition.x - D.largeur___ * draw2d.screencoef.x, d2d.transform.localPosition.y, d2d.transform.localPosition.z);
-			d2d.transform.Rotate(new UnityEngine.Vector3(0.2f * dt * i * 1000, D.lastangle___ == 0 ? 180 : 0, 0));
+				asi_linkhhydr.shift(d2d, rotation, -D.largeur___);
+			asi_linkhhydr.turn(d2d, rotation, 0.2f * dt * i * 1000, D.lastangle___ == 0 ? 180 : 0);
 			D.lastangle___ = 180;
 			d2d.gameObject.SetActive(true);
 		}

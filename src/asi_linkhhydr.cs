@@ -88,7 +88,7 @@ internal class asi_linkhhydr : lorvenor.asi.asiobj
         if (i >= 0.001)
         {
             if (D.lastangle___ == 180.0f)
-                shift(d2d, rotation, 1);
+                shift(d2d, rotation, D.largeur___);
             turn(d2d, rotation, 0.2f * dt, D.lastangle___ == 180 ? 180 : 0);
             D.lastangle___ = 0;
             d2d.gameObject.SetActive(true);
@@ -96,7 +96,7 @@ internal class asi_linkhhydr : lorvenor.asi.asiobj
         else if (i <= -0.001)
         {
             if (D.lastangle___ == 0.0f)
-                shift(d2d, rotation, -1);
+                shift(d2d, rotation, -D.largeur___);
             turn(d2d, rotation, 0.2f * dt, D.lastangle___ == 0 ? 180 : 0);
             D.lastangle___ = 180;
             d2d.gameObject.SetActive(true);
@@ -104,13 +104,12 @@ internal class asi_linkhhydr : lorvenor.asi.asiobj
         else d2d.gameObject.SetActive(false);
     }
     /// <summary>
-    /// Moves the arrow's layer by the pipe's length, from point 0 towards point 1 (dir 1) or back
-    /// (dir -1), the way the rotation lays the pipe.
+    /// Moves the arrow's layer by l drawing units along the link, from point 0 towards point 1 (or
+    /// back, l negative), the way the rotation lays it; the horizontal wire shares it.
     /// </summary>
-    private void shift(draw2d d2d, int rotation, int dir)
+    internal static void shift(draw2d d2d, int rotation, float l)
     {
         UnityEngine.Vector3 p = d2d.transform.localPosition;
-        float l = dir * D.largeur___;
         switch (rotation & 3)
         {
             case 0: p.x += l * draw2d.screencoef.x; break;
@@ -121,10 +120,10 @@ internal class asi_linkhhydr : lorvenor.asi.asiobj
         d2d.transform.localPosition = p;
     }
     /// <summary>
-    /// Spins the arrow about the pipe and flips it across: X and Y while the pipe lies along X,
+    /// Spins the arrow about the link and flips it across: X and Y while the link lies along X,
     /// swapped in rotations 1 and 3.
     /// </summary>
-    private static void turn(draw2d d2d, int rotation, float spin, float flip)
+    internal static void turn(draw2d d2d, int rotation, float spin, float flip)
     {
         d2d.transform.Rotate((rotation & 1) == 0 ? new UnityEngine.Vector3(spin, flip, 0) : new UnityEngine.Vector3(flip, spin, 0));
     }

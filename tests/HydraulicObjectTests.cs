@@ -130,21 +130,27 @@ namespace asi.Tests
 			}
 		}
 
-		[Fact]
-		public void APipesArrowSitsOnItsPipeAtEveryRunAndInEveryRotation()
+		// A pipe, or the horizontal wire that draws its arrow the same way, in each rotation.
+		[Theory]
+		[InlineData("hlinkh.aco", 0.01)]
+		[InlineData("ehlink.aco", -0.01)]
+		public void ALinksArrowSitsOnItAtEveryRunAndInEveryRotation(string aco, double flow)
 		{
 			lorvenor.asi d = new lorvenor.asi();
 			for (int r = 0; r < 4; r++)
-				Designs.add(d, "hlinkh.aco", 10 * r, 10, r);
+				Designs.add(d, aco, 10 * r, 10, r);
 			player.Scene s = Designs.open(d);
 			lorvenor.asi a = s.main.asi;
 			for (int run = 0; run < 2; run++)
 			{
 				Designs.click("run");
-				// Each pipe lit, its flow positive: the arrow turns half a turn across the pipe.
-				lorvenor.asi.toyengine = null;
-				lorvenor.asi.fromyengine = Designs.answer(0, Enumerable.Range(0, 4).Select(o => (o, new[] { 0.01, 0.9, 0.9 })).ToArray());
-				lorvenor.asi.fromyenginepos = 0;
+				// Each link lit, its flow of the sign that turns the arrow half a turn across it.
+				byte[] answer = Designs.answer(0, Enumerable.Range(0, 4).Select(o => (o, new[] { flow, 0.9, 0.9 })).ToArray());
+				lorvenor.asi.toyengine = lorvenor.asi.toyengine_e = null;
+				if (flow > 0)
+					(lorvenor.asi.fromyengine, lorvenor.asi.fromyenginepos) = (answer, 0);
+				else
+					(lorvenor.asi.fromyengine_e, lorvenor.asi.fromyenginepos_e) = (answer, 0);
 				System.Threading.Thread.Sleep(60);
 				Assert.True(a.run());
 				a.loop(0, 0, false, false);
