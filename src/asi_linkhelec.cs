@@ -54,22 +54,9 @@ internal class asi_linkhelec : asi_part<asi_linkhelec.datas>
 		int dt = t - D.lasttick___;
 		D.lasttick___ = t;
 		float i = D.intensity___;
-		if (i <= -0.001)
-		{
-			if (D.lastangle___ == 180.0f)
-				asi_linkhhydr.shift(d2d, rotation, D.largeur___);
-			asi_linkhhydr.turn(d2d, rotation, 0.2f * dt * i * 1000, D.lastangle___ == 180 ? 180 : 0);
-			D.lastangle___ = 0;
-			d2d.gameObject.SetActive(true);
-		}
-		else if (i >= 0.001)
-		{
-			if (D.lastangle___ == 0.0f)
-				asi_linkhhydr.shift(d2d, rotation, -D.largeur___);
-			asi_linkhhydr.turn(d2d, rotation, 0.2f * dt * i * 1000, D.lastangle___ == 0 ? 180 : 0);
-			D.lastangle___ = 180;
-			d2d.gameObject.SetActive(true);
-		}
+		// Negative current selects orientation 0, and the arrow spins as fast as the current flows.
+		if (System.Math.Abs(i) >= 0.001)
+			asi_linkhhydr.arrow(d2d, rotation, D.largeur___, ref D.lastangle___, i <= -0.001, 0.2f * dt * i * 1000);
 		else d2d.gameObject.SetActive(false);
 	}
 	/// <summary>

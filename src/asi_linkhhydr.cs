@@ -82,50 +82,40 @@ internal class asi_linkhhydr : lorvenor.asi.asiobj
         int dt = t - D.lasttick___;
         D.lasttick___ = t;
         float i = D.intensity___;
-        // As in the vertical link, positive intensity selects orientation 0. Here the flip is a
-        // half turn across the pipe, moved back by its length along it so the arrow stays on the
-        // pipe, and the spin turns about the pipe's own axis.
-        if (i >= 0.001)
-        {
-            if (D.lastangle___ == 180.0f)
-                shift(d2d, rotation, D.largeur___);
-            turn(d2d, rotation, 0.2f * dt, D.lastangle___ == 180 ? 180 : 0);
-            D.lastangle___ = 0;
-            d2d.gameObject.SetActive(true);
-        }
-        else if (i <= -0.001)
-        {
-            if (D.lastangle___ == 0.0f)
-                shift(d2d, rotation, -D.largeur___);
-            turn(d2d, rotation, 0.2f * dt, D.lastangle___ == 0 ? 180 : 0);
-            D.lastangle___ = 180;
-            d2d.gameObject.SetActive(true);
-        }
+        // As in the vertical link, positive intensity selects orientation 0; the arrow spins at a
+        // constant rate.
+        if (System.Math.Abs(i) >= 0.001)
+            arrow(d2d, rotation, D.largeur___, ref D.lastangle___, i >= 0.001, 0.2f * dt);
         else d2d.gameObject.SetActive(false);
     }
     /// <summary>
-    /// Moves the arrow's layer by l drawing units along the link, from point 0 towards point 1 (or
-    /// back, l negative), the way the rotation lays it; the horizontal wire shares it.
+    /// Shows the arrow's layer in orientation 0 (forward) or 180 and spins it by spin degrees about
+    /// the link; the horizontal wire shares it. A change of orientation is a half turn across the
+    /// link that also moves the layer by the link's length along it (towards point 1 on going to
+    /// 0, back on going to 180, the way the rotation lays the link), so the arrow stays on the link.
+    /// While the link lies along X the spin is about X and the flip about Y; rotations 1 and 3 swap
+    /// them.
     /// </summary>
-    internal static void shift(draw2d d2d, int rotation, float l)
+    internal static void arrow(draw2d d2d, int rotation, uint largeur, ref float lastangle, bool forward, float spin)
     {
-        UnityEngine.Vector3 p = d2d.transform.localPosition;
-        switch (rotation & 3)
+        float angle = forward ? 0 : 180, flip = 0;
+        if (lastangle != angle)
         {
-            case 0: p.x += l * draw2d.screencoef.x; break;
-            case 1: p.y -= l * draw2d.screencoef.y; break;
-            case 2: p.x -= l * draw2d.screencoef.x; break;
-            case 3: p.y += l * draw2d.screencoef.y; break;
+            float l = forward ? largeur : -(float)largeur;
+            UnityEngine.Vector3 p = d2d.transform.localPosition;
+            switch (rotation & 3)
+            {
+                case 0: p.x += l * draw2d.screencoef.x; break;
+                case 1: p.y -= l * draw2d.screencoef.y; break;
+                case 2: p.x -= l * draw2d.screencoef.x; break;
+                case 3: p.y += l * draw2d.screencoef.y; break;
+            }
+            d2d.transform.localPosition = p;
+            flip = 180;
         }
-        d2d.transform.localPosition = p;
-    }
-    /// <summary>
-    /// Spins the arrow about the link and flips it across: X and Y while the link lies along X,
-    /// swapped in rotations 1 and 3.
-    /// </summary>
-    internal static void turn(draw2d d2d, int rotation, float spin, float flip)
-    {
         d2d.transform.Rotate((rotation & 1) == 0 ? new UnityEngine.Vector3(spin, flip, 0) : new UnityEngine.Vector3(flip, spin, 0));
+        lastangle = angle;
+        d2d.gameObject.SetActive(true);
     }
     public override void getconnexion___(ref int[] nconnexion, ref int[] connexiontype, ref decimal[] connexionsx, ref decimal[] connexionsy)
     {
