@@ -354,7 +354,7 @@ public class cloud : MonoBehaviour
                             ref answer);
                         iscrypted=true;
                     }
-                    if(!iscrypted)
+                    if(!iscrypted && webRequest.result==UnityWebRequest.Result.Success)
                         data=webRequest.downloadHandler.data;
                     phase++;
                 }
@@ -631,6 +631,8 @@ public class cloud : MonoBehaviour
                                         if (lastiscreatefile)
                                         {
                                                 lastiscreatefile = false; Debug.Log("error #882575");
+                                                this.phase = 0;
+                                                this.pleasesavefile = null;
                                         }
                                         else
                                         {

@@ -211,8 +211,8 @@ public class filebrowser2 :MonoBehaviour
 	}
 
 	/// <summary>
-	/// Two passes: folders (stat bit 1) at the top level first, so their tree items exist before
-	/// files look up their parent.
+	/// Two passes: folders (stat bit 1) first, each under its parent folder (listed before it), so
+	/// their tree items exist before files look up their parent.
 	/// </summary>
 	public void PopulateData(TreeViewControl item)
     {
@@ -222,10 +222,11 @@ public class filebrowser2 :MonoBehaviour
 
 		for (int i = 0; i < cloud.dis.Count; i++)
 		{
-			if ((cloud.dis[i].stat & 1) != 0&&cloud.dis[i].parent==-1)
+			if ((cloud.dis[i].stat & 1) != 0)
 			{
 				cloud.diritem d = cloud.dis[i];
-				d.tvi=item.RootItem.AddItem(cloud.dis[i].id, cloud.dis[i].shortname, "", "");
+				TreeViewItem tvi1 = cloud.dis.Find(p => p.id == d.parent).tvi ?? item.RootItem;
+				d.tvi=tvi1.AddItem(cloud.dis[i].id, cloud.dis[i].shortname, "", "");
 				cloud.dis[i] = d;
 				AddEvents(d.tvi);
 			}
@@ -259,8 +260,9 @@ public class filebrowser2 :MonoBehaviour
 	int lastw;
 	void Update()
 	{
-		// Builds only once entries have arrived and after any rename or delete.
-		if (!poupulated && cloud != null && cloud.dis.Count > 0)
+		// Builds only once entries have arrived (or an empty listing has, the request over) and
+		// after any rename or delete.
+		if (!poupulated && cloud != null && (cloud.dis.Count > 0 || cloud.phase == 0))
 		{
 			PopulateData(m_myTreeView);
 			poupulated = true;

@@ -78,6 +78,11 @@ namespace asi.Tests
 			until(() => c.phase == 0 && c.dis.Count > 0);
 			Assert.Equal(new[] { "samples", "samples/relay.asi" }, c.dis.Select(d => d.fullname));
 			Assert.False(System.IO.File.Exists(Path.Combine(store, "1", "samples", "yours.asi")));
+
+			// A save into a folder that is not there ends, with nothing written.
+			c.save(1, "none/mine.asi", mine);
+			until(() => c.phase == 0 && c.dis.Count > 0);
+			Assert.Equal(2, c.dis.Count);
 		}
 
 		[Fact]
@@ -91,6 +96,11 @@ namespace asi.Tests
 			c.load(1, 999);
 			until(() => c.phase == 2);
 			Assert.Equal(("*ERR", null), (c.answer, c.data));
+			// With no server to answer, nothing either.
+			cloud.endpoint = "http://127.0.0.1:" + freeport() + "/";
+			c.load(1, 1);
+			until(() => c.phase == 2);
+			Assert.Equal(("err", null), (c.answer, c.data));
 		}
 
 		// The file browser canvas as a scene holds it; cloud sits outside it, since hiding the canvas
@@ -166,6 +176,31 @@ namespace asi.Tests
 
 			fb.m_cancel.onClick.Invoke();
 			Assert.True(main.activeSelf && !fb.filebrowsercanvas.activeSelf);
+		}
+
+		// A folder in a folder shows in the tree under its parent; once the last entry is deleted
+		// the tree is empty.
+		[Fact]
+		public void BrowserShowsNestedFoldersAndEmptiesWithTheirLastEntry()
+		{
+			string files = Path.Combine(root, "nested");
+			System.IO.Directory.CreateDirectory(Path.Combine(files, "1", "samples", "sub"));
+			System.IO.File.WriteAllBytes(Path.Combine(files, "1", "samples", "sub", "x.asi"), relay);
+			int port = freeport();
+			using (fileserver.server.start(port, files))
+			{
+				cloud.endpoint = "http://127.0.0.1:" + port + "/";
+				var fb = browser(out cloud c, out GameObject main);
+				var tree = open(fb, main, false);
+				Assert.Equal(new[] { "samples/", "  sub/", "    x.asi  " + c.dis[2].creationdate + "  3 b" }, tree.dump());
+				foreach (string entry in new[] { "samples/sub/x.asi", "samples/sub", "samples" })
+				{
+					tree.deletemode(id(c, entry));
+					fb.m_ok.onClick.Invoke();
+					until(() => c.phase == 0 && !tree.dump().Any(l => l.Trim().StartsWith(entry.Split('/').Last())));
+				}
+				Assert.Empty(c.dis);
+			}
 		}
 
 		// The program's scene on a file server seeded with samples/: the open button, a pick in the

@@ -54,10 +54,13 @@ namespace UnityEngine.Networking
 
     /// <summary>
     /// Real HTTP through one HttpClient. SendWebRequest starts the request as a Task; the returned
-    /// operation is done when it ends. A failure leaves downloadHandler empty; nothing throws.
+    /// operation is done when it ends. A failure leaves downloadHandler empty (an HTTP error keeps
+    /// its body) and sets result; nothing throws.
     /// </summary>
     public class UnityWebRequest : IDisposable
     {
+        public enum Result { InProgress, Success, ConnectionError, ProtocolError }
+
         // No proxy: the program only talks to its own file server.
         static readonly HttpClient client = new HttpClient(new HttpClientHandler { UseProxy = false }) { Timeout = Timeout.InfiniteTimeSpan };
 
@@ -69,6 +72,7 @@ namespace UnityEngine.Networking
         /// <summary>Seconds; 0 waits forever.</summary>
         public int timeout { get; set; }
         public DownloadHandler downloadHandler { get; } = new DownloadHandler();
+        public Result result { get; private set; }
 
         public static UnityWebRequest Get(string uri) => new UnityWebRequest { url = uri, method = "GET" };
         public static UnityWebRequest Post(string uri, WWWForm formData) => new UnityWebRequest { url = uri, method = "POST", form = formData };
@@ -92,10 +96,12 @@ namespace UnityEngine.Networking
                 if (form != null) message.Content = form.ToContent();
                 using var response = await client.SendAsync(message, cancel.Token);
                 downloadHandler.data = await response.Content.ReadAsByteArrayAsync(cancel.Token);
+                result = response.IsSuccessStatusCode ? Result.Success : Result.ProtocolError;
             }
             catch (Exception)
             {
                 downloadHandler.data = new byte[0];
+                result = Result.ConnectionError;
             }
         }
 
