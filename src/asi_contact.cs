@@ -1769,7 +1769,7 @@ internal class asi_contact: lorvenor.asi.asiobj
 				}
 			}
 			else
-			if((D.model___<12) || (D.model___>13 && D.model___<24) || (D.model___>25))
+			if((D.model___<12) || (D.model___>13 && D.model___<24) || (D.model___>25 && D.model___!=43))
 			{
 				switch(D.model___)
 				{
@@ -1872,9 +1872,9 @@ internal class asi_contact: lorvenor.asi.asiobj
 						case 0:
 						{
 							if(D.value___==1)
-								list[0]=1;
-							else
 								list[0]=2;
+							else
+								list[0]=1;
 							return 1;
 						}
 						// no break
@@ -2174,13 +2174,13 @@ internal class asi_contact: lorvenor.asi.asiobj
 						int var=0;
 						quickvarread(D.symbol___,ref var);
 					}
+					D.value___=(int)value;
 					if(D.lastvalue___!=D.value___)
 					{
 						D.pleaseredraw___ |=1+2+4+8;
 						Debug.Log("setproperties contact: 0x50000000 <-"+value);
 					}
 					D.lastvalue___=D.value___;
-					D.value___=(int)value;
 				}
 				return 1;
 		}

@@ -141,11 +141,12 @@ namespace lorvenor
 						else if(D.etat___==0)
 						{
 							// Custom colours apply only when they are enabled and non-zero, so a
-							// custom colour of 0 falls back to the host's pen.
+							// custom colour of 0 falls back to the host's pen. The pen is made in
+							// the current colour on each repaint.
 							if ((D.usecustomcolor___ != 0)&&(D.c_false___!=0))
                             {
                                 SetBkMode(0);
-                                SelectObject(D.p_false___);
+                                SelectObject(D.p_false___ = new asi.gdiobj(1, new UnityEngine.Color32((byte)D.c_false___, (byte)(D.c_false___ >> 8), (byte)(D.c_false___ >> 16), 0xFF)));
                             }
                             else SelectObject(falsepen);
 						}
@@ -154,7 +155,7 @@ namespace lorvenor
                             if ((D.usecustomcolor___ != 0) && (D.c_true___!=0))
                             {
                                 SetBkMode(0);
-                                SelectObject(D.p_true___);
+                                SelectObject(D.p_true___ = new asi.gdiobj(1, new UnityEngine.Color32((byte)D.c_true___, (byte)(D.c_true___ >> 8), (byte)(D.c_true___ >> 16), 0xFF)));
                             }
                             else SelectObject(truepen);
                         }
@@ -474,7 +475,7 @@ namespace lorvenor
                         case 0: value = (object)D.largeur___; return 1;
                         case 1: value = (object)D.hauteur___; return 1;
                         case 2: value = (object)D.selectionne___; return 1;
-                        case 3: value = (object)1; return 1;//nb connexions
+                        case 3: value = (object)2; return 1;//nb connexions
                         case 4: value = (object)D.rotation___; return 1;
                         case 5: value = (object)D.posx___; return 1;
                         case 6: value = (object)D.posy___; return 1;
@@ -495,9 +496,9 @@ namespace lorvenor
                     switch (propertie)
                     {
                         case 0x4FFFFFFF: D.pleaseredraw___ = (int)value; return 1;
-                        // Width is clamped to at least 10, and height cannot be set.
-                        case 0: D.largeur___ = (uint)(int)value; if ((int)D.largeur___ < 10) D.largeur___ = 10; return 1;
-                        case 1: return 0;
+                        // Width is fixed for this vertical link, and height is clamped to at least 10.
+                        case 0: return 0;
+                        case 1: D.hauteur___ = (uint)(int)value; if ((int)D.hauteur___ < 10) D.hauteur___ = 10; return 1;
                         case 2: D.selectionne___ = (uint)(int)value; return 1;
                         case 3: return 0;
                         case 4: D.rotation___ = (int)value; return 1;

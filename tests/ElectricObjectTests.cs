@@ -126,6 +126,40 @@ namespace asi.Tests
 			Assert.All(r.pts.Chunk(2), c => Assert.Contains(c[1], new[] { 0, (int)h / 10 }));
 		}
 
+		// The state the host writes asks for a redraw at once; 43 is a changeover like 12, and a
+		// three-position changeover in position 1 joins its common 0 with 2 from either end.
+		[Theory]
+		[InlineData(43, 0u, 2u), InlineData(13, 0u, 2u), InlineData(13, 2u, 0u)]
+		public void AContactTakesTheStateWrittenAndLinksTheTerminalsItJoins(int model, uint from, uint to)
+		{
+			lorvenor.asi a = new lorvenor.asi();
+			lorvenor.asi.asiobj o = a.asiobjs[Designs.add(a, "contact.aco")];
+			object d = o.GetType().GetField("D", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(o);
+			d.GetType().GetField("model___").SetValue(d, model);
+			o.setproperties___(0x4FFFFFFF, 0);
+			o.setproperties___(0x50000000, 1);
+			object redraw = null;
+			o.getproperties___(0x4FFFFFFF, ref redraw);
+			Assert.Equal(15, (int)redraw);
+			uint[] list = new uint[4];
+			Assert.Equal(1, o.getlinkedconnexion___(from, ref list));
+			Assert.Equal(to, list[0]);
+		}
+
+		[Fact]
+		public void AVerticalWireShowsItsStateInItsCustomColour()
+		{
+			lorvenor.asi d = new lorvenor.asi();
+			Designs.add(d, "evlink.aco");
+			d.asiobjs[0].setproperties___(10, 1);
+			d.asiobjs[0].setproperties___(12, 0x00FF00);
+			lorvenor.asi a = Designs.open(d).main.asi;
+			a.gotorunmode();
+			a.asiobjs[0].setproperties___(0x50000000, 1);
+			a.loop(0, 0, false, false);
+			Assert.All(a.asiobjs[0].d2dvisudrawstatic.GetComponent<MeshFilter>().mesh.geometries, g => Assert.Equal(((byte)0, byte.MaxValue, (byte)0), rgb(g.Color)));
+		}
+
 		[Fact]
 		public void EngineAnswersShowInTheRunLayers()
 		{
