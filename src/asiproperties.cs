@@ -852,6 +852,7 @@ public class asiproperties : MonoBehaviour
         {
             return;
         }
+        model = (uint)m;
 
         Type T = asiobj.GetType ();
 
@@ -1819,7 +1820,7 @@ public class asiproperties : MonoBehaviour
                         // The matching text box is refreshed from the data on the next Update.
                         pleaseupdatefields = true;
                         FIPLEASEREDRAW.SetValue(destobj, 15);
-                        FI.SetValue(destobj, d);
+                        FI.SetValue(destobj, (UInt32)d);
                         setmodified();
                     }
                 }
@@ -1865,7 +1866,7 @@ public class asiproperties : MonoBehaviour
                 {
                     bool modifok = true;
 
-                    if (d != (double)curval)
+                    if (d != Convert.ToDouble(curval))
                     {
                         // Out-of-range entries are clamped to the table bounds and the text box is
                         // rewritten, which raises onvaluechanged again with the clamped value.
@@ -1888,7 +1889,7 @@ public class asiproperties : MonoBehaviour
                         }
 
                         FIPLEASEREDRAW.SetValue(destobj, 15);
-                        FI.SetValue(destobj, d);
+                        FI.SetValue(destobj, curval is UInt32 ? (object)(UInt32)d : d);
                         setmodified();
 
                         // Keeps the slider in step with typed values.

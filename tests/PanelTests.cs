@@ -120,6 +120,10 @@ namespace asi.Tests
 			s.AP.typepistondd.value = 3;
 			s.AP.typeroddd.value = 2;
 			s.AP.typeendroddd.value = 1;
+			// Another model, then the first one again.
+			s.AP.modeldropdown.value = 1;
+			s.AP.modeldropdown.value = 0;
+			Assert.Equal(0u, c.D.model___);
 			s.Frame();
 			Assert.Equal((320.0, 80.0, 1, "C1", 3u, 2u, 1), (c.D.storke___, c.D.pidia___, c.D.hidedetails___, asiproperties.cstos(c.D.desi___), c.D.amor___, c.D.tige___, c.D.btige___));
 			Assert.Contains("Piston diameter (mm) = 80", rows(s));
