@@ -50,8 +50,8 @@ public partial class asi
 
 				long aj, eq;
 
-				aj = (param >> 3) & ASI_SCALEX_MASK;
-				eq = (param >> 11) & 0xff;
+				aj = (sbyte)((param >> 3) & ASI_SCALEX_MASK);
+				eq = (sbyte)((param >> 11) & 0xff);
 
 				// Positions are stored in steps of ASI_DDRIVE_BUTTON and sizes are not, so only x
 				// and y are scaled here.
@@ -156,8 +156,7 @@ public partial class asi
 							findFirst = false;
 						}
 						else if (findFirst == false) {
-							if (num != 0)
-								num = n;
+							num = n;
 							// The corner band runs from the 2-unit outer margin to 8 units inward,
 							// which is 6 units inside the object edge. Corners are 0 for smaller x
 							// and smaller y, 1 for larger x and smaller y, 2 for both larger, and
@@ -265,11 +264,11 @@ public partial class asi
 
 				GetObjectSize(n,ref dx,ref dy);
 				GetObjectPos(n,ref x,ref y,ref param);
-				ushort xao;
-				xao = (ushort)((param >> 3) & ASI_SCALEX_MASK);
+				short xao;
+				xao = (sbyte)((param >> 3) & ASI_SCALEX_MASK);
 
-				char xeq;
-				xeq = (char)((param >> 11) & 255);
+				sbyte xeq;
+				xeq = (sbyte)((param >> 11) & 255);
 				x *= ASI_DDRIVE_BUTTON;
 				y *= ASI_DDRIVE_BUTTON;
 				if (xao < 0) {

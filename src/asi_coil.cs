@@ -59,10 +59,8 @@ internal class asi_coil : lorvenor.asi.asiobj
                     }
                     else
                     {
-                        rect.top -= 15;
-                        rect.bottom -= 15;
-                        MoveToEx_(rotation, new decimal(35), (decimal)(-left1 - 13 - 15), (object)null);
-                        LineTo_(rotation, new decimal(35), (decimal)(-left1 - 23 - 15));
+                        MoveToEx_(rotation, new decimal(35), (decimal)(-left1 - 13), (object)null);
+                        LineTo_(rotation, new decimal(35), (decimal)(-left1 - 23));
                     }
                     DrawText_(rotation, lorvenor.asi.asiobj.tostr(D.symbol___), D.symbol___.Length, ref rect, 293U);
                     break;

@@ -165,9 +165,8 @@ public class fbcontroller
 
     void OnSelected(IEnumerable<object> selectedItems)
     {
-        // Only a File enables OK; picking a directory clears the choice. Assumes at least one item
-        // is in the selection.
-        if(selectedItems.ToArray()[0].GetType()==typeof(File))
+        // Only a File enables OK; picking a directory or clearing the selection clears the choice.
+        if(selectedItems.FirstOrDefault()?.GetType()==typeof(File))
         {
             curitem = selectedItems.ToArray()[0];
             m_ok.SetEnabled(true);
