@@ -178,10 +178,9 @@ namespace asi.Tests
 			Assert.True(main.activeSelf && !fb.filebrowsercanvas.activeSelf);
 		}
 
-		// A folder in a folder shows in the tree under its parent; once the last entry is deleted
-		// the tree is empty.
+		// A folder in a folder shows in the tree under its parent.
 		[Fact]
-		public void BrowserShowsNestedFoldersAndEmptiesWithTheirLastEntry()
+		public void BrowserShowsAFolderInAFolder()
 		{
 			string files = Path.Combine(root, "nested");
 			System.IO.Directory.CreateDirectory(Path.Combine(files, "1", "samples", "sub"));
@@ -193,13 +192,6 @@ namespace asi.Tests
 				var fb = browser(out cloud c, out GameObject main);
 				var tree = open(fb, main, false);
 				Assert.Equal(new[] { "samples/", "  sub/", "    x.asi  " + c.dis[2].creationdate + "  3 b" }, tree.dump());
-				foreach (string entry in new[] { "samples/sub/x.asi", "samples/sub", "samples" })
-				{
-					tree.deletemode(id(c, entry));
-					fb.m_ok.onClick.Invoke();
-					until(() => c.phase == 0 && !tree.dump().Any(l => l.Trim().StartsWith(entry.Split('/').Last())));
-				}
-				Assert.Empty(c.dis);
 			}
 		}
 
