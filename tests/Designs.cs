@@ -14,21 +14,22 @@ namespace asi.Tests
 	internal static class Designs
 	{
 		/// <summary>
-		/// A temporary file holding the saved text of one object of the library, as AddObject reads it.
+		/// A temporary file holding the saved text of one object of the library, as AddObject reads it,
+		/// with the lines more before its end.
 		/// </summary>
-		public static string oneobject(string aco)
+		public static string oneobject(string aco, string more = "")
 		{
 			string p = System.IO.Path.GetTempFileName();
-			System.IO.File.WriteAllText(p, "//ASIITEM:BEGINOBJECT___0\n//ASIITEM___0:ACO=" + aco + "\n//ASIITEM:ENDOBJECT___0\n");
+			System.IO.File.WriteAllText(p, "//ASIITEM:BEGINOBJECT___0\n//ASIITEM___0:ACO=" + aco + "\n" + more + "//ASIITEM:ENDOBJECT___0\n");
 			return p;
 		}
 
 		/// <summary>
 		/// Adds the library object aco to a at grid (x, y), turned rot quarter turns; gives its index.
 		/// </summary>
-		public static int add(lorvenor.asi a, string aco, int x = 0, int y = 0, int rot = 0)
+		public static int add(lorvenor.asi a, string aco, int x = 0, int y = 0, int rot = 0, string more = "")
 		{
-			string p = oneobject(aco);
+			string p = oneobject(aco, more);
 			byte[] none = null;
 			uint[] num = new uint[128];
 			uint n = 0;

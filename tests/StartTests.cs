@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using player;
 using UnityEngine;
 using UnityEngine.UI;
@@ -155,6 +157,18 @@ namespace asi.Tests
 			s.Frame();
 			Assert.Equal(new[] { "asi_coil", "asi_contact", "asi_linkvelec" }, s.main.asi.asiobjs.Select(o => o.GetType().Name));
 			Assert.Equal(before, places(s));
+		}
+
+		// An object added keeps each line of its text once, its own number in place of the one it
+		// was saved with.
+		[Fact]
+		public void AddingAnObjectKeepsEachLineOfItsText()
+		{
+			lorvenor.asi a = new lorvenor.asi();
+			Designs.add(a, "coil.aco");
+			Designs.add(a, "coil.aco", more: "//NOTE___TEXT=K1\n//KEEP\n");
+			var txt = (List<string>)typeof(lorvenor.asi).GetField("txt", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(a);
+			Assert.Equal(new[] { "//ASIITEM:BEGINOBJECT___1", "//ASIITEM___1:ACO=coil.aco", "//NOTE___TEXT=K1", "//KEEP", "//ASIITEM:ENDOBJECT___1" }, txt.Skip(3));
 		}
 
 		[Fact]

@@ -208,7 +208,7 @@ namespace lorvenor
                 for (uint l = 0; l < atxt.Count; l++)//REPLACE $$$XXXX BY AUTOMATIC VALUE
                 {
                     t = atxt[(int)l];
-                    int pos = t.IndexOf("___");
+                    int pos = t.IndexOf("___$");
                     while (pos != -1)
                     {
                         string tti;
@@ -223,8 +223,8 @@ namespace lorvenor
                         }
                         t = tti + tti2 + tti3;
                         pos = t.IndexOf("___$");
-                        txt.Add(t);
                     }
+                    txt.Add(t);
                 }
 
                 /*3 set number of objs*/
