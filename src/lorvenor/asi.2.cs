@@ -100,7 +100,7 @@ namespace lorvenor
                             if (leenn == 0x12345678)
                             {
                                 datasize = BitConverter.ToUInt32(buffer, i);
-                                i += 1;
+                                i += 4;
                                 data = new byte[datasize];
                                 Array.Copy(buffer, i, data, 0, datasize);
                                 i += (int)datasize;
