@@ -583,12 +583,16 @@ namespace lorvenor
         }
         private void freeallaco()
         {
-            int n = (int)asi.MAXASIOBJECT;
+            int n = GetObjectNumber();
             for (int num = 0; num < n; num++)
             {
                 asiobjs[(int)num].dlluninit___(this.acodata[num]);
                 acodata[num] = (IntPtr)0;
             }
+            asiobjs.Clear();
+            acodata.Clear();
+            acodatasize.Clear();
+            nobjects = 0;
         }
         private int loadallaco()
         {
@@ -636,7 +640,7 @@ namespace lorvenor
             }
 
             string tt = name;
-            int doto = tt.IndexOf('.');
+            int doto = tt.IndexOf('.', tt.LastIndexOfAny(new char[] { '/', '\\' }) + 1);
             if (doto >= 0)
             {
                 tt = tt.Substring(0, doto);
@@ -733,6 +737,7 @@ namespace lorvenor
             }
             catch (Exception e)
             {
+                return false;
             }
             return true;
         }
