@@ -344,6 +344,8 @@ namespace lorvenor
                 dy = 0;
                 int i2;
                 GetObjectSize((int)addedobjects[0], ref dx, ref dy);
+                dx = (uint)dx / 10;
+                dy = (uint)dy / 10;
                 w2 = w1 + (int)dx;
                 h2 = h1 + (int)dy;
                 int offx = 0;
