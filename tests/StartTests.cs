@@ -211,5 +211,20 @@ namespace asi.Tests
 					Assert.Equal(0, d.transform.childCount);
 				}
 		}
+
+		// Fast (-10) or slowed (2), a run step takes its ticks from the time gone by and the run's
+		// clock stays at or behind the real one.
+		[Theory]
+		[InlineData(-10)]
+		[InlineData(2)]
+		public void AtAnySpeedTheRunClockKeepsToRealTime(int speed)
+		{
+			lorvenor.asi a = new lorvenor.asi();
+			FieldInfo last = typeof(lorvenor.asi).GetField("dwLastRun", BindingFlags.NonPublic | BindingFlags.Instance);
+			typeof(lorvenor.asi).GetField("speed", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(a, speed);
+			last.SetValue(a, lorvenor.asi.GetTickCount() - 1000);
+			a.run();
+			Assert.InRange(lorvenor.asi.GetTickCount() - (uint)last.GetValue(a), 0u, 100u);
+		}
 	}
 }

@@ -31,14 +31,15 @@ namespace lorvenor
 			if (bStop)
 				return false;
 
-			// Time is consumed in 50 ms ticks; 130 ms of scaled time gives multi 2, and the 30 ms
+			// Time is consumed in 50 ms ticks; at speed 0, 130 ms gives multi 2, and the 30 ms
 			// remainder stays pending because dwLastRun only advances by 100.
 			int multi = (int)diff / 50;
 			if (multi == 0)
 				return false;
-			// dwLastRun advances by the scaled tick count, so with a speed divisor real time runs
-			// ahead of dwLastRun and the backlog grows from one call to the next.
-			dwLastRun += (uint)multi * 50;
+			// dwLastRun advances by the real time the ticks stand for, the scaling undone, so at any
+			// speed it keeps to real time and only the remainder stays pending.
+			dwLastRun += speed == -1 || speed == 0 ? (uint)multi * 50
+				: speed == -ASI_DDRIVE_BUTTON ? (uint)multi * 50 / ASI_DDRIVE_BUTTON : (uint)multi * 50 * (uint)speed;
 			uint multih;
 
 			int n0 = asiobjs.Count;
