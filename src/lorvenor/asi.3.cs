@@ -145,12 +145,12 @@ namespace lorvenor
 							asiobjs[(int) onum].getconnexion___(ref pmax2, ref techno2, ref col2, ref row2);
 							
 							// Only single-point targets sharing this object's first connection
-							// protocol are linked; the first mismatch ends the scan of the
-							// remaining links for this point.
+							// protocol are linked; a mismatching target is skipped and the scan
+							// goes on with the next link for this point.
 							if (pmax2[0]!=1)
-								break;
+								continue;
 							if (techno2[0]!=thisobjetechno[0])
-								break;
+								continue;
 							
 							int x2, y2;
 							x2 = 0;
