@@ -235,8 +235,8 @@ namespace lorvenor
 							if (bitoneorthree != 0 && (ventype == 1 || ventype == 8)) ncontacttype[0] = 0;
 							// For a non-zero 0x50000026 the valve is run once per spool position
 							// (0, 1 and, for models 4, 6, 7, also 2), counting one 56-byte
-							// resistor record per contact of type 2 in each run; the write pass
-							// repeats the same runs in the same order.
+							// resistor record per contact of type 2 whose address type is 3 in each
+							// run; the write pass repeats the same runs in the same order.
 							if (bitoneorthree != 0)
 							{
 								setintproperty(o, 0x50000021u, 2);
@@ -245,7 +245,7 @@ namespace lorvenor
 
 								for (int k = 0; k < ncontacttype[0]; k++)
 								{
-									if (Tvalve[k] == 2)
+									if (ntypeofaddr[k] == 3 && Tvalve[k] == 2)
 									{
 										// connexion inter pipe ET valve
 										nconn++;
@@ -260,7 +260,7 @@ namespace lorvenor
 
 								for (int k = 0; k < ncontacttype[0]; k++)
 								{
-									if (Tvalve[k] == 2)
+									if (ntypeofaddr[k] == 3 && Tvalve[k] == 2)
 									{
 										// connexion inter pipe ET valve
 										nconn++;
@@ -277,7 +277,7 @@ namespace lorvenor
 
 									for (int k = 0; k < ncontacttype[0]; k++)
 									{
-										if (Tvalve[k] == 2)
+										if (ntypeofaddr[k] == 3 && Tvalve[k] == 2)
 										{
 											// connexion inter pipe ET valve
 											nconn++;
