@@ -984,7 +984,7 @@ namespace lorvenor
 				return 0;
 		}
 
-		double getmatrixcurvalue(int x, int y, ref int lastwrite, ulong pos, ref int technologie, ref double value2)
+		double getmatrixcurvalue(int x, int y, ref int lastwrite, ref ulong pos, ref int technologie, ref double value2)
 		{
 			ulong tabpos = (uint)y;
 
