@@ -103,14 +103,20 @@ namespace asi.Tests
 		/// (drawing units 40, 130 as opened) moves the spool to side 1 and the cylinder out to its end;
 		/// a press on the right lever (210, 130) brings it back.
 		/// </summary>
-		[Fact]
-		public void InRunModeAPressOnALeverOfTheHydraulicSampleMovesItsCylinderOutAndBack()
+		static Scene running(string name)
 		{
 			Scene s = Scene.Build(null);
 			s.Frame(2);
-			Assert.True(s.main.open(System.IO.File.ReadAllBytes(sample("hydraulic.asi"))));
+			Assert.True(s.main.open(System.IO.File.ReadAllBytes(sample(name))));
 			Designs.click("run");
 			s.Frame(10);
+			return s;
+		}
+
+		[Fact]
+		public void InRunModeAPressOnALeverOfTheHydraulicSampleMovesItsCylinderOutAndBack()
+		{
+			Scene s = running("hydraulic.asi");
 			lorvenor.asi.asiobj cyl = s.main.asi.asiobjs[3];
 			double pos()
 			{
@@ -126,6 +132,25 @@ namespace asi.Tests
 					s.Frame();
 				Assert.Equal(end, pos());
 			}
+		}
+
+		// The valve selected by a press on its body, a press held on its left lever while the cursor
+		// goes 10 units on moves nothing: the drag threshold counts from the lever, so a drag only
+		// starts there.
+		[Fact]
+		public void InRunModeAPressHeldOnALeverDragsNothing()
+		{
+			Scene s = running("hydraulic.asi");
+			Designs.click(s, 120, 130);
+			Designs.at(40, 130);
+			Designs.button(s, 0, true);
+			s.Frame();
+			Designs.at(50, 130);
+			s.Frame();
+			Designs.button(s, 0, false);
+			int x = 0, y = 0, r = 0;
+			s.main.asi.GetObjectPos(2, ref x, ref y, ref r);
+			Assert.Equal((0, 10), (x, y));
 		}
 	}
 }

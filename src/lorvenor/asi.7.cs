@@ -32,6 +32,9 @@ public partial class asi
                 {
                     clickedobject = (int)actobjnum;
                     clickedzone = (int)zone;
+                    // The press point is the origin of the drag threshold while the button is held.
+                    MOUSEXLDOWN = MOUSEX;
+                    MOUSEYLDOWN = MOUSEY;
                     // Event codes passed to mouseevent: 2 is left press, 1 is left release, 4 is
                     // right press, 3 is right release.
                     mouseevent(actobjnum, 2, (int)zone);
