@@ -126,6 +126,19 @@ namespace asi.Tests
 			Assert.All(r.pts.Chunk(2), c => Assert.Contains(c[1], new[] { 0, (int)h / 10 }));
 		}
 
+		// Measured only (format bit 0x400), a text's size reaches the object that asked for it.
+		[Fact]
+		public void AMeasuredTextGivesItsSizeToTheObject()
+		{
+			lorvenor.asi d = new lorvenor.asi();
+			Designs.add(d, "contact.aco");
+			lorvenor.asi a = Designs.open(d).main.asi;
+			lorvenor.asi.Rect r = new lorvenor.asi.Rect(10, 30, 20, 40);
+			a.asiobjs[0].DrawRText_(0, "11", 2, ref r, 0x400);
+			Assert.Equal((0, 0), (r.left, r.top));
+			Assert.True(r.right > 0 && r.bottom > 0);
+		}
+
 		[Fact]
 		public void EngineAnswersShowInTheRunLayers()
 		{

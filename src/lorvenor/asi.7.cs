@@ -948,8 +948,8 @@ public partial class asi
         int t = Math.Min(top, bottom);
         int b = Math.Max(top, bottom);
         // The rectangle is normalized here, but DrawRText uses the modifier again for the text
-        // angle.
-        lpRect = new Rect(l, t, r, b);
+        // angle. The caller's rectangle is written in place, so a measure reaches it.
+        lpRect.left = l; lpRect.top = t; lpRect.right = r; lpRect.bottom = b;
         return (DrawRText(modifier, lp, nCount, ref lpRect, format));
     }
 
