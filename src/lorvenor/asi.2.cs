@@ -100,7 +100,7 @@ namespace lorvenor
                             if (leenn == 0x12345678)
                             {
                                 datasize = BitConverter.ToUInt32(buffer, i);
-                                i += 1;
+                                i += 4;
                                 data = new byte[datasize];
                                 Array.Copy(buffer, i, data, 0, datasize);
                                 i += (int)datasize;
@@ -208,7 +208,7 @@ namespace lorvenor
                 for (uint l = 0; l < atxt.Count; l++)//REPLACE $$$XXXX BY AUTOMATIC VALUE
                 {
                     t = atxt[(int)l];
-                    int pos = t.IndexOf("___");
+                    int pos = t.IndexOf("___$");
                     while (pos != -1)
                     {
                         string tti;
@@ -223,8 +223,8 @@ namespace lorvenor
                         }
                         t = tti + tti2 + tti3;
                         pos = t.IndexOf("___$");
-                        txt.Add(t);
                     }
+                    txt.Add(t);
                 }
 
                 /*3 set number of objs*/
@@ -344,6 +344,8 @@ namespace lorvenor
                 dy = 0;
                 int i2;
                 GetObjectSize((int)addedobjects[0], ref dx, ref dy);
+                dx = (uint)dx / 10;
+                dy = (uint)dy / 10;
                 w2 = w1 + (int)dx;
                 h2 = h1 + (int)dy;
                 int offx = 0;
@@ -583,12 +585,16 @@ namespace lorvenor
         }
         private void freeallaco()
         {
-            int n = (int)asi.MAXASIOBJECT;
+            int n = GetObjectNumber();
             for (int num = 0; num < n; num++)
             {
                 asiobjs[(int)num].dlluninit___(this.acodata[num]);
                 acodata[num] = (IntPtr)0;
             }
+            asiobjs.Clear();
+            acodata.Clear();
+            acodatasize.Clear();
+            nobjects = 0;
         }
         private int loadallaco()
         {
@@ -636,7 +642,7 @@ namespace lorvenor
             }
 
             string tt = name;
-            int doto = tt.IndexOf('.');
+            int doto = tt.IndexOf('.', tt.LastIndexOfAny(new char[] { '/', '\\' }) + 1);
             if (doto >= 0)
             {
                 tt = tt.Substring(0, doto);
@@ -733,6 +739,7 @@ namespace lorvenor
             }
             catch (Exception e)
             {
+                return false;
             }
             return true;
         }

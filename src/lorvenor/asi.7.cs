@@ -32,6 +32,9 @@ public partial class asi
                 {
                     clickedobject = (int)actobjnum;
                     clickedzone = (int)zone;
+                    // The press point is the origin of the drag threshold while the button is held.
+                    MOUSEXLDOWN = MOUSEX;
+                    MOUSEYLDOWN = MOUSEY;
                     // Event codes passed to mouseevent: 2 is left press, 1 is left release, 4 is
                     // right press, 3 is right release.
                     mouseevent(actobjnum, 2, (int)zone);
@@ -945,8 +948,8 @@ public partial class asi
         int t = Math.Min(top, bottom);
         int b = Math.Max(top, bottom);
         // The rectangle is normalized here, but DrawRText uses the modifier again for the text
-        // angle.
-        lpRect = new Rect(l, t, r, b);
+        // angle. The caller's rectangle is written in place, so a measure reaches it.
+        lpRect.left = l; lpRect.top = t; lpRect.right = r; lpRect.bottom = b;
         return (DrawRText(modifier, lp, nCount, ref lpRect, format));
     }
 
