@@ -969,8 +969,8 @@ namespace lorvenor
                 GetObjectPos((int)i, ref xo, ref yo, ref ro);
                 dxo /= 10;
                 dyo /= 10;
-                char n1 = (char)((int)ro >> 3 & asi.ASI_SCALEX_MASK);
-                char n2 = (char)((int)ro >> 11 & 0xff);
+                sbyte n1 = (sbyte)((int)ro >> 3 & asi.ASI_SCALEX_MASK);
+                sbyte n2 = (sbyte)((int)ro >> 11 & 0xff);
                 int ni;
                 int[] ncon = new int[1] { 0 };
                 int[] tec = new int[128];
