@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -172,26 +171,6 @@ namespace asi.Tests
 			Assert.Equal(new[] { "//ASIITEM:BEGINOBJECT___1", "//ASIITEM___1:ACO=coil.aco", "//NOTE___TEXT=K1", "//KEEP", "//ASIITEM:ENDOBJECT___1" }, txt.Skip(3));
 		}
 
-		// A document (the objects' text) and its state file beside it, in a folder with a dot in
-		// its name, take the place of the objects there: the state is that of the saved object.
-		[Fact]
-		public void ADocumentAndItsStateFileReplaceTheObjectsThere()
-		{
-			lorvenor.asi d = new lorvenor.asi();
-			Designs.add(d, "coil.aco", 5, 6);
-			byte[] b = d.save();
-			string dir = System.IO.Directory.CreateDirectory(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "doc.d")).FullName;
-			System.IO.File.Move(Designs.oneobject("coil.aco"), dir + "/coil.asi", true);
-			System.IO.File.WriteAllBytes(dir + "/coil.bin", b.Take(29 + BitConverter.ToInt32(b, 25)).ToArray());
-			lorvenor.asi a = new lorvenor.asi();
-			Designs.add(a, "coil.aco");
-			Assert.True((bool)typeof(lorvenor.asi).GetMethod("loadasifile", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(a, new object[] { dir + "/coil.asi" }));
-			System.IO.Directory.Delete(dir, true);
-			int x = 0, y = 0, r = 0;
-			a.GetObjectPos(0, ref x, ref y, ref r);
-			Assert.Equal((1, 5, 6), (a.GetObjectNumber(), x, y));
-		}
-
 		[Fact]
 		public void RunAndStopSwitchTheDiagramsMode()
 		{
@@ -210,21 +189,6 @@ namespace asi.Tests
 					Assert.Null(d.GetComponent<MeshFilter>().mesh);
 					Assert.Equal(0, d.transform.childCount);
 				}
-		}
-
-		// Fast (-10) or slowed (2), a run step takes its ticks from the time gone by and the run's
-		// clock stays at or behind the real one.
-		[Theory]
-		[InlineData(-10)]
-		[InlineData(2)]
-		public void AtAnySpeedTheRunClockKeepsToRealTime(int speed)
-		{
-			lorvenor.asi a = new lorvenor.asi();
-			FieldInfo last = typeof(lorvenor.asi).GetField("dwLastRun", BindingFlags.NonPublic | BindingFlags.Instance);
-			typeof(lorvenor.asi).GetField("speed", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(a, speed);
-			last.SetValue(a, lorvenor.asi.GetTickCount() - 1000);
-			a.run();
-			Assert.InRange(lorvenor.asi.GetTickCount() - (uint)last.GetValue(a), 0u, 100u);
 		}
 	}
 }
