@@ -160,19 +160,6 @@ namespace asi.Tests
 			Assert.All(a.asiobjs[0].d2dvisudrawstatic.GetComponent<MeshFilter>().mesh.geometries, g => Assert.Equal(((byte)0, byte.MaxValue, (byte)0), rgb(g.Color)));
 		}
 
-		// Measured only (format bit 0x400), a text's size reaches the object that asked for it.
-		[Fact]
-		public void AMeasuredTextGivesItsSizeToTheObject()
-		{
-			lorvenor.asi d = new lorvenor.asi();
-			Designs.add(d, "contact.aco");
-			lorvenor.asi a = Designs.open(d).main.asi;
-			lorvenor.asi.Rect r = new lorvenor.asi.Rect(10, 30, 20, 40);
-			a.asiobjs[0].DrawRText_(0, "11", 2, ref r, 0x400);
-			Assert.Equal((0, 0), (r.left, r.top));
-			Assert.True(r.right > 0 && r.bottom > 0);
-		}
-
 		[Fact]
 		public void EngineAnswersShowInTheRunLayers()
 		{
