@@ -146,7 +146,7 @@ internal abstract class asi_alim : asi_part<asi_alim.datas>
     }
 }
 
-/// <summary>0 V DC supply: Y_EDCV 0.0 in the engine's init (asi.5.cs).</summary>
+/// <summary>0 V DC supply: Y_EDCV 0.0 in the engine's init (asi.electricinit.cs).</summary>
 internal class asi_alim0v : asi_alim { public asi_alim0v() : base(0x80000000u, "0V") { } }
 /// <summary>24 V DC supply: Y_EDCV 24.0.</summary>
 internal class asi_alim24v : asi_alim { public asi_alim24v() : base(0x80000001u, "24V") { } }

@@ -3,7 +3,7 @@ using System.Runtime.InteropServices;
 
 /// <summary>
 /// Hydraulic tank (exhaust): an open tank with the return line dipping into it from its one
-/// type-3 connection at the top. The engine makes that connection a reservoir node (asi.6.cs).
+/// type-3 connection at the top. The engine makes that connection a reservoir node (asi.hydraulicinit.cs).
 /// </summary>
 internal class asi_alimexhydr : lorvenor.asi.asiobj
 {

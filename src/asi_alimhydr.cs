@@ -3,7 +3,7 @@ using System.Runtime.InteropServices;
 
 /// <summary>
 /// Hydraulic pump (supply): a circle with the delivery triangle pointing down to its one type-3
-/// connection at the bottom. The engine init (asi.6.cs) reads pression___ as property 0x500 (max
+/// connection at the bottom. The engine init (asi.hydraulicinit.cs) reads pression___ as property 0x500 (max
 /// pressure, per-unit) and flow___ as property 0x400 (l/min, sent /1000), and puts the pump's own
 /// reservoir node one grid unit above the connection, which stays inside the circle.
 /// </summary>

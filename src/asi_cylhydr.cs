@@ -4,7 +4,7 @@ using System.Runtime.InteropServices;
 /// <summary>
 /// Hydraulic cylinder: a 100 x 30 body with its ports below, port 0 on the cap (extend) side and,
 /// for a double-acting model, port 1 on the rod side; the piston travels 80 units and the rod
-/// sticks out by up to 90. The engine (Y_HDACYLINDER, asi.6.cs) gets its seven values from
+/// sticks out by up to 90. The engine (Y_HDACYLINDER, asi.hydraulicinit.cs) gets its seven values from
 /// 0x66000001..7 and answers the rod position (0x66000000, 0..1 of the stroke) and speed
 /// (0x66000001, stroke fractions per second). It also runs locally: run___ writes the end sensor
 /// and position symbols, so valves and contacts that read them follow the rod.

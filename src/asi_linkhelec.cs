@@ -1,7 +1,7 @@
 using System.Runtime.InteropServices;
 
 /// <summary>
-/// Horizontal electrical link, the twin of asi_linkvelec (lorvenor.cs) turned a quarter: a line of
+/// Horizontal electrical link, the twin of asi_linkvelec (asi.verticallinks.cs) turned a quarter: a line of
 /// width largeur___ from (0,0) to (largeur___,0), with two connection points at its ends, coloured
 /// by etat___, with animated arrows that show the sign of intensity___ and an orange flash while
 /// shortcircuit___ is counting down. Its block is the shared one of asi_part plus the run state.

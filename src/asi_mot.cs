@@ -4,7 +4,7 @@ using System.Runtime.InteropServices;
 /// <summary>
 /// Motor (engine type 0x80000010, Y_EMOT): a circle marked "M" with its terminals on top, and for
 /// model 2 a second row below. The model (property 0x50000000 read as an int) gives the terminals,
-/// as the host sizes the engine record (asi.5.cs): 0 and 6 have three (U, V, W, marked "3~"),
+/// as the host sizes the engine record (asi.electricinit.cs): 0 and 6 have three (U, V, W, marked "3~"),
 /// 1, 3, 4 and 5 two, 2 six (both ends of the three windings). The engine also gets 0x50000001,
 /// taken here as the nominal speed, and 0x50000002, the winding resistance. It answers the speed
 /// (j0, times 10, set on 0x50000000) and the current (j1, set on 0x50000001), both boxed floats,

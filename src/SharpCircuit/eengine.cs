@@ -9,7 +9,7 @@ namespace SharpCircuit.src
 	/// The electric channel: an init builds the circuit from the records
 	/// (supplies = voltage sources to ground, wires, coil and motor windings = resistors, contacts =
 	/// switches), fast events set the pushbuttons, each run command steps it by HSTEP and answers
-	/// every object's currents, point voltages and states in the order asi.4.cs reads them.
+	/// every object's currents, point voltages and states in the order asi.enginerecords.cs reads them.
 	/// </summary>
 	internal class eengine : ychannel<eengine.epart>
 	{
