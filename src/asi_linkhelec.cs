@@ -25,7 +25,7 @@ internal class asi_linkhelec : asi_part<asi_linkhelec.datas>
 		D.pleaseredraw___ &= 0xFE;
 		SelectObject(staticpen);
 		MoveToEx_(rotation, 0, 0);
-		LineTo_(rotation, (decimal)D.largeur___, 0);
+		LineTo_(rotation, D.largeur___, 0);
 	}
 	/// <summary>
 	/// The cached arrow sits at mid width and points along +x (from point 0 to point 1); it spins
@@ -43,11 +43,11 @@ internal class asi_linkhelec : asi_part<asi_linkhelec.datas>
 		{
 			d2d.init();
 			if (D.etat___ != 1) SelectObject(falsepen); else SelectObject(truepen);
-			MoveToEx_(rotation, (decimal)(D.largeur___ / 2), 0);
-			LineTo_(rotation, (decimal)(D.largeur___ / 2 - 5), -5);
+			MoveToEx_(rotation, D.largeur___ / 2, 0);
+			LineTo_(rotation, D.largeur___ / 2 - 5, -5);
 
-			MoveToEx_(rotation, (decimal)(D.largeur___ / 2), 0);
-			LineTo_(rotation, (decimal)(D.largeur___ / 2 - 5), 5);
+			MoveToEx_(rotation, D.largeur___ / 2, 0);
+			LineTo_(rotation, D.largeur___ / 2 - 5, 5);
 			d2d.cook();
 		}
 		int t = System.Environment.TickCount;
@@ -73,7 +73,7 @@ internal class asi_linkhelec : asi_part<asi_linkhelec.datas>
 			pen = new lorvenor.asi.gdiobj(1, (new UnityEngine.Color32(0xFF, 0x80, 0x00, 0xFF)));
 			SelectObject(pen);
 			MoveToEx_(rotation, 0, 0);
-			LineTo_(rotation, (decimal)D.largeur___, 0);
+			LineTo_(rotation, D.largeur___, 0);
 		}
 		else
 		{
@@ -84,18 +84,18 @@ internal class asi_linkhelec : asi_part<asi_linkhelec.datas>
 			int s = D.intensity___ >= 0.01 ? -5 : (D.intensity___ <= -0.01 ? 5 : 0);
 			if (s != 0)
 			{
-				MoveToEx_(rotation, (decimal)(D.largeur___ / 2 + D.showintensitypos___), 0);
-				LineTo_(rotation, (decimal)(D.largeur___ / 2 + s + D.showintensitypos___), -5);
+				MoveToEx_(rotation, D.largeur___ / 2 + D.showintensitypos___, 0);
+				LineTo_(rotation, D.largeur___ / 2 + s + D.showintensitypos___, -5);
 
-				MoveToEx_(rotation, (decimal)(D.largeur___ / 2 + D.showintensitypos___), 0);
-				LineTo_(rotation, (decimal)(D.largeur___ / 2 + s + D.showintensitypos___), 5);
+				MoveToEx_(rotation, D.largeur___ / 2 + D.showintensitypos___, 0);
+				LineTo_(rotation, D.largeur___ / 2 + s + D.showintensitypos___, 5);
 
 				D.showintensitypos___ -= s / 5;
 				if (s < 0 && D.showintensitypos___ >= 5) D.showintensitypos___ = -5;
 				if (s > 0 && D.showintensitypos___ <= -5) D.showintensitypos___ = 5;
 			}
 			MoveToEx_(rotation, 0, 0);
-			LineTo_(rotation, (decimal)D.largeur___, 0);
+			LineTo_(rotation, D.largeur___, 0);
 		}
 		if (pen != null) SelectObject(unknowpen);
 	}
@@ -109,7 +109,7 @@ internal class asi_linkhelec : asi_part<asi_linkhelec.datas>
 		connexionsx[0] = 0;
 		connexionsy[0] = 0;
 		connexiontype[1] = 2;
-		connexionsx[1] = (decimal)D.largeur___;
+		connexionsx[1] = D.largeur___;
 		connexionsy[1] = 0;
 	}
 	public override int getproperties___(int propertie, ref object value)

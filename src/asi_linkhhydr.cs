@@ -39,7 +39,7 @@ internal class asi_linkhhydr : lorvenor.asi.asiobj
         D.pleaseredraw___ &= 0xFE;
         SelectObject(staticpen);
         MoveToEx_(rotation, 0, 0);
-        LineTo_(rotation, (decimal)D.largeur___, 0);
+        LineTo_(rotation, D.largeur___, 0);
     }
     public override void visudraw___(lorvenor.asi.gdiobj truepen, lorvenor.asi.gdiobj falsepen, lorvenor.asi.gdiobj unknowpen, int rotation)
     {
@@ -57,7 +57,7 @@ internal class asi_linkhhydr : lorvenor.asi.asiobj
             SelectObject(truepen);
         }
         MoveToEx_(rotation, 0, 0);
-        LineTo_(rotation, (decimal)D.largeur___, 0);
+        LineTo_(rotation, D.largeur___, 0);
     }
     public override void visudrawdyn___(draw2d d2d, lorvenor.asi.gdiobj truepen, lorvenor.asi.gdiobj falsepen, lorvenor.asi.gdiobj unknowpen, int rotation)
     {
@@ -71,11 +71,11 @@ internal class asi_linkhhydr : lorvenor.asi.asiobj
             d2d.init();
             if (D.etat___ != 1) SelectObject(falsepen); else SelectObject(truepen);
             // The arrow head sits at mid width, pointing towards point 1.
-            MoveToEx_(rotation, (decimal)(D.largeur___ / 2), 0);
-            LineTo_(rotation, (decimal)(D.largeur___ / 2 - 5), -5);
+            MoveToEx_(rotation, D.largeur___ / 2, 0);
+            LineTo_(rotation, D.largeur___ / 2 - 5, -5);
 
-            MoveToEx_(rotation, (decimal)(D.largeur___ / 2), 0);
-            LineTo_(rotation, (decimal)(D.largeur___ / 2 - 5), 5);
+            MoveToEx_(rotation, D.largeur___ / 2, 0);
+            LineTo_(rotation, D.largeur___ / 2 - 5, 5);
             d2d.cook();
         }
         int t = System.Environment.TickCount;
@@ -124,7 +124,7 @@ internal class asi_linkhhydr : lorvenor.asi.asiobj
         connexionsx[0] = 0;
         connexionsy[0] = 0;
         connexiontype[1] = 3;
-        connexionsx[1] = (decimal)D.largeur___;
+        connexionsx[1] = D.largeur___;
         connexionsy[1] = 0;
     }
     public override int getproperties___(int propertie, ref object value)
