@@ -38,7 +38,7 @@ internal abstract class asi_alim : asi_part<asi_alim.datas>
     {
         SelectObject(GetStockObject(NULL_BRUSH));
         Ellipse_(rotation, new Decimal(5), new Decimal(10), new Decimal(15), new Decimal(20));
-        MoveToEx_(rotation, new Decimal(10), new Decimal(20), (object)null);
+        MoveToEx_(rotation, new Decimal(10), new Decimal(20), null);
         LineTo_(rotation, new Decimal(10), new Decimal(30));
     }
 
@@ -84,9 +84,9 @@ internal abstract class asi_alim : asi_part<asi_alim.datas>
     {
         switch (propertie)
         {
-            case 0x102: value = (object)D.intensity___; return 1;
-            case 0x103: value = (object)D.shortcircuit___; return 1;
-            case 0x55667788: value = (object)typecode; return 1;
+            case 0x102: value = D.intensity___; return 1;
+            case 0x103: value = D.shortcircuit___; return 1;
+            case 0x55667788: value = typecode; return 1;
         }
         return base.getproperties___(propertie, ref value);
     }

@@ -163,27 +163,27 @@ internal class asi_cylhydr : lorvenor.asi.asiobj
     {
         switch (propertie)
         {
-            case 0x4FFFFFFF: value = (object)D.pleaseredraw___; return 1;
-            case 0x66778899: value = (object)0xC0000004u; return 1;
-            case 0: value = (object)D.largeur___; return 1;
-            case 1: value = (object)D.hauteur___; return 1;
-            case 2: value = (object)D.selectionne___; return 1;
-            case 3: value = (object)ports(); return 1;//nb connexions
-            case 4: value = (object)D.rotation___; return 1;
-            case 5: value = (object)D.posx___; return 1;
-            case 6: value = (object)D.posy___; return 1;
-            case 7: value = (object)D.ref___; return 1;
-            case 8: value = (object)D.desi___; return 1;
-            case 9: value = (object)D.fourni___; return 1;
-            case 100: value = (object)Math.Sign(D.speed___); return 1;
-            case 0x66000000: value = (object)D.position___; return 1;
-            case 0x66000001: value = (object)D.storke___; return 1;
-            case 0x66000002: value = (object)D.pidia___; return 1;
-            case 0x66000003: value = (object)D.tidia___; return 1;
-            case 0x66000004: value = (object)D.load___; return 1;
-            case 0x66000005: value = (object)ports(); return 1;
-            case 0x66000006: value = (object)(Math.Min(100.0, Math.Max(0.0, D.initialpos___)) / 100); return 1;
-            case 0x66000007: value = (object)D.position___; return 1;
+            case 0x4FFFFFFF: value = D.pleaseredraw___; return 1;
+            case 0x66778899: value = 0xC0000004u; return 1;
+            case 0: value = D.largeur___; return 1;
+            case 1: value = D.hauteur___; return 1;
+            case 2: value = D.selectionne___; return 1;
+            case 3: value = ports(); return 1;//nb connexions
+            case 4: value = D.rotation___; return 1;
+            case 5: value = D.posx___; return 1;
+            case 6: value = D.posy___; return 1;
+            case 7: value = D.ref___; return 1;
+            case 8: value = D.desi___; return 1;
+            case 9: value = D.fourni___; return 1;
+            case 100: value = Math.Sign(D.speed___); return 1;
+            case 0x66000000: value = D.position___; return 1;
+            case 0x66000001: value = D.storke___; return 1;
+            case 0x66000002: value = D.pidia___; return 1;
+            case 0x66000003: value = D.tidia___; return 1;
+            case 0x66000004: value = D.load___; return 1;
+            case 0x66000005: value = ports(); return 1;
+            case 0x66000006: value = Math.Min(100.0, Math.Max(0.0, D.initialpos___)) / 100; return 1;
+            case 0x66000007: value = D.position___; return 1;
         }
         return 0;
     }

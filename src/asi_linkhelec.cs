@@ -116,9 +116,9 @@ internal class asi_linkhelec : asi_part<asi_linkhelec.datas>
 	{
 		switch (propertie)
 		{
-			case 0x55667788: value = (object)0x8000000Au; return 1;
-			case 0x102: value = (object)D.intensity___; return 1;
-			case 0x103: value = (object)D.shortcircuit___; return 1;
+			case 0x55667788: value = 0x8000000Au; return 1;
+			case 0x102: value = D.intensity___; return 1;
+			case 0x103: value = D.shortcircuit___; return 1;
 		}
 		return base.getproperties___(propertie, ref value);
 	}

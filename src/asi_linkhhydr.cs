@@ -131,17 +131,17 @@ internal class asi_linkhhydr : lorvenor.asi.asiobj
     {
         switch (propertie)
         {
-            case 0x4FFFFFFF: value = (object)D.pleaseredraw___; return 1;
-            case 0x66778899: value = (object)0x80000002u; return 1;//droits
-            case 0: value = (object)D.largeur___; return 1;
-            case 1: value = (object)D.hauteur___; return 1;
-            case 2: value = (object)D.selectionne___; return 1;
-            case 3: value = (object)2; return 1;//nb connexions
-            case 4: value = (object)D.rotation___; return 1;
-            case 5: value = (object)D.posx___; return 1;
-            case 6: value = (object)D.posy___; return 1;
-            case 0x202: value = (object)D.intensity___; return 1;
-            case 0x60000000: value = (object)D.etat___; return 1;
+            case 0x4FFFFFFF: value = D.pleaseredraw___; return 1;
+            case 0x66778899: value = 0x80000002u; return 1;//droits
+            case 0: value = D.largeur___; return 1;
+            case 1: value = D.hauteur___; return 1;
+            case 2: value = D.selectionne___; return 1;
+            case 3: value = 2; return 1;//nb connexions
+            case 4: value = D.rotation___; return 1;
+            case 5: value = D.posx___; return 1;
+            case 6: value = D.posy___; return 1;
+            case 0x202: value = D.intensity___; return 1;
+            case 0x60000000: value = D.etat___; return 1;
         }
         return 0;
     }

@@ -45,7 +45,7 @@ internal class asi_mot : asi_part<asi_mot.datas>
         for (int i = 0; i < n[0]; i++)
         {
             double dy = Math.Sqrt(625 - ((double)x[i] - 30) * ((double)x[i] - 30));
-            MoveToEx_(rotation, x[i], y[i], (object)null);
+            MoveToEx_(rotation, x[i], y[i], null);
             LineTo_(rotation, x[i], (Decimal)Math.Round(y[i] == 0 ? 35 - dy : 35 + dy));
         }
     }
@@ -109,7 +109,7 @@ internal class asi_mot : asi_part<asi_mot.datas>
         d2d.init();
         SelectObject(D.etat___ == 1 ? truepen : (D.etat___ == 0 ? falsepen : unknowpen));
         double a = D.angle___ * Math.PI / 180, c = 20 * Math.Cos(a), s = 20 * Math.Sin(a);
-        MoveToEx_(rotation, (Decimal)Math.Round(30 - c), (Decimal)Math.Round(35 + s), (object)null);
+        MoveToEx_(rotation, (Decimal)Math.Round(30 - c), (Decimal)Math.Round(35 + s), null);
         LineTo_(rotation, (Decimal)Math.Round(30 + c), (Decimal)Math.Round(35 - s));
         d2d.cook();
     }
@@ -131,10 +131,10 @@ internal class asi_mot : asi_part<asi_mot.datas>
     {
         switch (propertie)
         {
-            case 0x55667788: value = (object)0x80000010u; return 1;
-            case 0x50000000: value = (object)D.model___; return 1;
-            case 0x50000001: value = (object)D.nomspeed___; return 1;
-            case 0x50000002: value = (object)D.resistance___; return 1;
+            case 0x55667788: value = 0x80000010u; return 1;
+            case 0x50000000: value = D.model___; return 1;
+            case 0x50000001: value = D.nomspeed___; return 1;
+            case 0x50000002: value = D.resistance___; return 1;
         }
         return base.getproperties___(propertie, ref value);
     }

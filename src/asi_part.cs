@@ -19,22 +19,22 @@ internal abstract class asi_part<T> : lorvenor.asi.asiobj where T : asi_part<T>.
     {
         switch (propertie)
         {
-            case 0: value = (object)D.largeur___; return 1;
-            case 1: value = (object)D.hauteur___; return 1;
-            case 2: value = (object)D.selectionne___; return 1;
+            case 0: value = D.largeur___; return 1;
+            case 1: value = D.hauteur___; return 1;
+            case 2: value = D.selectionne___; return 1;
             case 3:
                 int[] n = new int[1], type = new int[7];
                 Decimal[] x = new Decimal[7], y = new Decimal[7];
                 getconnexion___(ref n, ref type, ref x, ref y);
-                value = (object)n[0];
+                value = n[0];
                 return 1;
-            case 4: value = (object)D.rotation___; return 1;
-            case 5: value = (object)D.posx___; return 1;
-            case 6: value = (object)D.posy___; return 1;
-            case 7: value = (object)D.ref___; return 1;
-            case 8: value = (object)D.desi___; return 1;
-            case 9: value = (object)D.fourni___; return 1;
-            case 0x4FFFFFFF: value = (object)D.pleaseredraw___; return 1;
+            case 4: value = D.rotation___; return 1;
+            case 5: value = D.posx___; return 1;
+            case 6: value = D.posy___; return 1;
+            case 7: value = D.ref___; return 1;
+            case 8: value = D.desi___; return 1;
+            case 9: value = D.fourni___; return 1;
+            case 0x4FFFFFFF: value = D.pleaseredraw___; return 1;
         }
         return 0;
     }
