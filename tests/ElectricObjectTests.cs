@@ -13,19 +13,19 @@ namespace asi.Tests
 		static List<(uint kind, uint obj, int[] pts, double[] prm)> records(byte[] b)
 		{
 			var r = new List<(uint, uint, int[], double[])>();
-			int g = 20;
+			int at = 20;
 			for (uint k = BitConverter.ToUInt32(b, 16); k > 0; k--)
 			{
-				uint kind = BitConverter.ToUInt32(b, g + 4), obj = BitConverter.ToUInt32(b, g + 8);
-				int[] pts = new int[2 * BitConverter.ToUInt32(b, g + 16)];
-				g += 20;
-				for (int i = 0; i < pts.Length; i++, g += 4) pts[i] = BitConverter.ToInt32(b, g);
-				double[] prm = new double[BitConverter.ToUInt32(b, g)];
-				g += 4;
-				for (int i = 0; i < prm.Length; i++, g += 8) prm[i] = BitConverter.ToDouble(b, g);
+				uint kind = BitConverter.ToUInt32(b, at + 4), obj = BitConverter.ToUInt32(b, at + 8);
+				int[] pts = new int[2 * BitConverter.ToUInt32(b, at + 16)];
+				at += 20;
+				for (int i = 0; i < pts.Length; i++, at += 4) pts[i] = BitConverter.ToInt32(b, at);
+				double[] prm = new double[BitConverter.ToUInt32(b, at)];
+				at += 4;
+				for (int i = 0; i < prm.Length; i++, at += 8) prm[i] = BitConverter.ToDouble(b, at);
 				r.Add((kind, obj, pts, prm));
 			}
-			Assert.Equal(b.Length, g);
+			Assert.Equal(b.Length, at);
 			return r;
 		}
 
