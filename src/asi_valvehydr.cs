@@ -52,7 +52,7 @@ partial class asi_valvehydr : lorvenor.asi.asiobj
       // value gives 1, zero gives 0. This happens before the model-based decision, which may then
       // overwrite it.
       if (D.drive1___==10)
-        if (D.drive1elecmecsymbol___[0]!=0x00) {int toto1=0;if (quickvarread(D.drive1elecmecsymbol___,ref toto1)) D.etat___=(toto1!=0)?1u:0u;}
+        if (D.drive1elecmecsymbol___[0]!=0x00) {int t_e=0;if (quickvarread(D.drive1elecmecsymbol___,ref t_e)) D.etat___=(t_e!=0)?1u:0u;}
       if ((D.drive1___==12 && D.drive1elecmecsymbol___[0]!=0x00)||D.drive1___==4||D.drive1___==13||D.drive1___==11||D.drive1___==5||D.drive1___==14||D.drive1___==15||D.drive1___==16||D.drive1___==8||D.drive1___==9) 
        {
         // The quickread flag is cleared each cycle and set only on a successful read; if a read
