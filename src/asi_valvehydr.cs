@@ -34,7 +34,7 @@ partial class asi_valvehydr : lorvenor.asi.asiobj
                                {
                                 i=1;
                                }
-                              else if (getsonparameter___(iMecCon,100,ref o,ref ob))
+                              else if (getsonparameter___(iMecCon,ASI_OBJPARAM_SPEED,ref o,ref ob))
                                {
                                 if (D.drive1___==15)
                                  {
@@ -142,7 +142,7 @@ partial class asi_valvehydr : lorvenor.asi.asiobj
                                {
                                 i=1;
                                }
-                              else if (getsonparameter___(iMecCon,100,ref o,ref ob))
+                              else if (getsonparameter___(iMecCon,ASI_OBJPARAM_SPEED,ref o,ref ob))
                                {
                                 if (D.drive2___==15)
                                  {
@@ -231,7 +231,7 @@ partial class asi_valvehydr : lorvenor.asi.asiobj
                                {
                                 i=1;
                                }
-                              else if (getsonparameter___(iMecCon,100,ref o,ref ob))
+                              else if (getsonparameter___(iMecCon,ASI_OBJPARAM_SPEED,ref o,ref ob))
                                {
                                 if (D.driveb1___==15)
                                  {
@@ -319,7 +319,7 @@ partial class asi_valvehydr : lorvenor.asi.asiobj
                                {
                                 i=1;
                                }
-                              else if (getsonparameter___(iMecCon,100,ref o,ref ob))
+                              else if (getsonparameter___(iMecCon,ASI_OBJPARAM_SPEED,ref o,ref ob))
                                {
                                 if (D.driveb2___==15)
                                  {
