@@ -747,21 +747,21 @@ partial class asi_valvehydr : lorvenor.asi.asiobj
      {
       switch (propertie)
         {
-         case 0: value=(object)D.largeur___;return 1;
-         case 1: value=(object)D.hauteur___;return 1;
-         case 2: value=(object)D.selectionne___;return 1;
-         case 3: value=(object)0;return 1;
-         case 4: value=(object)D.rotation___;return 1;
-         case 5: value=(object)D.posx___;return 1;
-         case 6: value=(object)D.posy___;return 1;
-         case 7: value=(object)D.ref___;return 1;
-         case 8: value=(object)D.desi___;return 1;
-         case 9: value=(object)D.fourni___;return 1;
-         case 0x4FFFFFFF: value=(object)D.pleaseredraw___;return 1;
-         case 0x66778899: value=(object)0xC0000007u;return 1;
-         case 0x50000025: value=(object)(int)D.model___;return 1;
-         case 0x50000026: value=(object)D.proportionnal___;return 1;
-         case 0x50000028: value=(object)D.opening___;return 1;
+         case 0: value=D.largeur___;return 1;
+         case 1: value=D.hauteur___;return 1;
+         case 2: value=D.selectionne___;return 1;
+         case 3: value=0;return 1;
+         case 4: value=D.rotation___;return 1;
+         case 5: value=D.posx___;return 1;
+         case 6: value=D.posy___;return 1;
+         case 7: value=D.ref___;return 1;
+         case 8: value=D.desi___;return 1;
+         case 9: value=D.fourni___;return 1;
+         case 0x4FFFFFFF: value=D.pleaseredraw___;return 1;
+         case 0x66778899: value=0xC0000007u;return 1;
+         case 0x50000025: value=(int)D.model___;return 1;
+         case 0x50000026: value=D.proportionnal___;return 1;
+         case 0x50000028: value=D.opening___;return 1;
         }
       return 0;
      }
