@@ -1897,7 +1897,7 @@ public class asiproperties : MonoBehaviour
                         {
                             if (SS[0] != null)
                             {
-                                SS[0].value = (float)((double)d);
+                                SS[0].value = (float)d;
                             }
                         }
                     }
