@@ -1864,8 +1864,6 @@ public class asiproperties : MonoBehaviour
 
                 if (double.TryParse(IFS[0].text, out d))
                 {
-                    bool modifok = true;
-
                     if (d != Convert.ToDouble(curval))
                     {
                         // Out-of-range entries are clamped to the table bounds and the text box is
@@ -2019,7 +2017,6 @@ public class asiproperties : MonoBehaviour
 
             if (FI != null)
             {
-                object curval = FI.GetValue(myasi.asiobjs[objnum].getD());
                 setfieldvalue(myasi.asiobjs[objnum].getD(), FI, thefields[i].type, j++);
             }
         }
