@@ -34,7 +34,7 @@ partial class asi_valvehydr : lorvenor.asi.asiobj
                                {
                                 i=1;
                                }
-                              else if (getsonparameter___(iMecCon,100,ref o,ref ob))
+                              else if (getsonparameter___(iMecCon,ASI_OBJPARAM_SPEED,ref o,ref ob))
                                {
                                 if (D.drive1___==15)
                                  {
@@ -52,7 +52,7 @@ partial class asi_valvehydr : lorvenor.asi.asiobj
       // value gives 1, zero gives 0. This happens before the model-based decision, which may then
       // overwrite it.
       if (D.drive1___==10)
-        if (D.drive1elecmecsymbol___[0]!=0x00) {int toto1=0;if (quickvarread(D.drive1elecmecsymbol___,ref toto1)) D.etat___=(toto1!=0)?1u:0u;}
+        if (D.drive1elecmecsymbol___[0]!=0x00) {int t_e=0;if (quickvarread(D.drive1elecmecsymbol___,ref t_e)) D.etat___=(t_e!=0)?1u:0u;}
       if ((D.drive1___==12 && D.drive1elecmecsymbol___[0]!=0x00)||D.drive1___==4||D.drive1___==13||D.drive1___==11||D.drive1___==5||D.drive1___==14||D.drive1___==15||D.drive1___==16||D.drive1___==8||D.drive1___==9) 
        {
         // The quickread flag is cleared each cycle and set only on a successful read; if a read
@@ -142,7 +142,7 @@ partial class asi_valvehydr : lorvenor.asi.asiobj
                                {
                                 i=1;
                                }
-                              else if (getsonparameter___(iMecCon,100,ref o,ref ob))
+                              else if (getsonparameter___(iMecCon,ASI_OBJPARAM_SPEED,ref o,ref ob))
                                {
                                 if (D.drive2___==15)
                                  {
@@ -231,7 +231,7 @@ partial class asi_valvehydr : lorvenor.asi.asiobj
                                {
                                 i=1;
                                }
-                              else if (getsonparameter___(iMecCon,100,ref o,ref ob))
+                              else if (getsonparameter___(iMecCon,ASI_OBJPARAM_SPEED,ref o,ref ob))
                                {
                                 if (D.driveb1___==15)
                                  {
@@ -319,7 +319,7 @@ partial class asi_valvehydr : lorvenor.asi.asiobj
                                {
                                 i=1;
                                }
-                              else if (getsonparameter___(iMecCon,100,ref o,ref ob))
+                              else if (getsonparameter___(iMecCon,ASI_OBJPARAM_SPEED,ref o,ref ob))
                                {
                                 if (D.driveb2___==15)
                                  {
@@ -747,21 +747,21 @@ partial class asi_valvehydr : lorvenor.asi.asiobj
      {
       switch (propertie)
         {
-         case 0: value=(object)D.largeur___;return 1;
-         case 1: value=(object)D.hauteur___;return 1;
-         case 2: value=(object)D.selectionne___;return 1;
-         case 3: value=(object)0;return 1;
-         case 4: value=(object)D.rotation___;return 1;
-         case 5: value=(object)D.posx___;return 1;
-         case 6: value=(object)D.posy___;return 1;
-         case 7: value=(object)D.ref___;return 1;
-         case 8: value=(object)D.desi___;return 1;
-         case 9: value=(object)D.fourni___;return 1;
-         case 0x4FFFFFFF: value=(object)D.pleaseredraw___;return 1;
-         case 0x66778899: value=(object)0xC0000007u;return 1;
-         case 0x50000025: value=(object)(int)D.model___;return 1;
-         case 0x50000026: value=(object)D.proportionnal___;return 1;
-         case 0x50000028: value=(object)D.opening___;return 1;
+         case 0: value=D.largeur___;return 1;
+         case 1: value=D.hauteur___;return 1;
+         case 2: value=D.selectionne___;return 1;
+         case 3: value=0;return 1;
+         case 4: value=D.rotation___;return 1;
+         case 5: value=D.posx___;return 1;
+         case 6: value=D.posy___;return 1;
+         case 7: value=D.ref___;return 1;
+         case 8: value=D.desi___;return 1;
+         case 9: value=D.fourni___;return 1;
+         case 0x4FFFFFFF: value=D.pleaseredraw___;return 1;
+         case 0x66778899: value=0xC0000007u;return 1;
+         case 0x50000025: value=(int)D.model___;return 1;
+         case 0x50000026: value=D.proportionnal___;return 1;
+         case 0x50000028: value=D.opening___;return 1;
         }
       return 0;
      }
