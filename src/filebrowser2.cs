@@ -12,7 +12,7 @@ public class filebrowser2 :MonoBehaviour
 	/// <summary>
 	/// False forces the tree to be rebuilt from cloud.dis on the next Update.
 	/// </summary>
-	bool poupulated;
+	bool populated;
 	public Button m_cancel;
 	public Button m_ok;
 	public InputField saveif;
@@ -24,7 +24,7 @@ public class filebrowser2 :MonoBehaviour
 		// Requests the listing each time the browser opens; the tree is built later in Update once
 		// entries arrive.
 		cloud.getdirectory(mainasi.userid);
-		poupulated = false;
+		populated = false;
 		m_ok.interactable = false;
 		saveif.gameObject.SetActive(thisissave);
 	}
@@ -112,7 +112,7 @@ public class filebrowser2 :MonoBehaviour
 					break;
 				}
 			}
-			poupulated = false;
+			populated = false;
 			m_ok.interactable = false;
 			m_myTreeView.mode =0;
 			m_myTreeView.SelectedItem = null;
@@ -129,7 +129,7 @@ public class filebrowser2 :MonoBehaviour
 				}
 			}
 			// Clearing the flag makes Update rebuild the tree without the removed entry.
-			poupulated = false;
+			populated = false;
 			m_myTreeView.mode =0;
 			m_ok.interactable = false;
 			m_myTreeView.SelectedItem = null;
@@ -262,10 +262,10 @@ public class filebrowser2 :MonoBehaviour
 	{
 		// Builds only once entries have arrived (or an empty listing has, the request over) and
 		// after any rename or delete.
-		if (!poupulated && cloud != null && (cloud.dis.Count > 0 || cloud.phase == 0))
+		if (!populated && cloud != null && (cloud.dis.Count > 0 || cloud.phase == 0))
 		{
 			PopulateData(m_myTreeView);
-			poupulated = true;
+			populated = true;
 		}
 		// Recomputes the layout when the screen size changes, e.g. on rotation.
 		if (lasth!= Camera.main.pixelHeight|| lastw!= Camera.main.pixelWidth)
