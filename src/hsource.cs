@@ -61,12 +61,12 @@ using static SharpCircuit.src.zsimsetup;
 
         }
 
-        public int getpersistendaralength()
+        public int getpersistentdatalength()
         {
             int l = 3;
-            l += S.getpersistendaralength();
-            l += R.getpersistendaralength();
-            l += SR.getpersistendaralength();
+            l += S.getpersistentdatalength();
+            l += R.getpersistentdatalength();
+            l += SR.getpersistentdatalength();
             return l;
         }
         public double[] getpersistentdata()
@@ -85,13 +85,13 @@ using static SharpCircuit.src.zsimsetup;
             flux = P[0];
             int index = 3;
             int length = 0;
-            length = S.getpersistendaralength();
+            length = S.getpersistentdatalength();
             S.setpersistentdata(P.Skip(index).Take(length).ToArray());
             index += length;
-            length = R.getpersistendaralength();
+            length = R.getpersistentdatalength();
             R.setpersistentdata(P.Skip(index).Take(length).ToArray());
             index += length;
-            length = SR.getpersistendaralength();
+            length = SR.getpersistentdatalength();
             SR.setpersistentdata(P.Skip(index).Take(length).ToArray());
             // Restored flux is discarded: the source restarts at full fluxmax, and only the
             // circuit parts keep their saved state.

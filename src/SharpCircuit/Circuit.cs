@@ -220,7 +220,7 @@ namespace SharpCircuit
 		public bool isWire() { return false; }
 		public bool nonLinear() { return false; }
 
-		public int getpersistendaralength() { return lead_volt.Length + 1; }
+		public int getpersistentdatalength() { return lead_volt.Length + 1; }
 
 		public double[] getpersistentdata()
 		{
