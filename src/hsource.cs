@@ -84,8 +84,7 @@ using static SharpCircuit.src.zsimsetup;
             // same order as getpersistentdata.
             flux = P[0];
             int index = 3;
-            int length = 0;
-            length = S.getpersistentdatalength();
+            int length = S.getpersistentdatalength();
             S.setpersistentdata(P.Skip(index).Take(length).ToArray());
             index += length;
             length = R.getpersistentdatalength();
