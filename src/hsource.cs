@@ -71,12 +71,12 @@ using static SharpCircuit.src.zsimsetup;
         }
         public double[] getpersistentdata()
         {
-            double[] wt = new double[] { flux, maxpression, fluxmax };
-            double[] ss = S.getpersistentdata();
-            double[] ssr = R.getpersistentdata();
-            double[] sssr = SR.getpersistentdata();
+            double[] owndata = new double[] { flux, maxpression, fluxmax };
+            double[] sdata = S.getpersistentdata();
+            double[] rdata = R.getpersistentdata();
+            double[] srdata = SR.getpersistentdata();
 
-            return wt.Concat(ss).Concat(ssr).Concat(sssr).ToArray();
+            return owndata.Concat(sdata).Concat(rdata).Concat(srdata).ToArray();
         }
         public void setpersistentdata(double[] P)
         {
