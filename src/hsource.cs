@@ -153,9 +153,9 @@ using static SharpCircuit.src.zsimsetup;
 		
 		
 		pression=R.getpression(1);
-        double maxpressiondiff0625 = maxpression/ (fluxmax*fluxmax);
+        double maxpressionperflux2 = maxpression/ (fluxmax*fluxmax);
         // With maxpression 1 and fluxmax 1 this gives 50000 / 0.015625 = 3,200,000.
-        itercoef= 50000 * maxpressiondiff0625/ 0.015625;
+        itercoef= 50000 * maxpressionperflux2/ 0.015625;
         // Capping pressure at twice the target bounds the size of one downward flux step.
         if (pression > maxpression*2.0) pression = maxpression*2.0;
         // With a target of zero or less, flux and source current stay unchanged.
