@@ -225,8 +225,8 @@ public class filebrowser2 :MonoBehaviour
 			if ((cloud.dis[i].stat & 1) != 0)
 			{
 				cloud.diritem d = cloud.dis[i];
-				TreeViewItem tvi1 = cloud.dis.Find(p => p.id == d.parent).tvi ?? item.RootItem;
-				d.tvi=tvi1.AddItem(cloud.dis[i].id, cloud.dis[i].shortname, "", "");
+				TreeViewItem parenttvi = cloud.dis.Find(p => p.id == d.parent).tvi ?? item.RootItem;
+				d.tvi=parenttvi.AddItem(cloud.dis[i].id, cloud.dis[i].shortname, "", "");
 				cloud.dis[i] = d;
 				AddEvents(d.tvi);
 			}
@@ -237,18 +237,18 @@ public class filebrowser2 :MonoBehaviour
 			if ((cloud.dis[i].stat & 1)==0)
 			{
 				// A file whose parent is not found goes under the root.
-				TreeViewItem tvi2=item.RootItem;
+				TreeViewItem parenttvi=item.RootItem;
 
 				for (int j = 0; j < cloud.dis.Count; j++)
 				{
 					if (cloud.dis[j].id == cloud.dis[i].parent)
 					{
-						tvi2 = cloud.dis[j].tvi;
+						parenttvi = cloud.dis[j].tvi;
 						break;
 					}
 				}
 
-				AddEvents(tvi2.AddItem(cloud.dis[i].id,cloud.dis[i].shortname, cloud.dis[i].creationdate, filelentostr(cloud.dis[i].len)));
+				AddEvents(parenttvi.AddItem(cloud.dis[i].id,cloud.dis[i].shortname, cloud.dis[i].creationdate, filelentostr(cloud.dis[i].len)));
 			}
 
 		}
