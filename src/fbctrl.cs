@@ -23,11 +23,11 @@ public class Directory : DirectoryOrFile
 
 public class File : DirectoryOrFile
 {
-    public File(string s, string s2, string s3)
+    public File(string sname, string sdate, string slen)
     {
-        name = s;
-        date = s2;
-        len = s3;
+        name = sname;
+        date = sdate;
+        len = slen;
     }
 }
 
