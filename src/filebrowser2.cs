@@ -12,7 +12,7 @@ public class filebrowser2 :MonoBehaviour
 	/// <summary>
 	/// False forces the tree to be rebuilt from cloud.dis on the next Update.
 	/// </summary>
-	bool poupulated;
+	bool populated;
 	public Button m_cancel;
 	public Button m_ok;
 	public InputField saveif;
@@ -24,7 +24,7 @@ public class filebrowser2 :MonoBehaviour
 		// Requests the listing each time the browser opens; the tree is built later in Update once
 		// entries arrive.
 		cloud.getdirectory(mainasi.userid);
-		poupulated = false;
+		populated = false;
 		m_ok.interactable = false;
 		saveif.gameObject.SetActive(thisissave);
 	}
@@ -112,7 +112,7 @@ public class filebrowser2 :MonoBehaviour
 					break;
 				}
 			}
-			poupulated = false;
+			populated = false;
 			m_ok.interactable = false;
 			m_myTreeView.mode =0;
 			m_myTreeView.SelectedItem = null;
@@ -129,7 +129,7 @@ public class filebrowser2 :MonoBehaviour
 				}
 			}
 			// Clearing the flag makes Update rebuild the tree without the removed entry.
-			poupulated = false;
+			populated = false;
 			m_myTreeView.mode =0;
 			m_ok.interactable = false;
 			m_myTreeView.SelectedItem = null;
@@ -225,8 +225,8 @@ public class filebrowser2 :MonoBehaviour
 			if ((cloud.dis[i].stat & 1) != 0)
 			{
 				cloud.diritem d = cloud.dis[i];
-				TreeViewItem tvi1 = cloud.dis.Find(p => p.id == d.parent).tvi ?? item.RootItem;
-				d.tvi=tvi1.AddItem(cloud.dis[i].id, cloud.dis[i].shortname, "", "");
+				TreeViewItem parenttvi = cloud.dis.Find(p => p.id == d.parent).tvi ?? item.RootItem;
+				d.tvi=parenttvi.AddItem(cloud.dis[i].id, cloud.dis[i].shortname, "", "");
 				cloud.dis[i] = d;
 				AddEvents(d.tvi);
 			}
@@ -237,18 +237,18 @@ public class filebrowser2 :MonoBehaviour
 			if ((cloud.dis[i].stat & 1)==0)
 			{
 				// A file whose parent is not found goes under the root.
-				TreeViewItem tvi2=item.RootItem;
+				TreeViewItem parenttvi=item.RootItem;
 
 				for (int j = 0; j < cloud.dis.Count; j++)
 				{
 					if (cloud.dis[j].id == cloud.dis[i].parent)
 					{
-						tvi2 = cloud.dis[j].tvi;
+						parenttvi = cloud.dis[j].tvi;
 						break;
 					}
 				}
 
-				AddEvents(tvi2.AddItem(cloud.dis[i].id,cloud.dis[i].shortname, cloud.dis[i].creationdate, filelentostr(cloud.dis[i].len)));
+				AddEvents(parenttvi.AddItem(cloud.dis[i].id,cloud.dis[i].shortname, cloud.dis[i].creationdate, filelentostr(cloud.dis[i].len)));
 			}
 
 		}
@@ -262,10 +262,10 @@ public class filebrowser2 :MonoBehaviour
 	{
 		// Builds only once entries have arrived (or an empty listing has, the request over) and
 		// after any rename or delete.
-		if (!poupulated && cloud != null && (cloud.dis.Count > 0 || cloud.phase == 0))
+		if (!populated && cloud != null && (cloud.dis.Count > 0 || cloud.phase == 0))
 		{
 			PopulateData(m_myTreeView);
-			poupulated = true;
+			populated = true;
 		}
 		// Recomputes the layout when the screen size changes, e.g. on rotation.
 		if (lasth!= Camera.main.pixelHeight|| lastw!= Camera.main.pixelWidth)

@@ -61,22 +61,22 @@ using static SharpCircuit.src.zsimsetup;
 
         }
 
-        public int getpersistendaralength()
+        public int getpersistentdatalength()
         {
             int l = 3;
-            l += S.getpersistendaralength();
-            l += R.getpersistendaralength();
-            l += SR.getpersistendaralength();
+            l += S.getpersistentdatalength();
+            l += R.getpersistentdatalength();
+            l += SR.getpersistentdatalength();
             return l;
         }
         public double[] getpersistentdata()
         {
-            double[] wt = new double[] { flux, maxpression, fluxmax };
-            double[] ss = S.getpersistentdata();
-            double[] ssr = R.getpersistentdata();
-            double[] sssr = SR.getpersistentdata();
+            double[] owndata = new double[] { flux, maxpression, fluxmax };
+            double[] sdata = S.getpersistentdata();
+            double[] rdata = R.getpersistentdata();
+            double[] srdata = SR.getpersistentdata();
 
-            return wt.Concat(ss).Concat(ssr).Concat(sssr).ToArray();
+            return owndata.Concat(sdata).Concat(rdata).Concat(srdata).ToArray();
         }
         public void setpersistentdata(double[] P)
         {
@@ -84,14 +84,13 @@ using static SharpCircuit.src.zsimsetup;
             // same order as getpersistentdata.
             flux = P[0];
             int index = 3;
-            int length = 0;
-            length = S.getpersistendaralength();
+            int length = S.getpersistentdatalength();
             S.setpersistentdata(P.Skip(index).Take(length).ToArray());
             index += length;
-            length = R.getpersistendaralength();
+            length = R.getpersistentdatalength();
             R.setpersistentdata(P.Skip(index).Take(length).ToArray());
             index += length;
-            length = SR.getpersistendaralength();
+            length = SR.getpersistentdatalength();
             SR.setpersistentdata(P.Skip(index).Take(length).ToArray());
             // Restored flux is discarded: the source restarts at full fluxmax, and only the
             // circuit parts keep their saved state.
@@ -154,9 +153,9 @@ using static SharpCircuit.src.zsimsetup;
 		
 		
 		pression=R.getpression(1);
-        double maxpressiondiff0625 = maxpression/ (fluxmax*fluxmax);
+        double maxpressionperflux2 = maxpression/ (fluxmax*fluxmax);
         // With maxpression 1 and fluxmax 1 this gives 50000 / 0.015625 = 3,200,000.
-        itercoef= 50000 * maxpressiondiff0625/ 0.015625;
+        itercoef= 50000 * maxpressionperflux2/ 0.015625;
         // Capping pressure at twice the target bounds the size of one downward flux step.
         if (pression > maxpression*2.0) pression = maxpression*2.0;
         // With a target of zero or less, flux and source current stay unchanged.
