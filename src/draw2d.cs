@@ -24,7 +24,7 @@ public class draw2d : MonoBehaviour
   public Vector2 pixscreenBounds;
   private Vector2 lastpixscreenBounds;
 
-  public void addline(float x1,float y1, float x2,float y2, Color col, float thichness = 0.1f)
+  public void addline(float x1,float y1, float x2,float y2, Color col, float thickness = 0.1f)
   {
     m_Path = new Shape()
     {
@@ -40,7 +40,7 @@ public class draw2d : MonoBehaviour
         Stroke = new Stroke()
         {
           Color = col,
-          HalfThickness = thichness
+          HalfThickness = thickness
         }
       }
     };
@@ -53,7 +53,7 @@ public class draw2d : MonoBehaviour
     shapes.Add(m_Path);
   }
 
-public void addpolygon(decimal[,] point, int len, Color col, float thichness = 0.1f)
+public void addpolygon(decimal[,] point, int len, Color col, float thickness = 0.1f)
   {
     m_Path = new Shape()
     {
@@ -88,7 +88,7 @@ public void addpolygon(decimal[,] point, int len, Color col, float thichness = 0
     shapes.Add(m_Path);
   }
 
-  public void addChord(float x1, float y1, float x2, float y2, float x3, float y3, float x4, float y4, Color col, float thichness = 0.1f)
+  public void addChord(float x1, float y1, float x2, float y2, float x3, float y3, float x4, float y4, Color col, float thickness = 0.1f)
   {
     float startangle, endangle;
     startangle = 0.0f;
@@ -117,13 +117,13 @@ public void addpolygon(decimal[,] point, int len, Color col, float thichness = 0
         Stroke = new Stroke()
         {
           Color = col,
-          HalfThickness = thichness
+          HalfThickness = thickness
         }
       }
     };
     shapes.Add(m_Path);
   }
-  public void addEllipse(float x1, float y1, float x2, float y2, Color col, float thichness = 0.1f)
+  public void addEllipse(float x1, float y1, float x2, float y2, Color col, float thickness = 0.1f)
   {
     m_Path = new Shape();
     // Flips y and swaps the pair so the half-height stays positive. For example, y1=1 and y2=5
@@ -138,18 +138,18 @@ public void addpolygon(decimal[,] point, int len, Color col, float thichness = 0
         Stroke = new Stroke()
         {
           Color = col,
-          HalfThickness = thichness
+          HalfThickness = thickness
         }
       };
     shapes.Add(m_Path);
   }
 
-  public void addRect(float x1, float y1, float x2, float y2, Color col, float thichness = 0.1f)
+  public void addRect(float x1, float y1, float x2, float y2, Color col, float thickness = 0.1f)
   {
-    addline(x1, y1, x2, y1, col, thichness);
-    addline(x2, y1, x2, y2, col, thichness);
-    addline(x2, y2, x1, y2, col, thichness);
-    addline(x1, y2, x1, y1, col, thichness);
+    addline(x1, y1, x2, y1, col, thickness);
+    addline(x2, y1, x2, y2, col, thickness);
+    addline(x2, y2, x1, y2, col, thickness);
+    addline(x1, y2, x1, y1, col, thickness);
   }
 
   public void measureText(string s, ref lorvenor.asi.Rect r, float fontsize, uint format, float rotation = 0.0f)
