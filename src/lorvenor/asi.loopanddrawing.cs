@@ -281,12 +281,12 @@ public partial class asi
             {
                 if(asiobjs[b].linkedo)
                     asiobjs[b].linkedo.transform.localPosition = new Vector3(mainasi.orgpos.x + x * mainasi.zoom * draw2d.screencoef.x, mainasi.orgpos.y - y * mainasi.zoom * draw2d.screencoef.y,0);
-                object al=0;
+                object redrawflags=0;
                 // Bits of the returned value: 1 means redraw the static layer, 4 means redraw the
                 // dynamic layer, and 2 means redraw the static runtime view. A positive
                 // gpleaseredraw forces all three.
-                asiobjs[b].getproperties___(0x4FFFFFFF, ref al);
-                if ((gpleaseredraw > 0) || (((int)al & 1) != 0))
+                asiobjs[b].getproperties___(0x4FFFFFFF, ref redrawflags);
+                if ((gpleaseredraw > 0) || (((int)redrawflags & 1) != 0))
                 {
                     // Each static layer is rebuilt between init and cook. The draw calls in
                     // between go to whatever curd2d points at.
@@ -294,7 +294,7 @@ public partial class asi
                     asiobjs[b].draw___(staticpen, mobilepen, connexionpen, flags);
                     curd2d.cook();
                 }
-                if ((gpleaseredraw > 0) || (((int)al & 4) != 0))
+                if ((gpleaseredraw > 0) || (((int)redrawflags & 4) != 0))
                 {
                     curd2d = asiobjs[b].d2ddrawdynamic;
                     asiobjs[b].drawdyn___(curd2d, staticpen, mobilepen, connexionpen, flags);
@@ -302,7 +302,7 @@ public partial class asi
 
                 if (runing)
                 {
-                    if ((gpleaseredraw > 0) || (((int)al & 2) != 0))
+                    if ((gpleaseredraw > 0) || (((int)redrawflags & 2) != 0))
                     {
                         curd2d = asiobjs[b].d2dvisudrawstatic;
                         curd2d.init();
@@ -618,8 +618,8 @@ public partial class asi
     {
         // Bits 16-23 of c are red, bits 8-15 green, bits 0-7 blue and bits 24-31 alpha. Example:
         // 0xFF102030 gives r = 0x10, g = 0x20, b = 0x30 and a = 0xFF.
-        byte a = (byte)((c >> 24) & 0xff), b = (byte)((c >> 8) & 0xff), d = (byte)((c) & 0xff), f = (byte)((c >> 16) & 0xff);
-        return new Color32(f, b, d, a);
+        byte a = (byte)((c >> 24) & 0xff), g = (byte)((c >> 8) & 0xff), b = (byte)((c) & 0xff), r = (byte)((c >> 16) & 0xff);
+        return new Color32(r, g, b, a);
     }
 
     void Polygon(decimal[,] point, int len)
@@ -846,18 +846,18 @@ public partial class asi
     {
         // The text angle follows the quarter-turn: rotation 1 gives 90 degrees and rotation 3
         // gives 270 degrees.
-        float or = 0;
+        float angle = 0;
         switch (modifier & 3L)
         {
             case 0:
                 break;
             case 1:
-                or += 90;
+                angle += 90;
                 break;
             case 2:
                 break;
             case 3:
-                or += 270;
+                angle += 270;
                 break;
         }
         float left = (lpRect.left * draw2d.screencoef.x), top = (lpRect.top * draw2d.screencoef.y), right = (lpRect.right * draw2d.screencoef.x), bottom = (lpRect.bottom * draw2d.screencoef.y);
@@ -865,11 +865,11 @@ public partial class asi
         // it the text is drawn in the current text colour.
         if ((format & 0x400) == 0)
         {
-            curd2d.addText(lp, left, top, right, bottom, Color32fromint(drawtextcolor), fontsize, format, or);
+            curd2d.addText(lp, left, top, right, bottom, Color32fromint(drawtextcolor), fontsize, format, angle);
         }
         else
         {
-            curd2d.measureText(lp, ref lpRect, fontsize, format, or);
+            curd2d.measureText(lp, ref lpRect, fontsize, format, angle);
             ///calculer la rect de la mesure du texte
         }
         return 0;
