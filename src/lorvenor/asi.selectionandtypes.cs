@@ -48,16 +48,16 @@ public partial class asi
 					dy = 20;
 				}
 
-				long aj, eq;
+				long scalex, scaley;
 
-				aj = (sbyte)((param >> 3) & ASI_SCALEX_MASK);
-				eq = (sbyte)((param >> 11) & 0xff);
+				scalex = (sbyte)((param >> 3) & ASI_SCALEX_MASK);
+				scaley = (sbyte)((param >> 11) & 0xff);
 
 				// Positions are stored in steps of ASI_DDRIVE_BUTTON and sizes are not, so only x
 				// and y are scaled here.
 				x *= ASI_DDRIVE_BUTTON;
 				y *= ASI_DDRIVE_BUTTON;
-				if (aj < 0) {
+				if (scalex < 0) {
 					switch ((uint)param & 3) {
 						case ASI_ROTATION_0:
 							x -= (int)dx;
@@ -75,7 +75,7 @@ public partial class asi
 							break;
 					}
 				}
-				if (eq < 0) {
+				if (scaley < 0) {
 					switch ((uint)param & 3) {
 						case ASI_ROTATION_0:
 							y -= (int)dy;
@@ -264,14 +264,14 @@ public partial class asi
 
 				GetObjectSize(n,ref dx,ref dy);
 				GetObjectPos(n,ref x,ref y,ref param);
-				short xao;
-				xao = (sbyte)((param >> 3) & ASI_SCALEX_MASK);
+				short scalex;
+				scalex = (sbyte)((param >> 3) & ASI_SCALEX_MASK);
 
-				sbyte xeq;
-				xeq = (sbyte)((param >> 11) & 255);
+				sbyte scaley;
+				scaley = (sbyte)((param >> 11) & 255);
 				x *= ASI_DDRIVE_BUTTON;
 				y *= ASI_DDRIVE_BUTTON;
-				if (xao < 0) {
+				if (scalex < 0) {
 					switch ((uint)param & 0x3) {
 					case ASI_ROTATION_0:
 						x-=(int)dx;
@@ -288,7 +288,7 @@ public partial class asi
 					}
 				}
 
-				if (xeq < 0) {
+				if (scaley < 0) {
 					switch ((uint)param & 0x3) {
 					case ASI_ROTATION_0:
 						y-=(int)dy;
