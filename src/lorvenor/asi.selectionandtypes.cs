@@ -51,14 +51,14 @@ public partial class asi
 				long scalex, scaley;
 
 				scalex = (sbyte)((param >> 3) & ASI_SCALEX_MASK);
-				scaley = (sbyte)((param >> 11) & 0xff);
+				scaley = (sbyte)((param >> 11) & ASI_SCALEY_MASK);
 
 				// Positions are stored in steps of ASI_DDRIVE_BUTTON and sizes are not, so only x
 				// and y are scaled here.
 				x *= ASI_DDRIVE_BUTTON;
 				y *= ASI_DDRIVE_BUTTON;
 				if (scalex < 0) {
-					switch ((uint)param & 3) {
+					switch ((uint)param & ASI_ROTATION_MASK) {
 						case ASI_ROTATION_0:
 							x -= (int)dx;
 							break;
@@ -76,7 +76,7 @@ public partial class asi
 					}
 				}
 				if (scaley < 0) {
-					switch ((uint)param & 3) {
+					switch ((uint)param & ASI_ROTATION_MASK) {
 						case ASI_ROTATION_0:
 							y -= (int)dy;
 							break;
@@ -93,7 +93,7 @@ public partial class asi
 					}
 				}
 				// At 90 and 270 degrees the footprint is turned, so width and height trade places.
-				switch ((uint)param & 3) {
+				switch ((uint)param & ASI_ROTATION_MASK) {
 					case ASI_ROTATION_90:
 						uint swap;
 
@@ -268,11 +268,11 @@ public partial class asi
 				scalex = (sbyte)((param >> 3) & ASI_SCALEX_MASK);
 
 				sbyte scaley;
-				scaley = (sbyte)((param >> 11) & 255);
+				scaley = (sbyte)((param >> 11) & ASI_SCALEY_MASK);
 				x *= ASI_DDRIVE_BUTTON;
 				y *= ASI_DDRIVE_BUTTON;
 				if (scalex < 0) {
-					switch ((uint)param & 0x3) {
+					switch ((uint)param & ASI_ROTATION_MASK) {
 					case ASI_ROTATION_0:
 						x-=(int)dx;
 						break;
@@ -289,7 +289,7 @@ public partial class asi
 				}
 
 				if (scaley < 0) {
-					switch ((uint)param & 0x3) {
+					switch ((uint)param & ASI_ROTATION_MASK) {
 					case ASI_ROTATION_0:
 						y-=(int)dy;
 						break;
@@ -304,7 +304,7 @@ public partial class asi
 						break;
 					}
 				}
-				switch ((uint)param & 0x3) {
+				switch ((uint)param & ASI_ROTATION_MASK) {
 				case ASI_ROTATION_90:
 					uint swap;
 
