@@ -75,7 +75,7 @@ public class mainasi : MonoBehaviour
 		{
 			zoom += mp().y;
 		}
-		oldp = (Vector2)(Input.mousePosition);
+		oldp = Input.mousePosition;
 
 		if (Input.touchCount == 3)
 		{

@@ -149,7 +149,7 @@ public partial class asi
                     {
                         // The band runs from the press point to the cursor. Width and height go
                         // negative when the drag goes left or up.
-                        displayhelper.selrect = new UnityEngine.Rect((float)MOUSEXLDOWN, (float)MOUSEYLDOWN, (float)(MOUSEX - MOUSEXLDOWN), (float)(MOUSEY - MOUSEYLDOWN));
+                        displayhelper.selrect = new UnityEngine.Rect(MOUSEXLDOWN, MOUSEYLDOWN, MOUSEX - MOUSEXLDOWN, MOUSEY - MOUSEYLDOWN);
                         Rect selrect = new Rect((int)(displayhelper.selrect.xMin * mainasi.zoom), (int)(displayhelper.selrect.yMin * mainasi.zoom), (int)(displayhelper.selrect.xMax * mainasi.zoom), (int)(displayhelper.selrect.yMax * mainasi.zoom));
                         // Without LeftShift the band replaces the selection. With LeftShift it
                         // adds to the selection.
@@ -358,7 +358,7 @@ public partial class asi
     }
     public gdiobj GetStockObject(gdiobj o)
     {
-        return ((gdiobj)o);
+        return (o);
     }
     public void Chord_(int modifier, int x1, int y1, int x2, int y2, int x3, int y3, int x4, int y4)
     {
@@ -750,8 +750,8 @@ public partial class asi
         {
             for (i = 0; i < len; i++)
             {
-                point[i, 0] = (decimal)scale((int)(point[i, 0]), (char)sx);
-                point[i, 1] = (decimal)scale((int)(point[i, 1]), (char)sy);
+                point[i, 0] = scale((int)(point[i, 0]), (char)sx);
+                point[i, 1] = scale((int)(point[i, 1]), (char)sy);
             }
         }
         for (i = 0; i < len; i++)

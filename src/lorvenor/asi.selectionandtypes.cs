@@ -644,7 +644,7 @@ public partial class asi
 				return(false);
 			}
 
-			asi.WriteASISymbol(symbol,(int)value);
+			asi.WriteASISymbol(symbol,value);
 			return(true);
 		} /* End of asiquicksymbolwrite */
 
