@@ -42,7 +42,7 @@ public class mainasi : MonoBehaviour
 	}
 	void Update()
 	{
-		Vector2 oldp=new Vector2(0,0);
+		Vector2 oldp;
 		float oz;
 		Vector2 oldorgpos=new Vector2(orgpos.x,orgpos.y);
 		if (Input.GetMouseButton(2))
