@@ -220,13 +220,13 @@ public partial class asi
                 // configuration. Zero or several selected objects hide it.
                 if (numsel == 1)
                 {
-                    uint flags;
-                    int actions;
-                    inspectedobj = asiobjs[inspectedobjnum].getconf___(out flags, out actions);
+                    uint model;
+                    int nmodel;
+                    inspectedobj = asiobjs[inspectedobjnum].getconf___(out model, out nmodel);
                     if (inspectedobj != null)
                     {
                         AP.gameObject.SetActive(true);
-                        AP.Initialize(asiobjs[inspectedobjnum], this, inspectedobjnum, inspectedobj, flags, actions);
+                        AP.Initialize(asiobjs[inspectedobjnum], this, inspectedobjnum, inspectedobj, model, nmodel);
                     }
                     else
                     {
@@ -247,9 +247,9 @@ public partial class asi
          // changed, so the inspected configuration is read again to stay in sync with the panel.
          if (inspectedobjnum != -1 && ((asiobjs[inspectedobjnum].setconf___(0xffffffff,inspectedobj) & 2) != 0)) // object change ?
          {
-             uint flags;
-             int actions;
-             inspectedobj = asiobjs[inspectedobjnum].getconf___(out flags, out actions);
+             uint model;
+             int nmodel;
+             inspectedobj = asiobjs[inspectedobjnum].getconf___(out model, out nmodel);
         }
  
         /* drawing phase */
