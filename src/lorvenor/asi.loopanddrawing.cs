@@ -149,7 +149,7 @@ public partial class asi
                     {
                         // The band runs from the press point to the cursor. Width and height go
                         // negative when the drag goes left or up.
-                        displayhelper.selrect = new UnityEngine.Rect((float)MOUSEXLDOWN, (float)MOUSEYLDOWN, (float)(MOUSEX - MOUSEXLDOWN), (float)(MOUSEY - MOUSEYLDOWN));
+                        displayhelper.selrect = new UnityEngine.Rect(MOUSEXLDOWN, MOUSEYLDOWN, MOUSEX - MOUSEXLDOWN, MOUSEY - MOUSEYLDOWN);
                         Rect selrect = new Rect((int)(displayhelper.selrect.xMin * mainasi.zoom), (int)(displayhelper.selrect.yMin * mainasi.zoom), (int)(displayhelper.selrect.xMax * mainasi.zoom), (int)(displayhelper.selrect.yMax * mainasi.zoom));
                         // Without LeftShift the band replaces the selection. With LeftShift it
                         // adds to the selection.
@@ -220,13 +220,13 @@ public partial class asi
                 // configuration. Zero or several selected objects hide it.
                 if (numsel == 1)
                 {
-                    uint flags;
-                    int actions;
-                    inspectedobj = asiobjs[inspectedobjnum].getconf___(out flags, out actions);
+                    uint model;
+                    int nmodel;
+                    inspectedobj = asiobjs[inspectedobjnum].getconf___(out model, out nmodel);
                     if (inspectedobj != null)
                     {
                         AP.gameObject.SetActive(true);
-                        AP.Initialize(asiobjs[inspectedobjnum], this, inspectedobjnum, inspectedobj, flags, actions);
+                        AP.Initialize(asiobjs[inspectedobjnum], this, inspectedobjnum, inspectedobj, model, nmodel);
                     }
                     else
                     {
@@ -247,9 +247,9 @@ public partial class asi
          // changed, so the inspected configuration is read again to stay in sync with the panel.
          if (inspectedobjnum != -1 && ((asiobjs[inspectedobjnum].setconf___(0xffffffff,inspectedobj) & 2) != 0)) // object change ?
          {
-             uint flags;
-             int actions;
-             inspectedobj = asiobjs[inspectedobjnum].getconf___(out flags, out actions);
+             uint model;
+             int nmodel;
+             inspectedobj = asiobjs[inspectedobjnum].getconf___(out model, out nmodel);
         }
  
         /* drawing phase */
@@ -281,12 +281,12 @@ public partial class asi
             {
                 if(asiobjs[b].linkedo)
                     asiobjs[b].linkedo.transform.localPosition = new Vector3(mainasi.orgpos.x + x * mainasi.zoom * draw2d.screencoef.x, mainasi.orgpos.y - y * mainasi.zoom * draw2d.screencoef.y,0);
-                object al=0;
+                object redrawflags=0;
                 // Bits of the returned value: 1 means redraw the static layer, 4 means redraw the
                 // dynamic layer, and 2 means redraw the static runtime view. A positive
                 // gpleaseredraw forces all three.
-                asiobjs[b].getproperties___(0x4FFFFFFF, ref al);
-                if ((gpleaseredraw > 0) || (((int)al & 1) != 0))
+                asiobjs[b].getproperties___(0x4FFFFFFF, ref redrawflags);
+                if ((gpleaseredraw > 0) || (((int)redrawflags & 1) != 0))
                 {
                     // Each static layer is rebuilt between init and cook. The draw calls in
                     // between go to whatever curd2d points at.
@@ -294,7 +294,7 @@ public partial class asi
                     asiobjs[b].draw___(staticpen, mobilepen, connexionpen, flags);
                     curd2d.cook();
                 }
-                if ((gpleaseredraw > 0) || (((int)al & 4) != 0))
+                if ((gpleaseredraw > 0) || (((int)redrawflags & 4) != 0))
                 {
                     curd2d = asiobjs[b].d2ddrawdynamic;
                     asiobjs[b].drawdyn___(curd2d, staticpen, mobilepen, connexionpen, flags);
@@ -302,7 +302,7 @@ public partial class asi
 
                 if (runing)
                 {
-                    if ((gpleaseredraw > 0) || (((int)al & 2) != 0))
+                    if ((gpleaseredraw > 0) || (((int)redrawflags & 2) != 0))
                     {
                         curd2d = asiobjs[b].d2dvisudrawstatic;
                         curd2d.init();
@@ -358,7 +358,7 @@ public partial class asi
     }
     public gdiobj GetStockObject(gdiobj o)
     {
-        return ((gdiobj)o);
+        return (o);
     }
     public void Chord_(int modifier, int x1, int y1, int x2, int y2, int x3, int y3, int x4, int y4)
     {
@@ -366,7 +366,7 @@ public partial class asi
         // Layout of modifier: bits 0-1 hold the quarter-turn rotation, bits 3-10 hold the X scale
         // exponent and bits 11-18 hold the Y scale exponent. An exponent of 0 leaves the
         // coordinate unscaled.
-        uint sx = (uint)(modifier >> 3) & 0xff, sy = (uint)(modifier >> 11) & 0xff;	/* signed scale exponents */
+        uint sx = (uint)(modifier >> 3) & ASI_SCALEX_MASK, sy = (uint)(modifier >> 11) & ASI_SCALEY_MASK;	/* signed scale exponents */
         if (sx != 0)
         {
             x1 = scale(x1, (char)sx);
@@ -455,7 +455,7 @@ public partial class asi
     public void Ellipse_(int modifier, int x1, int y1, int x2, int y2)
     {
 
-        uint sx = (uint)(modifier >> 3) & 0xff, sy = (uint)(modifier >> 11) & 0xff;	/* signed scale exponents */
+        uint sx = (uint)(modifier >> 3) & ASI_SCALEX_MASK, sy = (uint)(modifier >> 11) & ASI_SCALEY_MASK;	/* signed scale exponents */
         if (sx != 0)
         {
             x1 = scale(x1, (char)sx);
@@ -509,7 +509,7 @@ public partial class asi
     public void Rectangle_( int modifier, int x1, int y1, int x2, int y2)
     {
 
-        uint sx = (uint)(modifier >> 3) & 0xff, sy = (uint)(modifier >> 11) & 0xff;	/* signed scale exponents */
+        uint sx = (uint)(modifier >> 3) & ASI_SCALEX_MASK, sy = (uint)(modifier >> 11) & ASI_SCALEY_MASK;	/* signed scale exponents */
         if (sx != 0)
         {
             x1 = scale(x1, (char)sx);
@@ -563,7 +563,7 @@ public partial class asi
     public void RoundRect_(int modifier, int x1, int y1, int x2, int y2, int dx, int dy)
     {
 
-        uint sx = (uint)(modifier >> 3) & 0xff, sy = (uint)(modifier >> 11) & 0xff;	/* signed scale exponents */
+        uint sx = (uint)(modifier >> 3) & ASI_SCALEX_MASK, sy = (uint)(modifier >> 11) & ASI_SCALEY_MASK;	/* signed scale exponents */
         if (sx != 0)
         {
             x1 = scale(x1, (char)sx);
@@ -618,8 +618,8 @@ public partial class asi
     {
         // Bits 16-23 of c are red, bits 8-15 green, bits 0-7 blue and bits 24-31 alpha. Example:
         // 0xFF102030 gives r = 0x10, g = 0x20, b = 0x30 and a = 0xFF.
-        byte a = (byte)((c >> 24) & 0xff), b = (byte)((c >> 8) & 0xff), d = (byte)((c) & 0xff), f = (byte)((c >> 16) & 0xff);
-        return new Color32(f, b, d, a);
+        byte a = (byte)((c >> 24) & 0xff), g = (byte)((c >> 8) & 0xff), b = (byte)((c) & 0xff), r = (byte)((c >> 16) & 0xff);
+        return new Color32(r, g, b, a);
     }
 
     void Polygon(decimal[,] point, int len)
@@ -648,7 +648,7 @@ public partial class asi
     }
     public void MoveToEx_(int modifier, int x, int y)
     {
-        uint sx = (uint)(modifier >> 3) & 0xff, sy = (uint)(modifier >> 11) & 0xff;	/* signed scale exponents */
+        uint sx = (uint)(modifier >> 3) & ASI_SCALEX_MASK, sy = (uint)(modifier >> 11) & ASI_SCALEY_MASK;	/* signed scale exponents */
         if (sx != 0)
         {
             x = scale(x, (char)sx);
@@ -688,7 +688,7 @@ public partial class asi
     }
     public void LineTo_(int modifier, int x, int y)
     {
-        uint sx = (uint)(modifier >> 3) & 0xff, sy = (uint)(modifier >> 11) & 0xff;	/* signed scale exponents */
+        uint sx = (uint)(modifier >> 3) & ASI_SCALEX_MASK, sy = (uint)(modifier >> 11) & ASI_SCALEY_MASK;	/* signed scale exponents */
         if (sx != 0)
         {
             x = scale(x, (char)sx);
@@ -744,14 +744,14 @@ public partial class asi
     /// </summary>
     void Polygon_(int modifier, decimal[,] point, int len)
     {
-        uint sx = (uint)(modifier >> 3) & 0xff, sy = (uint)(modifier >> 11) & 0xff;	/* signed scale exponents */
+        uint sx = (uint)(modifier >> 3) & ASI_SCALEX_MASK, sy = (uint)(modifier >> 11) & ASI_SCALEY_MASK;	/* signed scale exponents */
         int i;
         if (sx != 0 || sy != 0)
         {
             for (i = 0; i < len; i++)
             {
-                point[i, 0] = (decimal)scale((int)(point[i, 0]), (char)sx);
-                point[i, 1] = (decimal)scale((int)(point[i, 1]), (char)sy);
+                point[i, 0] = scale((int)(point[i, 0]), (char)sx);
+                point[i, 1] = scale((int)(point[i, 1]), (char)sy);
             }
         }
         for (i = 0; i < len; i++)
@@ -794,7 +794,7 @@ public partial class asi
         // Empty text returns 0 before lpRect is touched.
         if (lp.Length == 0)
             return 0;
-        uint sx = (uint)(modifier >> 3) & 0xff, sy = (uint)(modifier >> 11) & 0xff;	/* signed scale exponents */
+        uint sx = (uint)(modifier >> 3) & ASI_SCALEX_MASK, sy = (uint)(modifier >> 11) & ASI_SCALEY_MASK;	/* signed scale exponents */
         int left = lpRect.left, top = lpRect.top, right = lpRect.right, bottom = lpRect.bottom;
         if (sx != 0)
             left = scale(left, (char)sx);
@@ -846,18 +846,18 @@ public partial class asi
     {
         // The text angle follows the quarter-turn: rotation 1 gives 90 degrees and rotation 3
         // gives 270 degrees.
-        float or = 0;
+        float angle = 0;
         switch (modifier & 3L)
         {
             case 0:
                 break;
             case 1:
-                or += 90;
+                angle += 90;
                 break;
             case 2:
                 break;
             case 3:
-                or += 270;
+                angle += 270;
                 break;
         }
         float left = (lpRect.left * draw2d.screencoef.x), top = (lpRect.top * draw2d.screencoef.y), right = (lpRect.right * draw2d.screencoef.x), bottom = (lpRect.bottom * draw2d.screencoef.y);
@@ -865,11 +865,11 @@ public partial class asi
         // it the text is drawn in the current text colour.
         if ((format & 0x400) == 0)
         {
-            curd2d.addText(lp, left, top, right, bottom, Color32fromint(drawtextcolor), fontsize, format, or);
+            curd2d.addText(lp, left, top, right, bottom, Color32fromint(drawtextcolor), fontsize, format, angle);
         }
         else
         {
-            curd2d.measureText(lp, ref lpRect, fontsize, format, or);
+            curd2d.measureText(lp, ref lpRect, fontsize, format, angle);
             ///calculer la rect de la mesure du texte
         }
         return 0;
@@ -901,7 +901,7 @@ public partial class asi
     public int DrawRText_(int modifier, string lp, int nCount, Rect lpRect, uint format)
     {
         int left, right, top, bottom;
-        uint sx = (uint)(modifier >> 3) & 0xff, sy = (uint)(modifier >> 11) & 0xff;	/* signed scale exponents */
+        uint sx = (uint)(modifier >> 3) & ASI_SCALEX_MASK, sy = (uint)(modifier >> 11) & ASI_SCALEY_MASK;	/* signed scale exponents */
         left = lpRect.left; top = lpRect.top; right = lpRect.right; bottom = lpRect.bottom;
         if (sx != 0)
             left = scale(left, (char)sx);
@@ -956,7 +956,7 @@ public partial class asi
     void SetArcDirection_(int modifier, int b)
     {
 
-        uint sx = (uint)(modifier >> 3) & 0xff, sy = (uint)(modifier >> 11) & 0xff;	/* signed scale exponents */
+        uint sx = (uint)(modifier >> 3) & ASI_SCALEX_MASK, sy = (uint)(modifier >> 11) & ASI_SCALEY_MASK;	/* signed scale exponents */
         if (BitConverter.ToSingle(BitConverter.GetBytes(sx), 0) < 0 && BitConverter.ToSingle(BitConverter.GetBytes(sy), 0) >= 0 || BitConverter.ToSingle(BitConverter.GetBytes(sx), 0) >= 0 && BitConverter.ToSingle(BitConverter.GetBytes(sy), 0) < 0)
         {
             if (arcdirection == 1)
@@ -981,7 +981,7 @@ public partial class asi
     void Arc_(int modifier, int x1, int y1, int x2, int y2, int x3, int y3, int x4, int y4)
     {
 
-        uint sx = (uint)(modifier >> 3) & 0xff, sy = (uint)(modifier >> 11) & 0xff;	/* signed scale exponents */
+        uint sx = (uint)(modifier >> 3) & ASI_SCALEX_MASK, sy = (uint)(modifier >> 11) & ASI_SCALEY_MASK;	/* signed scale exponents */
         if (sx != 0)
         {
             x1 = scale(x1, (char)sx);
@@ -1071,7 +1071,7 @@ public partial class asi
     void rotaterect_(int modifier, ref int x1, ref int y1, ref int x2, ref int y2)
     {
 
-        uint sx = (uint)(modifier >> 3) & 0xff, sy = (uint)(modifier >> 11) & 0xff;	/* signed scale exponents */
+        uint sx = (uint)(modifier >> 3) & ASI_SCALEX_MASK, sy = (uint)(modifier >> 11) & ASI_SCALEY_MASK;	/* signed scale exponents */
         if (sx != 0)
         {
             x1 = scale(x1, (char)sx);

@@ -48,17 +48,17 @@ public partial class asi
 					dy = 20;
 				}
 
-				long aj, eq;
+				long scalex, scaley;
 
-				aj = (sbyte)((param >> 3) & ASI_SCALEX_MASK);
-				eq = (sbyte)((param >> 11) & 0xff);
+				scalex = (sbyte)((param >> 3) & ASI_SCALEX_MASK);
+				scaley = (sbyte)((param >> 11) & ASI_SCALEY_MASK);
 
 				// Positions are stored in steps of ASI_DDRIVE_BUTTON and sizes are not, so only x
 				// and y are scaled here.
 				x *= ASI_DDRIVE_BUTTON;
 				y *= ASI_DDRIVE_BUTTON;
-				if (aj < 0) {
-					switch ((uint)param & 3) {
+				if (scalex < 0) {
+					switch ((uint)param & ASI_ROTATION_MASK) {
 						case ASI_ROTATION_0:
 							x -= (int)dx;
 							break;
@@ -75,8 +75,8 @@ public partial class asi
 							break;
 					}
 				}
-				if (eq < 0) {
-					switch ((uint)param & 3) {
+				if (scaley < 0) {
+					switch ((uint)param & ASI_ROTATION_MASK) {
 						case ASI_ROTATION_0:
 							y -= (int)dy;
 							break;
@@ -93,7 +93,7 @@ public partial class asi
 					}
 				}
 				// At 90 and 270 degrees the footprint is turned, so width and height trade places.
-				switch ((uint)param & 3) {
+				switch ((uint)param & ASI_ROTATION_MASK) {
 					case ASI_ROTATION_90:
 						uint swap;
 
@@ -264,15 +264,15 @@ public partial class asi
 
 				GetObjectSize(n,ref dx,ref dy);
 				GetObjectPos(n,ref x,ref y,ref param);
-				short xao;
-				xao = (sbyte)((param >> 3) & ASI_SCALEX_MASK);
+				short scalex;
+				scalex = (sbyte)((param >> 3) & ASI_SCALEX_MASK);
 
-				sbyte xeq;
-				xeq = (sbyte)((param >> 11) & 255);
+				sbyte scaley;
+				scaley = (sbyte)((param >> 11) & ASI_SCALEY_MASK);
 				x *= ASI_DDRIVE_BUTTON;
 				y *= ASI_DDRIVE_BUTTON;
-				if (xao < 0) {
-					switch ((uint)param & 0x3) {
+				if (scalex < 0) {
+					switch ((uint)param & ASI_ROTATION_MASK) {
 					case ASI_ROTATION_0:
 						x-=(int)dx;
 						break;
@@ -288,8 +288,8 @@ public partial class asi
 					}
 				}
 
-				if (xeq < 0) {
-					switch ((uint)param & 0x3) {
+				if (scaley < 0) {
+					switch ((uint)param & ASI_ROTATION_MASK) {
 					case ASI_ROTATION_0:
 						y-=(int)dy;
 						break;
@@ -304,7 +304,7 @@ public partial class asi
 						break;
 					}
 				}
-				switch ((uint)param & 0x3) {
+				switch ((uint)param & ASI_ROTATION_MASK) {
 				case ASI_ROTATION_90:
 					uint swap;
 
@@ -644,7 +644,7 @@ public partial class asi
 				return(false);
 			}
 
-			asi.WriteASISymbol(symbol,(int)value);
+			asi.WriteASISymbol(symbol,value);
 			return(true);
 		} /* End of asiquicksymbolwrite */
 
