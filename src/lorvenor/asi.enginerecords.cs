@@ -114,11 +114,11 @@ namespace lorvenor
                                                 case 0x80000000:
                                                 case 0x80000001:
                                                 case 0x80000002:
-                                                    uint uto = 0;
+                                                    uint ncon = 0;
                                                     decimal[] cx = new decimal[1];
                                                     decimal[] cy = new decimal[1];
                                                     int[] asiid = new int[1];
-                                                    getmatrixconnexions(dwRegToRead, ref uto, ref cx, ref cy, ref asiid);
+                                                    getmatrixconnexions(dwRegToRead, ref ncon, ref cx, ref cy, ref asiid);
                                                     if (j == 0) unic2_e = (uint)fval;
                                                     if (j == 1)
                                                     {
@@ -142,11 +142,11 @@ namespace lorvenor
                                                     break;
 
                                                 case 0x80000004:
-                                                    uint uto2 = 0;
+                                                    uint ncon2 = 0;
                                                     decimal[] cx2 = new decimal[1];
                                                     decimal[] cy2 = new decimal[1];
                                                     int[] asiid2 = new int[1];
-                                                    getmatrixconnexions(dwRegToRead, ref uto2, ref cx2, ref cy2, ref asiid2);
+                                                    getmatrixconnexions(dwRegToRead, ref ncon2, ref cx2, ref cy2, ref asiid2);
                                                     if (j == 0) unic2_e = (uint)fval;
                                                     if (j == 1)
                                                     {
@@ -170,11 +170,11 @@ namespace lorvenor
                                                     break;
 
                                                 case 0x80000005:
-                                                    uint uto3 = 0;
+                                                    uint ncon3 = 0;
                                                     decimal[] cx3 = new decimal[1];
                                                     decimal[] cy3 = new decimal[1];
                                                     int[] asiid3 = new int[1];
-                                                    getmatrixconnexions(dwRegToRead, ref uto3, ref cx3, ref cy3, ref asiid3);
+                                                    getmatrixconnexions(dwRegToRead, ref ncon3, ref cx3, ref cy3, ref asiid3);
                                                     if (j == 0) unic2_e = (uint)fval;
                                                     if (j == 1)
                                                     {
@@ -198,11 +198,11 @@ namespace lorvenor
                                                     break;
 
                                                 case 0x80000006:
-                                                    uint uto4 = 0;
+                                                    uint ncon4 = 0;
                                                     decimal[] cx4 = new decimal[1];
                                                     decimal[] cy4 = new decimal[1];
                                                     int[] asiid4 = new int[1];
-                                                    getmatrixconnexions(dwRegToRead, ref uto4, ref cx4, ref cy4, ref asiid4);
+                                                    getmatrixconnexions(dwRegToRead, ref ncon4, ref cx4, ref cy4, ref asiid4);
                                                     if (j == 0) unic2_e = (uint)fval;
                                                     if (j == 1)
                                                     {
@@ -226,12 +226,12 @@ namespace lorvenor
                                                     break;
 
                                                 case 0x80000008:
-                                                    uint uto7 = 0;
+                                                    uint ncon7 = 0;
                                                     decimal[] cx7 = new decimal[ASI_DDRIVE_BUTTON];
                                                     decimal[] cy7 = new decimal[ASI_DDRIVE_BUTTON];
 
                                                     int[] asiid7 = new int[ASI_DDRIVE_BUTTON];
-                                                    getmatrixconnexions(dwRegToRead, ref uto7, ref cx7, ref cy7, ref asiid7);
+                                                    getmatrixconnexions(dwRegToRead, ref ncon7, ref cx7, ref cy7, ref asiid7);
                                                     switch (j)
                                                     {
                                                         case 0:
@@ -276,11 +276,11 @@ namespace lorvenor
 
                                                 case 0x8000000A:
                                                     {
-                                                        uint uto8 = 0;
+                                                        uint ncon8 = 0;
                                                         decimal[] cx8 = new decimal[2];
                                                         decimal[] cy8 = new decimal[2];
                                                         int[] asiid8 = new int[2];
-                                                        getmatrixconnexions(dwRegToRead, ref uto8, ref cx8, ref cy8, ref asiid8);
+                                                        getmatrixconnexions(dwRegToRead, ref ncon8, ref cx8, ref cy8, ref asiid8);
 
                                                         switch (j)
                                                         {
@@ -305,12 +305,12 @@ namespace lorvenor
 
                                                 case 0x8000000B:
                                                     {
-                                                        uint uto8 = 0;
+                                                        uint ncon8 = 0;
                                                         decimal[] cx8 = new decimal[256];
                                                         decimal[] cy8 = new decimal[256];
 
                                                         int[] asiid8 = new int[256];
-                                                        getmatrixconnexions(dwRegToRead, ref uto8, ref cx8, ref cy8, ref asiid8);
+                                                        getmatrixconnexions(dwRegToRead, ref ncon8, ref cx8, ref cy8, ref asiid8);
                                                         int type = 0;
                                                         type = getintproperty((int)dwRegToRead, 0x50000000);
                                                         switch (type)
@@ -430,12 +430,12 @@ namespace lorvenor
 
                                                 case 0x80000010:
                                                     {
-                                                        uint uto8 = 0;
+                                                        uint ncon8 = 0;
                                                         decimal[] cx8 = new decimal[7];
                                                         decimal[] cy8 = new decimal[7];
 
                                                         int[] asiid8 = new int[7];
-                                                        getmatrixconnexions(dwRegToRead, ref uto8, ref cx8, ref cy8, ref asiid8);
+                                                        getmatrixconnexions(dwRegToRead, ref ncon8, ref cx8, ref cy8, ref asiid8);
 
                                                         switch (j)
                                                         {
