@@ -711,8 +711,8 @@ public partial class asi
                 decimal[] y3 = new decimal[10];
                 int[] connectiontype3 = new int[10];
                 getmatrixconnexions((uint)i,ref nx7,ref x3,ref y3,ref connectiontype3);
-                int xjj = getintproperty(i,IAUSCHOICE1);
-                switch(xjj)
+                int typep = getintproperty(i,IAUSCHOICE1);
+                switch(typep)
                 {
                  case 0:
                  case 6:
@@ -731,7 +731,7 @@ public partial class asi
                   addyo_e(reason,i,ref pipebuffer,ref writeoffset,Y_EMOT,i,6u,x3,y3,3u,false);
                  break;
                 }
-                System.Array.Copy(BitConverter.GetBytes((double)xjj),0,pipebuffer,writeoffset,8);
+                System.Array.Copy(BitConverter.GetBytes((double)typep),0,pipebuffer,writeoffset,8);
                 writeoffset += 8;
                 System.Array.Copy(BitConverter.GetBytes(getdoubleproperty(i,0x50000001u)),0,pipebuffer,writeoffset,8);
                 writeoffset += 8;
@@ -759,7 +759,7 @@ public partial class asi
              if(nn > 128) { nn = 128; }
              int k;
              string relname = getstrproperty(i,0x500u);
-             int ectobjid = -1;
+             int relunic = -1;
              if(relname != null && relname != "")
              {
                int elec;
@@ -772,7 +772,7 @@ public partial class asi
                   relname1 = getstrproperty(elec,0x500u);
                   // The loop does not break, so the last matching coil wins. The value sent is
                   // that coil's stored unic id, not its object index.
-                  if(relname1 != null && relname1 == relname ) { ectobjid = (int)unics_e[elec]; }
+                  if(relname1 != null && relname1 == relname ) { relunic = (int)unics_e[elec]; }
                 }
                }
              }
@@ -838,7 +838,7 @@ public partial class asi
              // The counter advances only after the id has been written, so the next contact on a
              // reason-0 call gets the following value.
              if(reason == 0) { unic_e++; }
-             System.Array.Copy(BitConverter.GetBytes((double)ectobjid),0,pipebuffer,writeoffset,8);
+             System.Array.Copy(BitConverter.GetBytes((double)relunic),0,pipebuffer,writeoffset,8);
              writeoffset += 8;
              System.Array.Copy(BitConverter.GetBytes((double)nn),0,pipebuffer,writeoffset,8);
              writeoffset += 8;
