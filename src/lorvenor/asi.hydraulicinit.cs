@@ -386,11 +386,11 @@ namespace lorvenor
 									break;
 
 								case 0x80000001u:
-									uint nconn102 = 0;
+									uint nconn10 = 0;
 									decimal[] x10 = new decimal[1];
 									decimal[] y10 = new decimal[1];
 									int[] type10 = new int[1];
-									getmatrixconnexions((uint)o, ref nconn102, ref x10, ref y10, ref type10);
+									getmatrixconnexions((uint)o, ref nconn10, ref x10, ref y10, ref type10);
 
 									addyo(reason, o, ref b, ref a, Y_HRESERVOIR, o, x10[0], y10[0], 0, false);
 
