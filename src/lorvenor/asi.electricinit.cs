@@ -101,11 +101,8 @@ public partial class asi
           case 0x8000000E: continue;
 
           case 0x8000000F:
-             int typems = 0;
-             typems = getintproperty(i, IAUSCHOICE1);
-             int n1;
-             n1 = 1;
-             n1 = getintproperty(i, IAUSCHOICE2);
+             int typems = getintproperty(i, IAUSCHOICE1);
+             int n1 = getintproperty(i, IAUSCHOICE2);
              // Clamped to 1..128, so this entry adds between 72 and 2104 bytes in modes 0, 1 and
              // 6..9, for example 56 + 4*16 = 120 when n1 is 4.
              if(n1 < 1) { n1 = 1; }
@@ -138,8 +135,7 @@ public partial class asi
           break;
 
           case 0x80000010:
-             int typep = 0;
-             typep = getintproperty(i, IAUSCHOICE1); 
+             int typep = getintproperty(i, IAUSCHOICE1);
              objcount++;
              switch(typep)
              {
@@ -163,8 +159,7 @@ public partial class asi
           break;
 
           case 0x80000011:
-             int t = 0;
-             t = getintproperty(i, IAUSCHOICE1);
+             int t = getintproperty(i, IAUSCHOICE1);
              objcount++;
              // Choices other than 0 and 1 still count as an object but add no bytes, so their
              // entry repeats the previous end offset.
@@ -177,8 +172,7 @@ public partial class asi
           case 0x80000012: continue;
 
           case 0x80000013:
-             int typeb = 0;
-             typeb = getintproperty(i, IAUSCHOICE1);
+             int typeb = getintproperty(i, IAUSCHOICE1);
              objcount++;
              switch(typeb)
              {
@@ -217,8 +211,7 @@ public partial class asi
 
           case 0x80000018:
 
-             int typesw = 0;
-             typesw = getintproperty(i, IAUSCHOICE1);
+             int typesw = getintproperty(i, IAUSCHOICE1);
              objcount++;
              switch(typesw)
              {
@@ -255,8 +248,7 @@ public partial class asi
 
           case 0x8000001B:
 
-             int typedo = 0;
-             typedo = getintproperty(i, IAUSCHOICE1);
+             int typedo = getintproperty(i, IAUSCHOICE1);
              objcount++;
              int ndo = getintproperty(i, IAUSCHOICE2);
              switch(typedo)
@@ -294,9 +286,7 @@ public partial class asi
           nx = getintproperty(i, ITYPE);
           if(nx == 0) { continue; }
           if((uint)nx != 0x8000000Bu) { continue; }
-          int nxn1;
-          nxn1 = 1;
-          nxn1 = getintproperty(i, IAUSCHOICE2);
+          int nxn1 = getintproperty(i, IAUSCHOICE2);
 
           int choicem;
           choicem = getintproperty(i, IAUSCHOICE1);
@@ -366,8 +356,7 @@ public partial class asi
                  {
                      for(n2=0;n2<MAXVLINKEDOBJECTS;n2++)
                      {
-                         int iv = -1;
-                         iv = getintproperty(i,(uint)(0x601 + n2));
+                         int iv = getintproperty(i,(uint)(0x601 + n2));
                          if(iv >= 0 && iv < GetObjectNumber())
                          {
                             uint vobjid = (uint)iv;
@@ -470,9 +459,7 @@ public partial class asi
                   {
                     if((uint)getintproperty(elec, ITYPE) == 0xC0000012u)
                     {
-                      string coilname1;
-                      coilname1 = "";
-                      coilname1 = getstrproperty(elec, 0x500u);
+                      string coilname1 = getstrproperty(elec, 0x500u);
                       if(coilname1 != null && coilname1 != "" && coilname1 == coilname) { coilobjid = elec; break; }
                     }
                   }
@@ -679,9 +666,7 @@ public partial class asi
                   {
                     if((uint)getintproperty(elec,ITYPE) == 0x80000008u)
                     {
-                      string coilname1;
-                      coilname1 = "";
-                      coilname1 = getstrproperty(elec,0x500u);
+                      string coilname1 = getstrproperty(elec,0x500u);
                       if(coilname1 != null && coilname1 != "" && coilname == coilname1) { coilobjid = elec; break; }
                     }
                   }
@@ -751,10 +736,8 @@ public partial class asi
              if((nx & 0x40000000) != 0) { continue; }
              if((uint)nx != 0x8000000Bu) { continue; }
 
-             int nmode1 = 0;
-             nmode1 = getintproperty(i, IAUSCHOICE1);
-             int nn = 1;
-             nn = getintproperty(i, IAUSCHOICE2);
+             int nmode1 = getintproperty(i, IAUSCHOICE1);
+             int nn = getintproperty(i, IAUSCHOICE2);
              if(nn < 1) { nn = 1; }
              if(nn > 128) { nn = 128; }
              int k;
@@ -767,9 +750,7 @@ public partial class asi
                {
                 if((uint)getintproperty(elec,ITYPE) == 0x80000008u)
                 {
-                  string relname1;
-                  relname1 = "";
-                  relname1 = getstrproperty(elec,0x500u);
+                  string relname1 = getstrproperty(elec,0x500u);
                   // The loop does not break, so the last matching coil wins. The value sent is
                   // that coil's stored unic id, not its object index.
                   if(relname1 != null && relname1 == relname ) { relunic = (int)unics_e[elec]; }

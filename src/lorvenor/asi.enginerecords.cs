@@ -311,8 +311,7 @@ namespace lorvenor
 
                                                         int[] asiid8 = new int[256];
                                                         getmatrixconnexions(dwRegToRead, ref ncon8, ref cx8, ref cy8, ref asiid8);
-                                                        int type = 0;
-                                                        type = getintproperty((int)dwRegToRead, 0x50000000);
+                                                        int type = getintproperty((int)dwRegToRead, 0x50000000);
                                                         switch (type)
                                                         {
                                                             case 28:
