@@ -344,8 +344,8 @@ public partial class asi
                  // moved by the object's position.
                  rotatepoint_((uint)z1,ref tx,ref ty,elx,ely);
                  tx = tx+x1; ty = ty+y1; 
-                 p3xn[n1] = (decimal)tx;
-                 p3yn[n1] = (decimal)ty;
+                 p3xn[n1] = tx;
+                 p3yn[n1] = ty;
 
               }
               

@@ -516,8 +516,8 @@ namespace lorvenor
 											ref ay, sX, sY);
 										ax += pX;
 										ay += pY;
-										Xvalve2[k] = (decimal)ax;
-										Yvalve2[k] = (decimal)ay;
+										Xvalve2[k] = ax;
+										Yvalve2[k] = ay;
 									}
 
 									// Opening value read only in the flagged case and passed to
@@ -566,7 +566,7 @@ namespace lorvenor
 																Xvalve2[k], Yvalve2[k], Xvalve2[((int)Yvalve[k])],
 																Yvalve2[((int)Yvalve[k])], 2, true);
 
-															Array.Copy(BitConverter.GetBytes((double)up), 0, b, a, 8);
+															Array.Copy(BitConverter.GetBytes(up), 0, b, a, 8);
 															a += 8;
 															// The trailing double tags which spool position the
 															// resistor belongs to: 0.0, 1.0 or 2.0.
@@ -587,7 +587,7 @@ namespace lorvenor
 																Xvalve2[k], Yvalve2[k], Xvalve2[((int)Yvalve3[k])],
 																Yvalve2[((int)Yvalve3[k])], 2, true);
 
-															Array.Copy(BitConverter.GetBytes((double)dp), 0, b, a, 8);
+															Array.Copy(BitConverter.GetBytes(dp), 0, b, a, 8);
 															a += 8;
 															Array.Copy(BitConverter.GetBytes(1.0), 0, b, a, 8);
 															a += 8;
@@ -624,7 +624,7 @@ namespace lorvenor
 																Xvalve2[k], Yvalve2[k], Xvalve2[((int)Yvalve[k])],
 																Yvalve2[((int)Yvalve[k])], 2, true);
 
-															Array.Copy(BitConverter.GetBytes((double)up), 0, b, a, 8);
+															Array.Copy(BitConverter.GetBytes(up), 0, b, a, 8);
 															a += 8;
 															Array.Copy(BitConverter.GetBytes(0.0), 0, b, a, 8);
 															a += 8;
@@ -643,7 +643,7 @@ namespace lorvenor
 																Xvalve2[k], Yvalve2[k], Xvalve2[((int)Yvalve3[k])],
 																Yvalve2[((int)Yvalve3[k])], 2, true);
 
-															Array.Copy(BitConverter.GetBytes((double)dp), 0, b, a, 8);
+															Array.Copy(BitConverter.GetBytes(dp), 0, b, a, 8);
 															a += 8;
 															Array.Copy(BitConverter.GetBytes(1.0), 0, b, a, 8);
 															a += 8;
@@ -663,7 +663,7 @@ namespace lorvenor
 																Xvalve2[k], Yvalve2[k], Xvalve2[((int)Yvalve4[k])],
 																Yvalve2[((int)Yvalve4[k])], 2, true);
 
-															Array.Copy(BitConverter.GetBytes((double)tp), 0, b, a, 8);
+															Array.Copy(BitConverter.GetBytes(tp), 0, b, a, 8);
 															a += 8;
 															Array.Copy(BitConverter.GetBytes(2.0), 0, b, a, 8);
 															a += 8;
@@ -1097,8 +1097,8 @@ namespace lorvenor
 				rotatepoint_((uint)rot, ref cX, ref cY, sX, sY);
 				cX += x;
 				cY += y;
-				connexionx[i] = (decimal)cX;
-				connexiony[i] = (decimal)cY;
+				connexionx[i] = cX;
+				connexiony[i] = cY;
 			}
 
 			ncon = (uint)nconn[0];
@@ -1182,7 +1182,7 @@ namespace lorvenor
 				int[] zonesId = new int[128];
 
 				decimal[] nzn = new decimal[1];
-				nzn[0] = (decimal)0;
+				nzn[0] = 0;
 
 				asiobjs[o].getactionzones___(rotation, ref nzn, ref zonesC, ref zonesId);
 
