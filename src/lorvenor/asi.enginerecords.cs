@@ -481,15 +481,15 @@ namespace lorvenor
             System.Array.Copy(BitConverter.GetBytes((UInt32)0x00000001), 0, b, ob, 4); ob = ob + 4;
             System.Array.Copy(BitConverter.GetBytes(otype), 0, b, ob, 4); ob = ob + 4;
             System.Array.Copy(BitConverter.GetBytes((UInt32)asionum), 0, b, ob, 4); ob = ob + 4;
-            System.Array.Copy(BitConverter.GetBytes(((uint)(iunic) & 0x7FFFFFFF) | ((temp) ? 0x80000000 : 0)), 0, b, ob, 4); ob = ob + 4;
-            System.Array.Copy(BitConverter.GetBytes((UInt32)ncons), 0, b, ob, 4); ob = ob + 4;
+            System.Array.Copy(BitConverter.GetBytes((iunic & 0x7FFFFFFF) | ((temp) ? 0x80000000 : 0)), 0, b, ob, 4); ob = ob + 4;
+            System.Array.Copy(BitConverter.GetBytes(ncons), 0, b, ob, 4); ob = ob + 4;
 
             for (int l = 0; l < ncons; l++)
             {
                 System.Array.Copy(BitConverter.GetBytes((int)(cx[l])), 0, b, ob, 4); ob = ob + 4;
                 System.Array.Copy(BitConverter.GetBytes((int)(cy[l])), 0, b, ob, 4); ob = ob + 4;
             }
-            System.Array.Copy(BitConverter.GetBytes((UInt32)nparams), 0, b, ob, 4); ob = ob + 4;
+            System.Array.Copy(BitConverter.GetBytes(nparams), 0, b, ob, 4); ob = ob + 4;
             if (reason == 0) unic_e++;
         }
         private void addyo_e(int reason, int count, ref byte[] b, ref int ob, UInt32 otype, int asionum, decimal cx1, decimal cy1, uint nparams, bool temp = false)
@@ -505,12 +505,12 @@ namespace lorvenor
             System.Array.Copy(BitConverter.GetBytes((UInt32)0x00000001), 0, b, ob, 4); ob = ob + 4;
             System.Array.Copy(BitConverter.GetBytes(otype), 0, b, ob, 4); ob = ob + 4;
             System.Array.Copy(BitConverter.GetBytes((UInt32)asionum), 0, b, ob, 4); ob = ob + 4;
-            System.Array.Copy(BitConverter.GetBytes(((uint)(iunic) & 0x7FFFFFFF) | ((temp) ? 0x80000000 : 0)), 0, b, ob, 4); ob = ob + 4;
+            System.Array.Copy(BitConverter.GetBytes((iunic & 0x7FFFFFFF) | ((temp) ? 0x80000000 : 0)), 0, b, ob, 4); ob = ob + 4;
             System.Array.Copy(BitConverter.GetBytes((UInt32)1), 0, b, ob, 4); ob = ob + 4;
             System.Array.Copy(BitConverter.GetBytes((int)(cx1)), 0, b, ob, 4); ob = ob + 4;
             System.Array.Copy(BitConverter.GetBytes((int)(cy1)), 0, b, ob, 4); ob = ob + 4;
 
-            System.Array.Copy(BitConverter.GetBytes((UInt32)nparams), 0, b, ob, 4); ob = ob + 4;
+            System.Array.Copy(BitConverter.GetBytes(nparams), 0, b, ob, 4); ob = ob + 4;
             if (reason == 0) unic_e++;
         }
 
@@ -527,8 +527,8 @@ namespace lorvenor
             System.Array.Copy(BitConverter.GetBytes((UInt32)0x00000001), 0, b, ob, 4); ob = ob + 4;
             System.Array.Copy(BitConverter.GetBytes(otype), 0, b, ob, 4); ob = ob + 4;
             System.Array.Copy(BitConverter.GetBytes((UInt32)asionum), 0, b, ob, 4); ob = ob + 4;
-            System.Array.Copy(BitConverter.GetBytes(((uint)(iunic) & 0x7FFFFFFF) | ((temp) ? 0x80000000 : 0)), 0, b, ob, 4); ob = ob + 4;
-            System.Array.Copy(BitConverter.GetBytes((UInt32)ncons), 0, b, ob, 4); ob = ob + 4;
+            System.Array.Copy(BitConverter.GetBytes((iunic & 0x7FFFFFFF) | ((temp) ? 0x80000000 : 0)), 0, b, ob, 4); ob = ob + 4;
+            System.Array.Copy(BitConverter.GetBytes(ncons), 0, b, ob, 4); ob = ob + 4;
 
             for (int l = 0; l < ncons; l++)
             {
@@ -536,7 +536,7 @@ namespace lorvenor
                 System.Array.Copy(BitConverter.GetBytes((int)(cy[l])), 0, b, ob, 4); ob = ob + 4;
             }
 
-            System.Array.Copy(BitConverter.GetBytes((UInt32)nparams), 0, b, ob, 4); ob = ob + 4;
+            System.Array.Copy(BitConverter.GetBytes(nparams), 0, b, ob, 4); ob = ob + 4;
             if (reason == 0) unic++;
         }
         private void addyo(int reason, int count, ref byte[] b, ref int ob, UInt32 otype, int asionum, decimal cx1, decimal cy1, uint nparams, bool temp = false)
@@ -552,12 +552,12 @@ namespace lorvenor
             System.Array.Copy(BitConverter.GetBytes((UInt32)0x00000001), 0, b, ob, 4); ob = ob + 4;
             System.Array.Copy(BitConverter.GetBytes(otype), 0, b, ob, 4); ob = ob + 4;
             System.Array.Copy(BitConverter.GetBytes((UInt32)asionum), 0, b, ob, 4); ob = ob + 4;
-            System.Array.Copy(BitConverter.GetBytes(((uint)(iunic) & 0x7FFFFFFF) | ((temp) ? 0x80000000 : 0)), 0, b, ob, 4); ob = ob + 4;
+            System.Array.Copy(BitConverter.GetBytes((iunic & 0x7FFFFFFF) | ((temp) ? 0x80000000 : 0)), 0, b, ob, 4); ob = ob + 4;
             System.Array.Copy(BitConverter.GetBytes((UInt32)1), 0, b, ob, 4); ob = ob + 4;
             System.Array.Copy(BitConverter.GetBytes((int)(cx1)), 0, b, ob, 4); ob = ob + 4;
             System.Array.Copy(BitConverter.GetBytes((int)(cy1)), 0, b, ob, 4); ob = ob + 4;
 
-            System.Array.Copy(BitConverter.GetBytes((UInt32)nparams), 0, b, ob, 4); ob = ob + 4;
+            System.Array.Copy(BitConverter.GetBytes(nparams), 0, b, ob, 4); ob = ob + 4;
             if (reason == 0) unic++;
         }
         private void addyo(int reason, int count, ref byte[] b, ref int ob, UInt32 otype, int asionum, decimal cx1, decimal cy1, decimal cx2, decimal cy2, uint nparams, bool temp = false)
@@ -573,13 +573,13 @@ namespace lorvenor
             System.Array.Copy(BitConverter.GetBytes((UInt32)0x00000001), 0, b, ob, 4); ob = ob + 4;
             System.Array.Copy(BitConverter.GetBytes(otype), 0, b, ob, 4); ob = ob + 4;
             System.Array.Copy(BitConverter.GetBytes((UInt32)asionum), 0, b, ob, 4); ob = ob + 4;
-            System.Array.Copy(BitConverter.GetBytes(((uint)(iunic) & 0x7FFFFFFF) | ((temp) ? 0x80000000 : 0)), 0, b, ob, 4); ob = ob + 4;
+            System.Array.Copy(BitConverter.GetBytes((iunic & 0x7FFFFFFF) | ((temp) ? 0x80000000 : 0)), 0, b, ob, 4); ob = ob + 4;
             System.Array.Copy(BitConverter.GetBytes((UInt32)2), 0, b, ob, 4); ob = ob + 4;
             System.Array.Copy(BitConverter.GetBytes((int)(cx1)), 0, b, ob, 4); ob = ob + 4;
             System.Array.Copy(BitConverter.GetBytes((int)(cy1)), 0, b, ob, 4); ob = ob + 4;
             System.Array.Copy(BitConverter.GetBytes((int)(cx2)), 0, b, ob, 4); ob = ob + 4;
             System.Array.Copy(BitConverter.GetBytes((int)(cy2)), 0, b, ob, 4); ob = ob + 4;
-            System.Array.Copy(BitConverter.GetBytes((UInt32)nparams), 0, b, ob, 4); ob = ob + 4;
+            System.Array.Copy(BitConverter.GetBytes(nparams), 0, b, ob, 4); ob = ob + 4;
             if (reason == 0) unic++;
         }    
     }
