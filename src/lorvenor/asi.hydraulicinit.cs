@@ -1047,7 +1047,7 @@ namespace lorvenor
 
 			if (ok)
 			{
-				if (value2.nfuturevalues == 64)
+				if (value2.nfuturevalues == MAXFUTUREVALUES)
 					return false;
 
 				value2.futurevalues[(int)value2.nfuturevalues++] = value;
