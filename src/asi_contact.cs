@@ -304,15 +304,13 @@ internal class asi_contact: lorvenor.asi.asiobj
 				LineTo_(rotation, 39, 8+i);
 				LineTo_(rotation, 39, 6+i);
 				MoveToEx_(rotation, 30, 14+i, null);
-				// MAXCONTACT here is used as the x coordinate 32, so changing the constant also
-				// moves these strokes.
-				LineTo_(rotation, MAXCONTACT, 13+i);
+				LineTo_(rotation, 32, 13+i);
 				MoveToEx_(rotation, 34, 12+i, null);
 				LineTo_(rotation, 38, 11+i);
 				MoveToEx_(rotation, 30, 14+i, null);
 				LineTo_(rotation, 38, 14+i);
 				MoveToEx_(rotation, 30, 14+i, null);
-				LineTo_(rotation, MAXCONTACT, 15+i);
+				LineTo_(rotation, 32, 15+i);
 				MoveToEx_(rotation, 34, 16+i, null);
 				LineTo_(rotation, 38, 17+i);
 				MoveToEx_(rotation, 34, 8+i, null);
@@ -396,7 +394,7 @@ internal class asi_contact: lorvenor.asi.asiobj
 				MoveToEx_(rotation, 30, 14+i, null);
 				LineTo_(rotation, 38, 10+i);
 				MoveToEx_(rotation, 30, 14+i, null);
-				LineTo_(rotation, MAXCONTACT, 15+i);
+				LineTo_(rotation, 32, 15+i);
 				MoveToEx_(rotation, 34, 16+i, null);
 				LineTo_(rotation, 38, 17+i);
 				}
@@ -444,7 +442,7 @@ internal class asi_contact: lorvenor.asi.asiobj
 				MoveToEx_(rotation, 30, 14+i, null);
 				LineTo_(rotation, 38, 10+i);
 				MoveToEx_(rotation, 30, 14+i, null);
-				LineTo_(rotation, MAXCONTACT, 15+i);
+				LineTo_(rotation, 32, 15+i);
 				MoveToEx_(rotation, 34, 16+i, null);
 				LineTo_(rotation, 38, 17+i);
 				MoveToEx_(rotation, 34, 8+i, null);
@@ -455,7 +453,7 @@ internal class asi_contact: lorvenor.asi.asiobj
 				LineTo_(rotation, 34, 23+i);
 				SelectObject(GetStockObject(NULL_BRUSH));
 				Ellipse_(rotation, 28, 28+i, 24, 32+i);
-				Ellipse_(rotation, MAXCONTACT, 18+i, 28, 22+i);
+				Ellipse_(rotation, 32, 18+i, 28, 22+i);
 				if(D.value___==0)
 				{
 					MoveToEx_(rotation, 70, 30+i, null);
@@ -489,13 +487,13 @@ internal class asi_contact: lorvenor.asi.asiobj
 				LineTo_(rotation, 39, 8+i);
 				LineTo_(rotation, 39, 6+i);
 				MoveToEx_(rotation, 30, 14+i, null);
-				LineTo_(rotation, MAXCONTACT, 13+i);
+				LineTo_(rotation, 32, 13+i);
 				MoveToEx_(rotation, 34, 12+i, null);
 				LineTo_(rotation, 38, 11+i);
 				MoveToEx_(rotation, 30, 14+i, null);
 				LineTo_(rotation, 38, 14+i);
 				MoveToEx_(rotation, 30, 14+i, null);
-				LineTo_(rotation, MAXCONTACT, 15+i);
+				LineTo_(rotation, 32, 15+i);
 				MoveToEx_(rotation, 34, 16+i, null);
 				LineTo_(rotation, 38, 17+i);
 				MoveToEx_(rotation, 34, 8+i, null);
@@ -505,8 +503,8 @@ internal class asi_contact: lorvenor.asi.asiobj
 				MoveToEx_(rotation, 34, 20+i, null);
 				LineTo_(rotation, 34, 23+i);
 				SelectObject(GetStockObject(NULL_BRUSH));
-				Ellipse_(rotation, MAXCONTACT, 18+i, 28, 22+i);
-				Ellipse_(rotation, MAXCONTACT, 38+i, 28, 42+i);
+				Ellipse_(rotation, 32, 18+i, 28, 22+i);
+				Ellipse_(rotation, 32, 38+i, 28, 42+i);
 				if(D.value___==0)
 				{
 					MoveToEx_(rotation, 70, 30+i, null);
@@ -687,7 +685,7 @@ internal class asi_contact: lorvenor.asi.asiobj
 					SelectObject(GetStockObject(NULL_BRUSH));
 					// This ellipse does not add i, so it is drawn at the first contact position on
 					// every pass.
-					Ellipse_(rotation, 41, 28, 45, MAXCONTACT);
+					Ellipse_(rotation, 41, 28, 45, 32);
 				}
 
 				if(D.model___==21)					// thermistance
@@ -786,8 +784,8 @@ internal class asi_contact: lorvenor.asi.asiobj
 					LineTo_(rotation, 34, 17+i);
 					MoveToEx_(rotation, 34, 20+i, null);
 					LineTo_(rotation, 34, 23+i);
-					MoveToEx_(rotation, MAXCONTACT, 12+i, null);
-					LineTo_(rotation, MAXCONTACT, 2+i);
+					MoveToEx_(rotation, 32, 12+i, null);
+					LineTo_(rotation, 32, 2+i);
 					MoveToEx_(rotation, 36, 12+i, null);
 					LineTo_(rotation, 36, 2+i);
 					if(D.value___!=0)
@@ -854,7 +852,7 @@ internal class asi_contact: lorvenor.asi.asiobj
 					MoveToEx_(rotation, 30, 14+i, null);
 					LineTo_(rotation, 38, 10+i);
 					MoveToEx_(rotation, 30, 14+i, null);
-					LineTo_(rotation, MAXCONTACT, 15+i);
+					LineTo_(rotation, 32, 15+i);
 					MoveToEx_(rotation, 34, 16+i, null);
 					LineTo_(rotation, 38, 17+i);
 					MoveToEx_(rotation, 34, 8+i, null);
@@ -903,8 +901,8 @@ internal class asi_contact: lorvenor.asi.asiobj
 					{
 						if(D.value___!=0)
 						{
-							MoveToEx_(rotation, MAXCONTACT, 18, null);
-							LineTo_(rotation, MAXCONTACT, 30);
+							MoveToEx_(rotation, 32, 18, null);
+							LineTo_(rotation, 32, 30);
 							MoveToEx_(rotation, 36, 18, null);
 							LineTo_(rotation, 36, 30);
 							if((D.model___==6)||(D.model___==10))
@@ -920,8 +918,8 @@ internal class asi_contact: lorvenor.asi.asiobj
 						}
 						else
 						{
-							MoveToEx_(rotation, MAXCONTACT, 14, null);
-							LineTo_(rotation, MAXCONTACT, 25);
+							MoveToEx_(rotation, 32, 14, null);
+							LineTo_(rotation, 32, 25);
 							MoveToEx_(rotation, 36, 14, null);
 							LineTo_(rotation, 36, 23);
 							if((D.model___==6)||(D.model___==10))
@@ -1045,8 +1043,8 @@ internal class asi_contact: lorvenor.asi.asiobj
 					LineTo_(rotation, 34, 17+i);
 					MoveToEx_(rotation, 34, 20+i, null);
 					LineTo_(rotation, 34, 23+i);
-					MoveToEx_(rotation, MAXCONTACT, 12+i, null);
-					LineTo_(rotation, MAXCONTACT, 2+i);
+					MoveToEx_(rotation, 32, 12+i, null);
+					LineTo_(rotation, 32, 2+i);
 					MoveToEx_(rotation, 36, 12+i, null);
 					LineTo_(rotation, 36, 2+i);
 					MoveToEx_(rotation, 34, 26+i, null);
@@ -1180,7 +1178,7 @@ internal class asi_contact: lorvenor.asi.asiobj
 					MoveToEx_(rotation, 30, 14+i, null);
 					LineTo_(rotation, 38, 10+i);
 					MoveToEx_(rotation, 30, 14+i, null);
-					LineTo_(rotation, MAXCONTACT, 15+i);
+					LineTo_(rotation, 32, 15+i);
 					MoveToEx_(rotation, 34, 16+i, null);
 					LineTo_(rotation, 38, 17+i);
 					MoveToEx_(rotation, 34, 8+i, null);
@@ -1266,8 +1264,8 @@ internal class asi_contact: lorvenor.asi.asiobj
 					{
 						if(D.value___!=0)
 						{
-							MoveToEx_(rotation, MAXCONTACT, 18, null);
-							LineTo_(rotation, MAXCONTACT, 35);
+							MoveToEx_(rotation, 32, 18, null);
+							LineTo_(rotation, 32, 35);
 							MoveToEx_(rotation, 36, 18, null);
 							LineTo_(rotation, 36, 38);
 							if((D.model___==7)||(D.model___==11))
@@ -1283,8 +1281,8 @@ internal class asi_contact: lorvenor.asi.asiobj
 						}
 						else
 						{
-							MoveToEx_(rotation, MAXCONTACT, 14, null);
-							LineTo_(rotation, MAXCONTACT, 33);
+							MoveToEx_(rotation, 32, 14, null);
+							LineTo_(rotation, 32, 33);
 							MoveToEx_(rotation, 36, 14, null);
 							LineTo_(rotation, 36, 36);
 							if((D.model___==7)||(D.model___==11))
@@ -1441,14 +1439,14 @@ internal class asi_contact: lorvenor.asi.asiobj
 						SelectObject(falsepen);
 					MoveToEx_(rotation, 30, 40+i, null);
 					LineTo_(rotation, 0, 40+i);
-					Ellipse_(rotation, MAXCONTACT, 38+i, 28, 42+i);
+					Ellipse_(rotation, 32, 38+i, 28, 42+i);
 					if(D._etat3___[n]==1)
 						SelectObject(truepen);
 					else
 						SelectObject(falsepen);
 					MoveToEx_(rotation, 30, 20+i, null);
 					LineTo_(rotation, 0, 20+i);
-					Ellipse_(rotation, MAXCONTACT, 18+i, 28, 22+i);
+					Ellipse_(rotation, 32, 18+i, 28, 22+i);
 				}
 				else
 				{
@@ -1462,14 +1460,14 @@ internal class asi_contact: lorvenor.asi.asiobj
 					LineTo_(rotation, 45, 30+i);
 					LineTo_(rotation, 30, 20+i);
 					LineTo_(rotation, 0, 20+i);
-					Ellipse_(rotation, MAXCONTACT, 18+i, 28, 22+i);
+					Ellipse_(rotation, 32, 18+i, 28, 22+i);
 					if(D._etat2___[n]==1)
 						SelectObject(truepen);
 					else
 						SelectObject(falsepen);
 					MoveToEx_(rotation, 30, 40+i, null);
 					LineTo_(rotation, 0, 40+i);
-					Ellipse_(rotation, MAXCONTACT, 38+i, 28, 42+i);
+					Ellipse_(rotation, 32, 38+i, 28, 42+i);
 				}
 				else
 				{
@@ -1481,14 +1479,14 @@ internal class asi_contact: lorvenor.asi.asiobj
 					LineTo_(rotation, 45, 30+i);
 					LineTo_(rotation, 30, 40+i);
 					LineTo_(rotation, 0, 40+i);
-					Ellipse_(rotation, MAXCONTACT, 38+i, 28, 42+i);
+					Ellipse_(rotation, 32, 38+i, 28, 42+i);
 					if(D._etat3___[n]==1)
 						SelectObject(truepen);
 					else
 						SelectObject(falsepen);
 					MoveToEx_(rotation, 30, 20+i, null);
 					LineTo_(rotation, 0, 20+i);
-					Ellipse_(rotation, MAXCONTACT, 18+i, 28, 22+i);
+					Ellipse_(rotation, 32, 18+i, 28, 22+i);
 				}
 				}
 				break;
@@ -1565,7 +1563,7 @@ internal class asi_contact: lorvenor.asi.asiobj
 						SelectObject(truepen);
 					else
 						SelectObject(falsepen);
-					Ellipse_(rotation, MAXCONTACT, 18+i, 28, 22+i);
+					Ellipse_(rotation, 32, 18+i, 28, 22+i);
 					MoveToEx_(rotation, 30, 20+i, null);
 					LineTo_(rotation, 0, 20+i);
 				}
@@ -1579,7 +1577,7 @@ internal class asi_contact: lorvenor.asi.asiobj
 					LineTo_(rotation, 45, 30+i);
 					LineTo_(rotation, 30, 20+i);
 					LineTo_(rotation, 0, 20+i);
-					Ellipse_(rotation, MAXCONTACT, 18+i, 28, 22+i);
+					Ellipse_(rotation, 32, 18+i, 28, 22+i);
 					if(D._etat2___[n]==1)
 						SelectObject(truepen);
 					else
@@ -1746,9 +1744,8 @@ internal class asi_contact: lorvenor.asi.asiobj
 	public override int getlinkedconnexion___(uint num, ref uint[] list)
 	{
 		{
-			// MAXCONTACT is used here as the model number 32, which joins models 28 to 31 in this
-			// group.
-			if(D.model___>=28 && D.model___<=31 || D.model___==MAXCONTACT)
+			// Model 32 joins models 28 to 31 in this group.
+			if(D.model___>=28 && D.model___<=31 || D.model___==32)
 			{
 				if(D.value___==0)
 				{
@@ -1923,7 +1920,7 @@ internal class asi_contact: lorvenor.asi.asiobj
 	{
 		int conn=0;
 		// Three terminals for models 28 to 32: left, right and bottom.
-		if(D.model___==28 || D.model___==29 || D.model___==30 || D.model___==31 || D.model___==MAXCONTACT)
+		if(D.model___==28 || D.model___==29 || D.model___==30 || D.model___==31 || D.model___==32)
 		{
 			connexiontype[conn]=2
 ;			connexionsx[conn]=0;
@@ -2253,7 +2250,7 @@ internal class asi_contact: lorvenor.asi.asiobj
 			D.tempolancee2___=1;
 		}
 		// The symbols of models 28 to 32 need a 70 by 70 frame; every other model is 70 by 40.
-		if(D.model___ == 28 || D.model___ == 29 || D.model___ == 30 || D.model___ == 31 || D.model___== MAXCONTACT)
+		if(D.model___ == 28 || D.model___ == 29 || D.model___ == 30 || D.model___ == 31 || D.model___== 32)
 		{
 			D.largeur___=70;
 			D.hauteur___=70;
