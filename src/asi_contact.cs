@@ -573,12 +573,12 @@ internal class asi_contact: lorvenor.asi.asiobj
 				// single contact uses the fixed labels 14 and 13.
 				if(D.ncontact___>1)
 				{
-				string tostr = (t*2+2).ToString();
+				string label = (t*2+2).ToString();
 				SetRect(ref rect3, 10, 30+i, 20, 40+i);
-				DrawRText_(rotation, tostr, tostr.Length, ref rect3, 261u);
-				tostr=(t*2+1).ToString();
+				DrawRText_(rotation, label, label.Length, ref rect3, 261u);
+				label=(t*2+1).ToString();
 				SetRect(ref rect3, 55, 30+i, 65, 40+i);
-				DrawRText_(rotation, tostr, tostr.Length, ref rect3, 261u);
+				DrawRText_(rotation, label, label.Length, ref rect3, 261u);
 				}
 				else
 				{
@@ -962,12 +962,12 @@ internal class asi_contact: lorvenor.asi.asiobj
 				SetBkMode(0);
 				if(D.ncontact___>1)
 				{
-				string tostr = (t*2+2).ToString();
+				string label = (t*2+2).ToString();
 				SetRect(ref rect3, 10, 30+i, 20, 40+i);
-				DrawRText_(rotation, tostr, tostr.Length, ref rect3, 261u);
-				tostr=(t*2+1).ToString();
+				DrawRText_(rotation, label, label.Length, ref rect3, 261u);
+				label=(t*2+1).ToString();
 				SetRect(ref rect3, 55, 30+i, 65, 40+i);
-				DrawRText_(rotation, tostr, tostr.Length, ref rect3, 261u);
+				DrawRText_(rotation, label, label.Length, ref rect3, 261u);
 				}
 				else
 				{
