@@ -581,66 +581,66 @@ internal class asi_coil : lorvenor.asi.asiobj
         switch (propertie)
         {
             case 0:
-                value = (object)D.largeur___;
+                value = D.largeur___;
                 return 1;
             case 1:
-                value = (object)D.hauteur___;
+                value = D.hauteur___;
                 return 1;
             case 2:
-                value = (object)D.selectionne___;
+                value = D.selectionne___;
                 return 1;
             case 3:
-                value = (object)0;
+                value = 0;
                 return 1;
             case 4:
-                value = (object)D.rotation___;
+                value = D.rotation___;
                 return 1;
             case 5:
-                value = (object)D.posx___;
+                value = D.posx___;
                 return 1;
             case 6:
-                value = (object)D.posy___;
+                value = D.posy___;
                 return 1;
             case 7:
-                value = (object)D.ref___;
+                value = D.ref___;
                 return 1;
             case 8:
-                value = (object)D.desi___;
+                value = D.desi___;
                 return 1;
             case 9:
-                value = (object)D.fourni___;
+                value = D.fourni___;
                 return 1;
             case 256:
-                value = (object)D.resistance___;
+                value = D.resistance___;
                 return 1;
             case 258:
-                value = (object)D.intensity___;
+                value = D.intensity___;
                 return 1;
             // A fixed value is returned whatever the model.
             case 1024:
-                value = (object)987;
+                value = 987;
                 return 1;
             // 1025 and 1280 both return the same symbol array, and only 1280 can be set.
             case 1025:
-                value = (object)D.symbol___;
+                value = D.symbol___;
                 return 1;
             case 1280:
-                value = (object)D.symbol___;
+                value = D.symbol___;
                 return 1;
             case 1342177280:
-                value = (object)D.model___;
+                value = D.model___;
                 return 1;
             // tempo___ is stored as a double but handed out as a float, so a set value may come
             // back slightly rounded.
             case 1342177281:
                 float num = (float)D.tempo___;
-                value = (object)num;
+                value = num;
                 return 1;
             case 1342177282:
-                value = (object)D.lock___;
+                value = D.lock___;
                 return 1;
             case 1342177279:
-                value = (object)D.pleaseredraw___;
+                value = D.pleaseredraw___;
                 return 1;
             // All ten models answer the same way. Asking for this property also sets yengine___ as
             // a side effect, so the query is not read-only.
@@ -657,12 +657,12 @@ internal class asi_coil : lorvenor.asi.asiobj
                     case 7:
                     case 8:
                     case 9:
-                        value = (object)2147483656U;
+                        value = 2147483656U;
                         D.yengine___ = 1;
                         return 1;
                     // Only a model value outside 0..9 reaches this branch.
                     default:
-                        value = (object)uint.MaxValue;
+                        value = uint.MaxValue;
                         return 1;
                 }
 
