@@ -633,8 +633,7 @@ internal class asi_coil : lorvenor.asi.asiobj
             // tempo___ is stored as a double but handed out as a float, so a set value may come
             // back slightly rounded.
             case 1342177281:
-                float num = (float)D.tempo___;
-                value = num;
+                value = (float)D.tempo___;
                 return 1;
             case 1342177282:
                 value = D.lock___;

@@ -2006,8 +2006,7 @@ internal class asi_contact: lorvenor.asi.asiobj
 				return 1;
 			case 0x50000002:
 				/* animation speed */
-				float fvalue = (float)D.tempo___;
-				value = fvalue;
+				value = (float)D.tempo___;
 				return 1;
 			case 0x50000003:
 				value = D.initialstate___;
