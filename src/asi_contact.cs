@@ -2023,7 +2023,7 @@ internal class asi_contact: lorvenor.asi.asiobj
 				value = D.selectionne___;
 				return 1;
 			case 3:
-				value = (int)0;
+				value = 0;
 				return 1;
 			case 4:
 				value = D.rotation___;
