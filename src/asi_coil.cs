@@ -846,7 +846,7 @@ internal class asi_coil : lorvenor.asi.asiobj
         this.D.fourni___ = new char[512];
         this.D.lock___ = new char[512];
         this.D.symbol2___ = new char[512];
-        this.D.lasttension___ = new double[100];
+        this.D.lasttension___ = new double[NLASTTENSION];
         // The same pointer is kept here and returned, so the host and validatedata___ work on one
         // shared block for the life of the object.
         this.acodata = structure;
