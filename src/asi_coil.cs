@@ -836,8 +836,8 @@ internal class asi_coil : lorvenor.asi.asiobj
         // The block size is taken from the marshalled layout, so the ByValArray sizes (512 chars,
         // 100 doubles) are part of it whatever the managed arrays hold.
         datasize = (uint)Marshal.SizeOf<datas>(this.D);
-        nint structure = Marshal.AllocHGlobal((int)datasize);
-        Marshal.StructureToPtr<asi_coil.datas>(this.D, structure, false);
+        nint block = Marshal.AllocHGlobal((int)datasize);
+        Marshal.StructureToPtr<asi_coil.datas>(this.D, block, false);
         // These arrays are sized to match their SizeConst values, so validatedata___ can copy them
         // to and from the block without a length mismatch.
         this.D.symbol___ = new char[512];
@@ -849,8 +849,8 @@ internal class asi_coil : lorvenor.asi.asiobj
         this.D.lasttension___ = new double[NLASTTENSION];
         // The same pointer is kept here and returned, so the host and validatedata___ work on one
         // shared block for the life of the object.
-        this.acodata = structure;
-        return structure;
+        this.acodata = block;
+        return block;
     }
 
     /// <summary>
