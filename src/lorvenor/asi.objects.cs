@@ -56,7 +56,7 @@ namespace lorvenor
             uint data2size = 0;
             uint datasize = 0;
             int group = -1;
-            List<uint>[] grouo = new List<uint>[asi.MAXASIOBJECT];
+            List<uint>[] groups = new List<uint>[asi.MAXASIOBJECT];
             int i = 0;
             bool fromsave = false;
             Array.Copy(buffer, i, testformat, 0, asi.AUTOMSIMFILESIGN.Length);
@@ -95,9 +95,9 @@ namespace lorvenor
                             Array.Copy(buffer, i, data2, 0, data2size);
                             i += (int)data2size;
                             int last = i;
-                            uint leenn = BitConverter.ToUInt32(buffer, i);
+                            uint marker = BitConverter.ToUInt32(buffer, i);
                             i += 4;
-                            if (leenn == 0x12345678)
+                            if (marker == 0x12345678)
                             {
                                 datasize = BitConverter.ToUInt32(buffer, i);
                                 i += 4;
@@ -254,10 +254,10 @@ namespace lorvenor
                         {
                             if (datafileformat != 0)
                             {
-                                uint nnn = Math.Min(data2size, acodatasize[(int)nobj]);
-                                if (nnn > 0)
+                                uint copysize = Math.Min(data2size, acodatasize[(int)nobj]);
+                                if (copysize > 0)
                                 {
-                                    Marshal.Copy(data2, 0, acodata[(int)nobj], (int)nnn);
+                                    Marshal.Copy(data2, 0, acodata[(int)nobj], (int)copysize);
                                     asiobjs[(int)nobj].validatedata___(false);
                                     SelectThisObject(nobj, 0, false);
                                 }
@@ -265,12 +265,12 @@ namespace lorvenor
                             asiobjs[(int)nobj].afterloadinit___();
                             if (group != -1)
                             {
-                                if (grouo[group] == null)
+                                if (groups[group] == null)
                                 {
-                                    grouo[group] = new List<uint>();
-                                    grouplist.Add(grouo[group]);
+                                    groups[group] = new List<uint>();
+                                    grouplist.Add(groups[group]);
                                 }
-                                grouo[group].Add(nobj);
+                                groups[group].Add(nobj);
                             }
                         }
                     }
@@ -553,10 +553,10 @@ namespace lorvenor
                         uint.TryParse(tmp.Substring(p + 3, k), out n);
                         if (n > num)
                         {
-                            string jk = tmp.Substring(0, p + 3);
-                            uint jk2 = (uint)n - 1;
-                            string de = jk + jk2.ToString();
-                            string erw = de + tmp.Substring(3 + p + k);
+                            string head = tmp.Substring(0, p + 3);
+                            uint newn = (uint)n - 1;
+                            string renumbered = head + newn.ToString();
+                            string erw = renumbered + tmp.Substring(3 + p + k);
                             tmp = erw;
                             txt[i] = tmp;
                             p = tmp.IndexOf("___", p + 4);
@@ -618,9 +618,9 @@ namespace lorvenor
         }
         private bool loadasifile(string name)
         {
-            int tniobj = 0;
+            int group = 0;
             /*load "_asiASO.BIN"*/
-            List<uint>[] grouo;
+            List<uint>[] groups;
             {
                 string[] lines;
                 try
@@ -634,37 +634,37 @@ namespace lorvenor
                 }
             }
 
-            grouo = new List<uint>[asi.MAXASIOBJECT];
+            groups = new List<uint>[asi.MAXASIOBJECT];
             /*free actually opened automatons*/
             if (loadallaco() < 0)
             {
                 return false;
             }
 
-            string tt = name;
-            int doto = tt.IndexOf('.', tt.LastIndexOfAny(new char[] { '/', '\\' }) + 1);
-            if (doto >= 0)
+            string binname = name;
+            int dot = binname.IndexOf('.', binname.LastIndexOfAny(new char[] { '/', '\\' }) + 1);
+            if (dot >= 0)
             {
-                tt = tt.Substring(0, doto);
+                binname = binname.Substring(0, dot);
             }
 
-            tt = tt + ".bin";
+            binname = binname + ".bin";
             try
             {
-                byte[] buffer = System.IO.File.ReadAllBytes(tt);
+                byte[] buffer = System.IO.File.ReadAllBytes(binname);
                 uint AUTOMSIMFILEVERSIONA = 0x6FFF;
-                string xxa = asi.AUTOMSIMFILESIGN;
+                string sign = asi.AUTOMSIMFILESIGN;
                 int p = 0;
                 {
                     int j;
-                    for (j = 0; j < xxa.Length; j++)
+                    for (j = 0; j < sign.Length; j++)
                     {
-                        if (xxa[j] != buffer[p++])
+                        if (sign[j] != buffer[p++])
                         {
                             break;
                         }
                     }
-                    if (j < xxa.Length)
+                    if (j < sign.Length)
                     {
                         p = 0;
                     }
@@ -676,14 +676,14 @@ namespace lorvenor
                     }
                 }
 
-                tniobj = -1;
+                group = -1;
                 int onum;
                 int numobjo = GetObjectNumber();
                 for (onum = 0; onum < numobjo; onum++)
                 {
                     if (AUTOMSIMFILEVERSIONA >= asi.AUTOMSIMFILEVERSION)
                     {
-                        tniobj = BitConverter.ToInt32(buffer, p);
+                        group = BitConverter.ToInt32(buffer, p);
                         p += 4;
                     }
                     if (acodatasize[(int)onum] > 0)
@@ -724,14 +724,14 @@ namespace lorvenor
                             }
                             asiobjs[(int)onum].afterloadinit___();
 
-                            if (tniobj != -1)
+                            if (group != -1)
                             {
-                                if (grouo[tniobj] == null)
+                                if (groups[group] == null)
                                 {
-                                    grouo[tniobj] = new List<uint>();
-                                    grouplist.Add(grouo[tniobj]);
+                                    groups[group] = new List<uint>();
+                                    grouplist.Add(groups[group]);
                                 }
-                                grouo[tniobj].Add((uint)onum);
+                                groups[group].Add((uint)onum);
                             }
                         }
                     }
