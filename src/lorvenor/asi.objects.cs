@@ -1029,10 +1029,10 @@ namespace lorvenor
             }
             return no;
         }
-        private int getintproperty(int count, uint propnumber)
+        private int getintproperty(int num, uint propnumber)
         {
             object val = 0;
-            if (asiobjs[(int)count].getproperties___((int)propnumber, ref val) == 1)
+            if (asiobjs[(int)num].getproperties___((int)propnumber, ref val) == 1)
             {
                 try
                 {
@@ -1052,11 +1052,11 @@ namespace lorvenor
             }
             return 0;
         }
-        private double getdoubleproperty(int count, uint propnumber)
+        private double getdoubleproperty(int num, uint propnumber)
         {
             double dblValue;
             object val = 0;
-            if (asiobjs[(int)count].getproperties___((int)propnumber, ref val) == 1)
+            if (asiobjs[(int)num].getproperties___((int)propnumber, ref val) == 1)
             {
                 try
                 {
@@ -1070,10 +1070,10 @@ namespace lorvenor
             }
             return 0.0;
         }
-        private string getstrproperty(int count, uint propnumber)
+        private string getstrproperty(int num, uint propnumber)
         {
             object val = 0;
-            if (asiobjs[(int)count].getproperties___((int)propnumber, ref val) == 1)
+            if (asiobjs[(int)num].getproperties___((int)propnumber, ref val) == 1)
             {
                 try
                 {
@@ -1085,21 +1085,21 @@ namespace lorvenor
             }
             return null;
         }
-        private int setintproperty(int count, uint propnumber, int i)
+        private int setintproperty(int num, uint propnumber, int i)
         {
-            eventobject = (int)count;
+            eventobject = (int)num;
             object val = i;
-            if (asiobjs[(int)count].setproperties___((int)propnumber, val) == 1)
+            if (asiobjs[(int)num].setproperties___((int)propnumber, val) == 1)
             {
                 return 0;
             }
             return -1;
         }
-        private int setdoubleproperty(uint count, uint propnumber, double i)
+        private int setdoubleproperty(uint num, uint propnumber, double i)
         {
-            eventobject = (int)count;
+            eventobject = (int)num;
             object val = (float)i;
-            if (asiobjs[(int)count].setproperties___((int)propnumber, val) == 1)
+            if (asiobjs[(int)num].setproperties___((int)propnumber, val) == 1)
             {
                 return 0;
             }
