@@ -872,8 +872,8 @@ namespace lorvenor
         }
         private void rotatepoint_(uint modifier, ref int x1, ref int y1, uint dx, uint dy)
         {
-            char scalex = (char)((int)modifier >> 3 & ASI_SCALEX_MASK);
-            char scaley = (char)((int)modifier >> 11 & ASI_SCALEY_MASK);
+            char scalex = (char)((int)modifier >> ASI_SCALEX_POS & ASI_SCALEX_MASK);
+            char scaley = (char)((int)modifier >> ASI_SCALEY_POS & ASI_SCALEY_MASK);
             if (scalex != 0)
             {
                 x1 = scale(x1, scalex);
@@ -882,7 +882,7 @@ namespace lorvenor
             {
                 y1 = scale(y1, scaley);
             }
-            switch (modifier & 3)
+            switch (modifier & ASI_ROTATION_MASK)
             {
                 case 0:
                     return;
@@ -969,8 +969,8 @@ namespace lorvenor
                 GetObjectPos((int)i, ref xo, ref yo, ref ro);
                 dxo /= 10;
                 dyo /= 10;
-                sbyte n1 = (sbyte)((int)ro >> 3 & asi.ASI_SCALEX_MASK);
-                sbyte n2 = (sbyte)((int)ro >> 11 & 0xff);
+                sbyte n1 = (sbyte)((int)ro >> asi.ASI_SCALEX_POS & asi.ASI_SCALEX_MASK);
+                sbyte n2 = (sbyte)((int)ro >> asi.ASI_SCALEY_POS & asi.ASI_SCALEY_MASK);
                 int ni;
                 int[] ncon = new int[1] { 0 };
                 int[] tec = new int[128];
@@ -994,7 +994,7 @@ namespace lorvenor
                         yi = -yi;
                     }
                     uint mod;
-                    mod = (uint)ro & 3;
+                    mod = (uint)ro & ASI_ROTATION_MASK;
                     switch (mod)
                     {
                         case 0:
