@@ -16,12 +16,12 @@ namespace lorvenor
 			uint dwTime = GetTickCount();
 			
 			uint diff = (dwTime - dwLastRun);
-			// speed -1 and 0 leave the elapsed time unscaled; -ASI_DDRIVE_BUTTON multiplies it,
+			// speed -1 and 0 leave the elapsed time unscaled; -10 multiplies it by 10,
 			// any other value divides it, so speed 2 turns 120 ms into 60.
 			if (speed != -1 && speed != 0)
 			{
-				if (speed == -ASI_DDRIVE_BUTTON)
-					diff = diff * ASI_DDRIVE_BUTTON;
+				if (speed == -10)
+					diff = diff * 10;
 				else
 					diff = diff / (uint)speed;
 			}
@@ -39,13 +39,13 @@ namespace lorvenor
 			// dwLastRun advances by the real time the ticks stand for, the scaling undone, so at any
 			// speed it keeps to real time and only the remainder stays pending.
 			dwLastRun += speed == -1 || speed == 0 ? (uint)multi * 50
-				: speed == -ASI_DDRIVE_BUTTON ? (uint)multi * 50 / ASI_DDRIVE_BUTTON : (uint)multi * 50 * (uint)speed;
+				: speed == -10 ? (uint)multi * 50 / 10 : (uint)multi * 50 * (uint)speed;
 			uint multih;
 
 			int n0 = asiobjs.Count;
-			// The loop count is fixed at ASI_DDRIVE_BUTTON passes regardless of multi; multi is
+			// The loop count is fixed at 10 passes regardless of multi; multi is
 			// instead handed to each object's run___.
-			for (multih = 0; multih < ASI_DDRIVE_BUTTON; multih++)
+			for (multih = 0; multih < 10; multih++)
 			{
 				for (int k = 0; k < n0; k++)
 				{
@@ -89,11 +89,11 @@ namespace lorvenor
 					for (uint z = 0; z < pmax[0]; z++)
 					{
 						int spx, spy;
-						// Connection coordinates are scaled by ASI_DDRIVE_BUTTON, then rotated by
+						// Connection coordinates are scaled by 10, then rotated by
 						// the object's orientation n and offset by its position to land on a
 						// matrix point.
-						spx = (int) (col[z] / ASI_DDRIVE_BUTTON);
-						spy = (int) (row[z] / ASI_DDRIVE_BUTTON);
+						spx = (int) (col[z] / 10);
+						spy = (int) (row[z] / 10);
 						rotatepoint_((uint) n, ref spx, ref spy, sx, sy);
 						spx += x;
 						spy += y;
@@ -124,8 +124,8 @@ namespace lorvenor
 					for (uint z = 0; z < pmax[0]; z++)
 					{
 						int spx, spy;
-						spx = (int) (col[z] / ASI_DDRIVE_BUTTON);
-						spy = (int) (row[z] / ASI_DDRIVE_BUTTON);
+						spx = (int) (col[z] / 10);
+						spy = (int) (row[z] / 10);
 						rotatepoint_((uint) n, ref spx, ref spy, sx, sy);
 						spx += x;
 						spy += y;
@@ -167,9 +167,9 @@ namespace lorvenor
 							sy2 /= 10u;
 							int spx2, spy2;
 							spx2 = (int) (col2[0] /
-							                        ASI_DDRIVE_BUTTON);
+							                        10);
 							spy2 = (int) (row2[0] /
-							              ASI_DDRIVE_BUTTON);
+							              10);
 							rotatepoint_((uint) n2, ref spx2, ref spy2,
 							             sx2, sy2);
 							spx2 += x2;
@@ -180,9 +180,9 @@ namespace lorvenor
 							asimc.y1 = spy;
 							int spx1, spy1;
 							spx1 = (int) (col[(int) ((uint) pout[z])] /
-							              ASI_DDRIVE_BUTTON);
+							              10);
 							spy1 = (int) (row[(int) ((uint) pout[z])] /
-							              ASI_DDRIVE_BUTTON);
+							              10);
 							rotatepoint_((uint) n, ref spx1, ref spy1,
 							             sx, sy);
 							spx1 += x;
@@ -271,8 +271,8 @@ namespace lorvenor
 								int spx1, spy1;
 								// pout[z] picks which of this object's own connection points the
 								// line ends at; it must be below 128.
-								spx1 = (int) (col[(int) ((uint) pout[z])] / ASI_DDRIVE_BUTTON);
-								spy1 = (int) (row[(int) ((uint) pout[z])] / ASI_DDRIVE_BUTTON);
+								spx1 = (int) (col[(int) ((uint) pout[z])] / 10);
+								spy1 = (int) (row[(int) ((uint) pout[z])] / 10);
 								rotatepoint_((uint) n, ref spx1, ref spy1,
 								             sx, sy);
 								spx1 += x;
