@@ -784,7 +784,7 @@ namespace lorvenor
 														buf,
 														s1);
 											s1 += 4;
-											uint yx =
+											uint onum =
 												BitConverter.
 													ToUInt32(
 														buf,
@@ -792,7 +792,7 @@ namespace lorvenor
 
 											// An object index at or above the object count abandons the
 											// rest of the message but still moves to phase 4.
-											if (yx >= GetObjectNumber())
+											if (onum >= GetObjectNumber())
 											{
 												yphase = 4;
 												return;
@@ -807,7 +807,7 @@ namespace lorvenor
 											s1 += 4;
 											int gettechno =
 												getintproperty(
-													(int)yx,
+													(int)onum,
 													0x66778899
 												);
 											for (int i = 0;
@@ -830,7 +830,7 @@ namespace lorvenor
 														int[] techno = new int[2];
 
 														getmatrixconnexions(
-															yx,
+															onum,
 															ref ymm,
 															ref decCol,
 															ref decRow,
@@ -839,7 +839,7 @@ namespace lorvenor
 														{
 															case 0:
 																setdoubleproperty(
-																	yx,
+																	onum,
 																	0x202,
 																	sm);
 																break;
@@ -857,7 +857,7 @@ namespace lorvenor
 																	techno[0]);
 																setintproperty(
 																	(int)
-																	yx,
+																	onum,
 																	0x60000000,
 																	sm > 0.01
 																		? 1
@@ -888,7 +888,7 @@ namespace lorvenor
 														int[] gtechno = new int[2];
 
 														getmatrixconnexions(
-															yx,
+															onum,
 															ref gymm,
 															ref gdecCol,
 															ref gdecRow,
@@ -897,13 +897,13 @@ namespace lorvenor
 														{
 															case 0:
 																setdoubleproperty(
-																	yx,
+																	onum,
 																	0x66000000,
 																	sm);
 																break;
 															case 1:
 																setdoubleproperty(
-																	yx,
+																	onum,
 																	0x66000001,
 																	sm);
 																break;
