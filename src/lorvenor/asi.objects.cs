@@ -323,8 +323,8 @@ namespace lorvenor
             for (inf = 0; inf < sz2; inf++)
             {
                 GetObjectPos((int)addedobjects[(int)inf], ref x2, ref y2, ref r);
-                x2 -= (int)x1;
-                y2 -= (int)y1;
+                x2 -= x1;
+                y2 -= y1;
                 SetObjectPos(addedobjects[(int)inf], x2, y2, r);
             }
 
@@ -344,8 +344,8 @@ namespace lorvenor
                 dy = 0;
                 int i2;
                 GetObjectSize((int)addedobjects[0], ref dx, ref dy);
-                dx = (uint)dx / 10;
-                dy = (uint)dy / 10;
+                dx = dx / 10;
+                dy = dy / 10;
                 w2 = w1 + (int)dx;
                 h2 = h1 + (int)dy;
                 int offx = 0;
@@ -362,20 +362,20 @@ namespace lorvenor
                         h1 = y1;
                     }
                     GetObjectSize((int)addedobjects[(int)i2], ref dx, ref dy);
-                    dx = (uint)dx / 10;
-                    dy = (uint)dy / 10;
+                    dx = dx / 10;
+                    dy = dy / 10;
                     if (x1 + dx > w2)
                     {
-                        w2 = (int)x1 + (int)dx;
+                        w2 = x1 + (int)dx;
                     }
                     if (y1 + dy > h2)
                     {
-                        h2 = (int)y1 + (int)dy;
+                        h2 = y1 + (int)dy;
                     }
                 }
                 for (; ; offx++, offy++)
                 {
-                    UnityEngine.Rect rc = new UnityEngine.Rect(w1 + offx, h1 + offy, w2 - (int)w1, h2 - (int)h1);
+                    UnityEngine.Rect rc = new UnityEngine.Rect(w1 + offx, h1 + offy, w2 - w1, h2 - h1);
                     int k;
                     for (k = 0; k < numobj; k++)
                     {
@@ -388,8 +388,8 @@ namespace lorvenor
                         dx = 0;
                         dy = 0;
                         GetObjectSize((int)k, ref dx, ref dy);
-                        dx = (uint)dx / 10;
-                        dy = (uint)dy / 10;
+                        dx = dx / 10;
+                        dy = dy / 10;
                         px = (int)dx;
                         py = (int)dy;
                         UnityEngine.Rect rc2 = new UnityEngine.Rect((int)xa, (int)ya, px, py);
@@ -406,8 +406,8 @@ namespace lorvenor
                 for (uint i3 = 0; i3 < na; i3++)
                 {
                     GetObjectPos((int)addedobjects[(int)i3], ref x1, ref y1, ref r);
-                    x1 += (int)offx;
-                    y1 += (int)offy;
+                    x1 += offx;
+                    y1 += offy;
                     SetObjectPos(addedobjects[(int)i3], x1, y1, r);
                 }
             }
@@ -471,9 +471,9 @@ namespace lorvenor
                 return -1;
             }
             uint dsz = 0;
-            acodata.Add(asiobjs[(int)asiobjs.Count - 1].dllinit___(this, ref dsz));
+            acodata.Add(asiobjs[asiobjs.Count - 1].dllinit___(this, ref dsz));
             acodatasize.Add(dsz);
-            return (int)asiobjs.Count - 1;
+            return asiobjs.Count - 1;
         }
         public void startup(string asofilename, ref byte[] asobuff)
         {
@@ -505,7 +505,7 @@ namespace lorvenor
         }
         public int GetObjectNumber()
         {
-            return (int)asiobjs.Count;
+            return asiobjs.Count;
         }
         private bool deleteobject(uint num)
         {
@@ -588,7 +588,7 @@ namespace lorvenor
             int n = GetObjectNumber();
             for (int num = 0; num < n; num++)
             {
-                asiobjs[(int)num].dlluninit___(this.acodata[num]);
+                asiobjs[num].dlluninit___(this.acodata[num]);
                 acodata[num] = (IntPtr)0;
             }
             asiobjs.Clear();
@@ -690,7 +690,7 @@ namespace lorvenor
                     {
                         uint datas = BitConverter.ToUInt32(buffer, p);
                         p += 4;
-                        if ((IntPtr)acodata[(int)onum] != (IntPtr)0 && datas > (uint)acodatasize[(int)onum])
+                        if (acodata[onum] != (IntPtr)0 && datas > acodatasize[onum])
                         {
                             int j2;
                             int j3;
@@ -778,7 +778,7 @@ namespace lorvenor
             int num = asiobjs.Count;
             for (tt = 0; tt < num; tt++)
             {
-                asiobjs[(int)tt].initvd___();
+                asiobjs[tt].initvd___();
             }
             return true;
         }
@@ -787,7 +787,7 @@ namespace lorvenor
             int num = asiobjs.Count;
             for (int i = 0; i < num; i++)
             {
-                asiobjs[(int)i].uninitvd___();
+                asiobjs[i].uninitvd___();
             }
             runing = false;
             gpleaseredraw = 20;
@@ -969,8 +969,8 @@ namespace lorvenor
                 GetObjectPos((int)i, ref xo, ref yo, ref ro);
                 dxo /= 10;
                 dyo /= 10;
-                sbyte n1 = (sbyte)((int)ro >> asi.ASI_SCALEX_POS & asi.ASI_SCALEX_MASK);
-                sbyte n2 = (sbyte)((int)ro >> asi.ASI_SCALEY_POS & asi.ASI_SCALEY_MASK);
+                sbyte n1 = (sbyte)(ro >> asi.ASI_SCALEX_POS & asi.ASI_SCALEX_MASK);
+                sbyte n2 = (sbyte)(ro >> asi.ASI_SCALEY_POS & asi.ASI_SCALEY_MASK);
                 int ni;
                 int[] ncon = new int[1] { 0 };
                 int[] tec = new int[128];
@@ -1032,7 +1032,7 @@ namespace lorvenor
         private int getintproperty(int num, uint propnumber)
         {
             object val = 0;
-            if (asiobjs[(int)num].getproperties___((int)propnumber, ref val) == 1)
+            if (asiobjs[num].getproperties___((int)propnumber, ref val) == 1)
             {
                 try
                 {
@@ -1056,7 +1056,7 @@ namespace lorvenor
         {
             double dblValue;
             object val = 0;
-            if (asiobjs[(int)num].getproperties___((int)propnumber, ref val) == 1)
+            if (asiobjs[num].getproperties___((int)propnumber, ref val) == 1)
             {
                 try
                 {
@@ -1073,7 +1073,7 @@ namespace lorvenor
         private string getstrproperty(int num, uint propnumber)
         {
             object val = 0;
-            if (asiobjs[(int)num].getproperties___((int)propnumber, ref val) == 1)
+            if (asiobjs[num].getproperties___((int)propnumber, ref val) == 1)
             {
                 try
                 {
@@ -1087,9 +1087,9 @@ namespace lorvenor
         }
         private int setintproperty(int num, uint propnumber, int i)
         {
-            eventobject = (int)num;
+            eventobject = num;
             object val = i;
-            if (asiobjs[(int)num].setproperties___((int)propnumber, val) == 1)
+            if (asiobjs[num].setproperties___((int)propnumber, val) == 1)
             {
                 return 0;
             }

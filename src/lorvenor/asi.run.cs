@@ -108,10 +108,10 @@ namespace lorvenor
 					t0 = getintproperty(k, 0x66778899);
 					// An object runs only when both properties are zero or carry bit 0x40000000;
 					// otherwise its pout stays all zero and those zeros are still sent out below.
-					if (t0 == 0 || (t0 & (int) 0x40000000) != 0)
+					if (t0 == 0 || (t0 & 0x40000000) != 0)
 					{
 						t1 = getintproperty(k, 0x55667788);
-						if (t1 == 0 || (t1 & (int) 0x40000000) != 0)
+						if (t1 == 0 || (t1 & 0x40000000) != 0)
 						{
 							// eventobject tells callbacks made during run___ which object is
 							// executing.
