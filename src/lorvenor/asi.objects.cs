@@ -245,8 +245,7 @@ namespace lorvenor
                     uint nobj = this.nobjects;
                     if (value.Length > 0)
                     {
-                        int nn;
-                        if ((nn = addobject(value)) < 0)
+                        if (addobject(value) < 0)
                         {
                             return false;
                         }
@@ -306,7 +305,6 @@ namespace lorvenor
 
             GetObjectPos((int)addedobjects[0], ref x1, ref y1, ref r);
             uint sz2 = na;
-            uint sz22 = sz2;
             for (inf = 1; inf < sz2; inf++)
             {
                 GetObjectPos((int)addedobjects[(int)inf], ref x2, ref y2, ref r);
@@ -319,7 +317,6 @@ namespace lorvenor
                     y1 = y2;
                 }
             }
-            sz2 = sz22;
             for (inf = 0; inf < sz2; inf++)
             {
                 GetObjectPos((int)addedobjects[(int)inf], ref x2, ref y2, ref r);
@@ -556,8 +553,7 @@ namespace lorvenor
                             string head = tmp.Substring(0, p + 3);
                             uint newn = (uint)n - 1;
                             string renumbered = head + newn.ToString();
-                            string erw = renumbered + tmp.Substring(3 + p + k);
-                            tmp = erw;
+                            tmp = renumbered + tmp.Substring(3 + p + k);
                             txt[i] = tmp;
                             p = tmp.IndexOf("___", p + 4);
                         }
