@@ -381,15 +381,15 @@ namespace lorvenor
                         int ra = 0;
                         int px;
                         int py;
-                        GetObjectPos((int)k, ref xa, ref ya, ref ra);
+                        GetObjectPos(k, ref xa, ref ya, ref ra);
                         dx = 0;
                         dy = 0;
-                        GetObjectSize((int)k, ref dx, ref dy);
+                        GetObjectSize(k, ref dx, ref dy);
                         dx = dx / 10;
                         dy = dy / 10;
                         px = (int)dx;
                         py = (int)dy;
-                        UnityEngine.Rect rc2 = new UnityEngine.Rect((int)xa, (int)ya, px, py);
+                        UnityEngine.Rect rc2 = new UnityEngine.Rect(xa, ya, px, py);
                         if (rc2.Overlaps(rc) == true)
                         {
                             break;
@@ -540,7 +540,7 @@ namespace lorvenor
                     int p;
                     string tmp = txt[i];
                     p = tmp.IndexOf("___");
-                    while (p >= 0 && p + 3 < tmp.Length && (tmp[(int)(p + 3)] >= '0' && tmp[(int)(p + 3)] <= '9'))
+                    while (p >= 0 && p + 3 < tmp.Length && (tmp[p + 3] >= '0' && tmp[p + 3] <= '9'))
                     {
                         int k;
                         for (k = 1; p + 3 + k < tmp.Length && tmp[p + 3 + k] >= '0' && tmp[p + 3 + k] <= '9'; k++)
@@ -551,7 +551,7 @@ namespace lorvenor
                         if (n > num)
                         {
                             string head = tmp.Substring(0, p + 3);
-                            uint newn = (uint)n - 1;
+                            uint newn = n - 1;
                             string renumbered = head + newn.ToString();
                             tmp = renumbered + tmp.Substring(3 + p + k);
                             txt[i] = tmp;
@@ -916,7 +916,7 @@ namespace lorvenor
             {
                 return -1;
             }
-            c = (uint)co;
+            c = co;
             int xt = (int)x[(int)c];
             int yt = (int)y[(int)c];
             uint[] objs = new uint[128];
