@@ -56,7 +56,7 @@ namespace lorvenor
             uint data2size = 0;
             uint datasize = 0;
             int group = -1;
-            List<uint>[] grouo = new List<uint>[asi.MAXASIOBJECT];
+            List<uint>[] groups = new List<uint>[asi.MAXASIOBJECT];
             int i = 0;
             bool fromsave = false;
             Array.Copy(buffer, i, testformat, 0, asi.AUTOMSIMFILESIGN.Length);
@@ -95,9 +95,9 @@ namespace lorvenor
                             Array.Copy(buffer, i, data2, 0, data2size);
                             i += (int)data2size;
                             int last = i;
-                            uint leenn = BitConverter.ToUInt32(buffer, i);
+                            uint marker = BitConverter.ToUInt32(buffer, i);
                             i += 4;
-                            if (leenn == 0x12345678)
+                            if (marker == 0x12345678)
                             {
                                 datasize = BitConverter.ToUInt32(buffer, i);
                                 i += 4;
@@ -245,8 +245,7 @@ namespace lorvenor
                     uint nobj = this.nobjects;
                     if (value.Length > 0)
                     {
-                        int nn;
-                        if ((nn = addobject(value)) < 0)
+                        if (addobject(value) < 0)
                         {
                             return false;
                         }
@@ -254,10 +253,10 @@ namespace lorvenor
                         {
                             if (datafileformat != 0)
                             {
-                                uint nnn = Math.Min(data2size, acodatasize[(int)nobj]);
-                                if (nnn > 0)
+                                uint copysize = Math.Min(data2size, acodatasize[(int)nobj]);
+                                if (copysize > 0)
                                 {
-                                    Marshal.Copy(data2, 0, acodata[(int)nobj], (int)nnn);
+                                    Marshal.Copy(data2, 0, acodata[(int)nobj], (int)copysize);
                                     asiobjs[(int)nobj].validatedata___(false);
                                     SelectThisObject(nobj, 0, false);
                                 }
@@ -265,12 +264,12 @@ namespace lorvenor
                             asiobjs[(int)nobj].afterloadinit___();
                             if (group != -1)
                             {
-                                if (grouo[group] == null)
+                                if (groups[group] == null)
                                 {
-                                    grouo[group] = new List<uint>();
-                                    grouplist.Add(grouo[group]);
+                                    groups[group] = new List<uint>();
+                                    grouplist.Add(groups[group]);
                                 }
-                                grouo[group].Add(nobj);
+                                groups[group].Add(nobj);
                             }
                         }
                     }
@@ -306,7 +305,6 @@ namespace lorvenor
 
             GetObjectPos((int)addedobjects[0], ref x1, ref y1, ref r);
             uint sz2 = na;
-            uint sz22 = sz2;
             for (inf = 1; inf < sz2; inf++)
             {
                 GetObjectPos((int)addedobjects[(int)inf], ref x2, ref y2, ref r);
@@ -319,12 +317,11 @@ namespace lorvenor
                     y1 = y2;
                 }
             }
-            sz2 = sz22;
             for (inf = 0; inf < sz2; inf++)
             {
                 GetObjectPos((int)addedobjects[(int)inf], ref x2, ref y2, ref r);
-                x2 -= (int)x1;
-                y2 -= (int)y1;
+                x2 -= x1;
+                y2 -= y1;
                 SetObjectPos(addedobjects[(int)inf], x2, y2, r);
             }
 
@@ -344,8 +341,8 @@ namespace lorvenor
                 dy = 0;
                 int i2;
                 GetObjectSize((int)addedobjects[0], ref dx, ref dy);
-                dx = (uint)dx / 10;
-                dy = (uint)dy / 10;
+                dx = dx / 10;
+                dy = dy / 10;
                 w2 = w1 + (int)dx;
                 h2 = h1 + (int)dy;
                 int offx = 0;
@@ -362,20 +359,20 @@ namespace lorvenor
                         h1 = y1;
                     }
                     GetObjectSize((int)addedobjects[(int)i2], ref dx, ref dy);
-                    dx = (uint)dx / 10;
-                    dy = (uint)dy / 10;
+                    dx = dx / 10;
+                    dy = dy / 10;
                     if (x1 + dx > w2)
                     {
-                        w2 = (int)x1 + (int)dx;
+                        w2 = x1 + (int)dx;
                     }
                     if (y1 + dy > h2)
                     {
-                        h2 = (int)y1 + (int)dy;
+                        h2 = y1 + (int)dy;
                     }
                 }
                 for (; ; offx++, offy++)
                 {
-                    UnityEngine.Rect rc = new UnityEngine.Rect(w1 + offx, h1 + offy, w2 - (int)w1, h2 - (int)h1);
+                    UnityEngine.Rect rc = new UnityEngine.Rect(w1 + offx, h1 + offy, w2 - w1, h2 - h1);
                     int k;
                     for (k = 0; k < numobj; k++)
                     {
@@ -384,15 +381,15 @@ namespace lorvenor
                         int ra = 0;
                         int px;
                         int py;
-                        GetObjectPos((int)k, ref xa, ref ya, ref ra);
+                        GetObjectPos(k, ref xa, ref ya, ref ra);
                         dx = 0;
                         dy = 0;
-                        GetObjectSize((int)k, ref dx, ref dy);
-                        dx = (uint)dx / 10;
-                        dy = (uint)dy / 10;
+                        GetObjectSize(k, ref dx, ref dy);
+                        dx = dx / 10;
+                        dy = dy / 10;
                         px = (int)dx;
                         py = (int)dy;
-                        UnityEngine.Rect rc2 = new UnityEngine.Rect((int)xa, (int)ya, px, py);
+                        UnityEngine.Rect rc2 = new UnityEngine.Rect(xa, ya, px, py);
                         if (rc2.Overlaps(rc) == true)
                         {
                             break;
@@ -406,8 +403,8 @@ namespace lorvenor
                 for (uint i3 = 0; i3 < na; i3++)
                 {
                     GetObjectPos((int)addedobjects[(int)i3], ref x1, ref y1, ref r);
-                    x1 += (int)offx;
-                    y1 += (int)offy;
+                    x1 += offx;
+                    y1 += offy;
                     SetObjectPos(addedobjects[(int)i3], x1, y1, r);
                 }
             }
@@ -471,9 +468,9 @@ namespace lorvenor
                 return -1;
             }
             uint dsz = 0;
-            acodata.Add(asiobjs[(int)asiobjs.Count - 1].dllinit___(this, ref dsz));
+            acodata.Add(asiobjs[asiobjs.Count - 1].dllinit___(this, ref dsz));
             acodatasize.Add(dsz);
-            return (int)asiobjs.Count - 1;
+            return asiobjs.Count - 1;
         }
         public void startup(string asofilename, ref byte[] asobuff)
         {
@@ -505,7 +502,7 @@ namespace lorvenor
         }
         public int GetObjectNumber()
         {
-            return (int)asiobjs.Count;
+            return asiobjs.Count;
         }
         private bool deleteobject(uint num)
         {
@@ -543,7 +540,7 @@ namespace lorvenor
                     int p;
                     string tmp = txt[i];
                     p = tmp.IndexOf("___");
-                    while (p >= 0 && p + 3 < tmp.Length && (tmp[(int)(p + 3)] >= '0' && tmp[(int)(p + 3)] <= '9'))
+                    while (p >= 0 && p + 3 < tmp.Length && (tmp[p + 3] >= '0' && tmp[p + 3] <= '9'))
                     {
                         int k;
                         for (k = 1; p + 3 + k < tmp.Length && tmp[p + 3 + k] >= '0' && tmp[p + 3 + k] <= '9'; k++)
@@ -553,11 +550,10 @@ namespace lorvenor
                         uint.TryParse(tmp.Substring(p + 3, k), out n);
                         if (n > num)
                         {
-                            string jk = tmp.Substring(0, p + 3);
-                            uint jk2 = (uint)n - 1;
-                            string de = jk + jk2.ToString();
-                            string erw = de + tmp.Substring(3 + p + k);
-                            tmp = erw;
+                            string head = tmp.Substring(0, p + 3);
+                            uint newn = n - 1;
+                            string renumbered = head + newn.ToString();
+                            tmp = renumbered + tmp.Substring(3 + p + k);
                             txt[i] = tmp;
                             p = tmp.IndexOf("___", p + 4);
                         }
@@ -588,7 +584,7 @@ namespace lorvenor
             int n = GetObjectNumber();
             for (int num = 0; num < n; num++)
             {
-                asiobjs[(int)num].dlluninit___(this.acodata[num]);
+                asiobjs[num].dlluninit___(this.acodata[num]);
                 acodata[num] = (IntPtr)0;
             }
             asiobjs.Clear();
@@ -618,9 +614,9 @@ namespace lorvenor
         }
         private bool loadasifile(string name)
         {
-            int tniobj = 0;
+            int group = 0;
             /*load "_asiASO.BIN"*/
-            List<uint>[] grouo;
+            List<uint>[] groups;
             {
                 string[] lines;
                 try
@@ -634,37 +630,37 @@ namespace lorvenor
                 }
             }
 
-            grouo = new List<uint>[asi.MAXASIOBJECT];
+            groups = new List<uint>[asi.MAXASIOBJECT];
             /*free actually opened automatons*/
             if (loadallaco() < 0)
             {
                 return false;
             }
 
-            string tt = name;
-            int doto = tt.IndexOf('.', tt.LastIndexOfAny(new char[] { '/', '\\' }) + 1);
-            if (doto >= 0)
+            string binname = name;
+            int dot = binname.IndexOf('.', binname.LastIndexOfAny(new char[] { '/', '\\' }) + 1);
+            if (dot >= 0)
             {
-                tt = tt.Substring(0, doto);
+                binname = binname.Substring(0, dot);
             }
 
-            tt = tt + ".bin";
+            binname = binname + ".bin";
             try
             {
-                byte[] buffer = System.IO.File.ReadAllBytes(tt);
+                byte[] buffer = System.IO.File.ReadAllBytes(binname);
                 uint AUTOMSIMFILEVERSIONA = 0x6FFF;
-                string xxa = asi.AUTOMSIMFILESIGN;
+                string sign = asi.AUTOMSIMFILESIGN;
                 int p = 0;
                 {
                     int j;
-                    for (j = 0; j < xxa.Length; j++)
+                    for (j = 0; j < sign.Length; j++)
                     {
-                        if (xxa[j] != buffer[p++])
+                        if (sign[j] != buffer[p++])
                         {
                             break;
                         }
                     }
-                    if (j < xxa.Length)
+                    if (j < sign.Length)
                     {
                         p = 0;
                     }
@@ -676,21 +672,21 @@ namespace lorvenor
                     }
                 }
 
-                tniobj = -1;
+                group = -1;
                 int onum;
                 int numobjo = GetObjectNumber();
                 for (onum = 0; onum < numobjo; onum++)
                 {
                     if (AUTOMSIMFILEVERSIONA >= asi.AUTOMSIMFILEVERSION)
                     {
-                        tniobj = BitConverter.ToInt32(buffer, p);
+                        group = BitConverter.ToInt32(buffer, p);
                         p += 4;
                     }
                     if (acodatasize[(int)onum] > 0)
                     {
                         uint datas = BitConverter.ToUInt32(buffer, p);
                         p += 4;
-                        if ((IntPtr)acodata[(int)onum] != (IntPtr)0 && datas > (uint)acodatasize[(int)onum])
+                        if (acodata[onum] != (IntPtr)0 && datas > acodatasize[onum])
                         {
                             int j2;
                             int j3;
@@ -724,14 +720,14 @@ namespace lorvenor
                             }
                             asiobjs[(int)onum].afterloadinit___();
 
-                            if (tniobj != -1)
+                            if (group != -1)
                             {
-                                if (grouo[tniobj] == null)
+                                if (groups[group] == null)
                                 {
-                                    grouo[tniobj] = new List<uint>();
-                                    grouplist.Add(grouo[tniobj]);
+                                    groups[group] = new List<uint>();
+                                    grouplist.Add(groups[group]);
                                 }
-                                grouo[tniobj].Add((uint)onum);
+                                groups[group].Add((uint)onum);
                             }
                         }
                     }
@@ -778,7 +774,7 @@ namespace lorvenor
             int num = asiobjs.Count;
             for (tt = 0; tt < num; tt++)
             {
-                asiobjs[(int)tt].initvd___();
+                asiobjs[tt].initvd___();
             }
             return true;
         }
@@ -787,7 +783,7 @@ namespace lorvenor
             int num = asiobjs.Count;
             for (int i = 0; i < num; i++)
             {
-                asiobjs[(int)i].uninitvd___();
+                asiobjs[i].uninitvd___();
             }
             runing = false;
             gpleaseredraw = 20;
@@ -872,8 +868,8 @@ namespace lorvenor
         }
         private void rotatepoint_(uint modifier, ref int x1, ref int y1, uint dx, uint dy)
         {
-            char scalex = (char)((int)modifier >> 3 & ASI_SCALEX_MASK);
-            char scaley = (char)((int)modifier >> 11 & ASI_SCALEY_MASK);
+            char scalex = (char)((int)modifier >> ASI_SCALEX_POS & ASI_SCALEX_MASK);
+            char scaley = (char)((int)modifier >> ASI_SCALEY_POS & ASI_SCALEY_MASK);
             if (scalex != 0)
             {
                 x1 = scale(x1, scalex);
@@ -882,7 +878,7 @@ namespace lorvenor
             {
                 y1 = scale(y1, scaley);
             }
-            switch (modifier & 3)
+            switch (modifier & ASI_ROTATION_MASK)
             {
                 case 0:
                     return;
@@ -920,7 +916,7 @@ namespace lorvenor
             {
                 return -1;
             }
-            c = (uint)co;
+            c = co;
             int xt = (int)x[(int)c];
             int yt = (int)y[(int)c];
             uint[] objs = new uint[128];
@@ -969,8 +965,8 @@ namespace lorvenor
                 GetObjectPos((int)i, ref xo, ref yo, ref ro);
                 dxo /= 10;
                 dyo /= 10;
-                sbyte n1 = (sbyte)((int)ro >> 3 & asi.ASI_SCALEX_MASK);
-                sbyte n2 = (sbyte)((int)ro >> 11 & 0xff);
+                sbyte n1 = (sbyte)(ro >> asi.ASI_SCALEX_POS & asi.ASI_SCALEX_MASK);
+                sbyte n2 = (sbyte)(ro >> asi.ASI_SCALEY_POS & asi.ASI_SCALEY_MASK);
                 int ni;
                 int[] ncon = new int[1] { 0 };
                 int[] tec = new int[128];
@@ -994,7 +990,7 @@ namespace lorvenor
                         yi = -yi;
                     }
                     uint mod;
-                    mod = (uint)ro & 3;
+                    mod = (uint)ro & ASI_ROTATION_MASK;
                     switch (mod)
                     {
                         case 0:
@@ -1029,10 +1025,10 @@ namespace lorvenor
             }
             return no;
         }
-        private int getintproperty(int count, uint propnumber)
+        private int getintproperty(int num, uint propnumber)
         {
             object val = 0;
-            if (asiobjs[(int)count].getproperties___((int)propnumber, ref val) == 1)
+            if (asiobjs[num].getproperties___((int)propnumber, ref val) == 1)
             {
                 try
                 {
@@ -1052,11 +1048,11 @@ namespace lorvenor
             }
             return 0;
         }
-        private double getdoubleproperty(int count, uint propnumber)
+        private double getdoubleproperty(int num, uint propnumber)
         {
             double dblValue;
             object val = 0;
-            if (asiobjs[(int)count].getproperties___((int)propnumber, ref val) == 1)
+            if (asiobjs[num].getproperties___((int)propnumber, ref val) == 1)
             {
                 try
                 {
@@ -1070,10 +1066,10 @@ namespace lorvenor
             }
             return 0.0;
         }
-        private string getstrproperty(int count, uint propnumber)
+        private string getstrproperty(int num, uint propnumber)
         {
             object val = 0;
-            if (asiobjs[(int)count].getproperties___((int)propnumber, ref val) == 1)
+            if (asiobjs[num].getproperties___((int)propnumber, ref val) == 1)
             {
                 try
                 {
@@ -1085,21 +1081,21 @@ namespace lorvenor
             }
             return null;
         }
-        private int setintproperty(int count, uint propnumber, int i)
+        private int setintproperty(int num, uint propnumber, int i)
         {
-            eventobject = (int)count;
+            eventobject = num;
             object val = i;
-            if (asiobjs[(int)count].setproperties___((int)propnumber, val) == 1)
+            if (asiobjs[num].setproperties___((int)propnumber, val) == 1)
             {
                 return 0;
             }
             return -1;
         }
-        private int setdoubleproperty(uint count, uint propnumber, double i)
+        private int setdoubleproperty(uint num, uint propnumber, double i)
         {
-            eventobject = (int)count;
+            eventobject = (int)num;
             object val = (float)i;
-            if (asiobjs[(int)count].setproperties___((int)propnumber, val) == 1)
+            if (asiobjs[(int)num].setproperties___((int)propnumber, val) == 1)
             {
                 return 0;
             }
