@@ -227,10 +227,10 @@ namespace lorvenor
 
                                                 case 0x80000008:
                                                     uint ncon7 = 0;
-                                                    decimal[] cx7 = new decimal[ASI_DDRIVE_BUTTON];
-                                                    decimal[] cy7 = new decimal[ASI_DDRIVE_BUTTON];
+                                                    decimal[] cx7 = new decimal[10];
+                                                    decimal[] cy7 = new decimal[10];
 
-                                                    int[] asiid7 = new int[ASI_DDRIVE_BUTTON];
+                                                    int[] asiid7 = new int[10];
                                                     getmatrixconnexions(dwRegToRead, ref ncon7, ref cx7, ref cy7, ref asiid7);
                                                     switch (j)
                                                     {

@@ -499,8 +499,8 @@ namespace lorvenor
 									GetObjectSize(o, ref sX, ref sY);
 									// Size is reduced to the same grid unit as the contact
 									// coordinates, so rotatepoint_ works in grid units.
-									sX /= ASI_DDRIVE_BUTTON;
-									sY /= ASI_DDRIVE_BUTTON;
+									sX /= 10;
+									sY /= 10;
 
 									int[] ncontacttype = new int[1];
 									asiobjs[o].getconnexion___(ref ncontacttype, ref ntypeofaddr, ref Xvalve2, ref Yvalve2);
@@ -510,8 +510,8 @@ namespace lorvenor
 									for (int k = 0; k < ncontacttype[0]; k++)
 									{
 										int ax, ay;
-										ax = (int)(Xvalve2[k] / ASI_DDRIVE_BUTTON);
-										ay = (int)(Yvalve2[k] / ASI_DDRIVE_BUTTON);
+										ax = (int)(Xvalve2[k] / 10);
+										ay = (int)(Yvalve2[k] / 10);
 										rotatepoint_((uint)rot, ref ax,
 											ref ay, sX, sY);
 										ax += pX;
@@ -1080,8 +1080,8 @@ namespace lorvenor
 			UInt32 sX = 0, sY = 0;
 			GetObjectPos((int)num, ref x, ref y, ref rot);
 			GetObjectSize((int)num, ref sX, ref sY);
-			sX /= ASI_DDRIVE_BUTTON;
-			sY /= ASI_DDRIVE_BUTTON;
+			sX /= 10;
+			sY /= 10;
 
 			int[] nconn = new int[1];
 			nconn[0] = 0;
@@ -1091,8 +1091,8 @@ namespace lorvenor
 
 			for (i = 0; i < nconn[0]; i++)
 			{
-				int cX = (int)connexionx[i] / ASI_DDRIVE_BUTTON;
-				int cY = (int)connexiony[i] / ASI_DDRIVE_BUTTON;
+				int cX = (int)connexionx[i] / 10;
+				int cY = (int)connexiony[i] / 10;
 
 				rotatepoint_((uint)rot, ref cX, ref cY, sX, sY);
 				cX += x;
@@ -1149,8 +1149,8 @@ namespace lorvenor
 					sY = tmp;
 				}
 
-				x *= ASI_DDRIVE_BUTTON;
-				y *= ASI_DDRIVE_BUTTON;
+				x *= 10;
+				y *= 10;
 
 				rot = (rotation & 3);
 

@@ -86,33 +86,32 @@ public partial class asi
                         if (!moving)
                         {
                             // A drag starts only after the cursor leaves a square of
-                            // ASI_DDRIVE_BUTTON pixels around the press point. Small jitter during
+                            // 10 pixels around the press point. Small jitter during
                             // a click therefore moves nothing. The inspector is closed because the
                             // selected objects are about to change position.
-                            if ((System.Math.Abs(MOUSEX - MOUSEXLDOWN) >= ASI_DDRIVE_BUTTON) || (System.Math.Abs(MOUSEY - MOUSEYLDOWN) >= ASI_DDRIVE_BUTTON))
+                            if ((System.Math.Abs(MOUSEX - MOUSEXLDOWN) >= 10) || (System.Math.Abs(MOUSEY - MOUSEYLDOWN) >= 10))
                             {
                                 AP.gameObject.SetActive(false);
                                 inspectedobjnum = -1;
                                 moving = true;
                                 // MOVEX and MOVEY are in grid units, which are pixels divided by
-                                // ASI_DDRIVE_BUTTON, matching the units of object properties 5 and
+                                // 10, matching the units of object properties 5 and
                                 // 6.
-                                MOVEX = MOUSEX / (double)ASI_DDRIVE_BUTTON;
-                                MOVEY = MOUSEY / (double)ASI_DDRIVE_BUTTON;
+                                MOVEX = MOUSEX / 10.0;
+                                MOVEY = MOUSEY / 10.0;
                             }
                         }
 
                     if (moving)
                     {
-                        double dx = MOUSEX / (double)ASI_DDRIVE_BUTTON, dy = MOUSEY / (double)ASI_DDRIVE_BUTTON;
+                        double dx = MOUSEX / 10.0, dy = MOUSEY / 10.0;
                         if (dx != MOVEX || dy != MOVEY)
                         {
                             double ddx = dx - MOVEX, ddy = dy - MOVEY;
                             // Objects move only by whole grid units. MOVEX advances by the
                             // truncated step, so the fraction carries over to later frames.
-                            // Example with ASI_DDRIVE_BUTTON = 8: MOVEX = 10 and the mouse at x =
-                            // 101 give dx = 12.625 and ddx = 2.625. The objects move by 2 and
-                            // MOVEX becomes 12.
+                            // Example: MOVEX = 10 and the mouse at x = 125 give dx = 12.5 and
+                            // ddx = 2.5. The objects move by 2 and MOVEX becomes 12.
                             if (System.Math.Abs(ddx) >= 1 || System.Math.Abs(ddy) >= 1)
                             {
                                 int i;
@@ -138,7 +137,7 @@ public partial class asi
                     {
                         // A press on empty space that moves past the same threshold becomes a
                         // rubber-band selection instead of a drag.
-                        if ((System.Math.Abs(MOUSEX - MOUSEXLDOWN) >= ASI_DDRIVE_BUTTON) || (System.Math.Abs(MOUSEY - MOUSEYLDOWN) >= ASI_DDRIVE_BUTTON))
+                        if ((System.Math.Abs(MOUSEX - MOUSEXLDOWN) >= 10) || (System.Math.Abs(MOUSEY - MOUSEYLDOWN) >= 10))
                         {
                             AP.gameObject.SetActive(false);
                             inspectedobjnum = -1;
@@ -261,8 +260,8 @@ public partial class asi
             uint sx = 0, sy = 0;
             GetObjectSize(b, ref sx, ref sy);
             // Object positions are stored in grid units and are converted to pixels here.
-            x = x * ASI_DDRIVE_BUTTON;
-            y = y * ASI_DDRIVE_BUTTON;
+            x = x * 10;
+            y = y * 10;
             // The low two flag bits give the quarter-turn rotation. The anchor moves to the corner
             // that becomes top-left after rotation. Example for a 40 by 20 object: rotation 1 adds
             // 20 to x, rotation 2 adds 40 to x and 20 to y, and rotation 3 adds 40 to y.

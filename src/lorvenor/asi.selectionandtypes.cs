@@ -53,10 +53,10 @@ public partial class asi
 				scalex = (sbyte)((param >> 3) & ASI_SCALEX_MASK);
 				scaley = (sbyte)((param >> 11) & ASI_SCALEY_MASK);
 
-				// Positions are stored in steps of ASI_DDRIVE_BUTTON and sizes are not, so only x
+				// Positions are stored in steps of 10 and sizes are not, so only x
 				// and y are scaled here.
-				x *= ASI_DDRIVE_BUTTON;
-				y *= ASI_DDRIVE_BUTTON;
+				x *= 10;
+				y *= 10;
 				if (scalex < 0) {
 					switch ((uint)param & ASI_ROTATION_MASK) {
 						case ASI_ROTATION_0:
@@ -269,8 +269,8 @@ public partial class asi
 
 				sbyte scaley;
 				scaley = (sbyte)((param >> 11) & ASI_SCALEY_MASK);
-				x *= ASI_DDRIVE_BUTTON;
-				y *= ASI_DDRIVE_BUTTON;
+				x *= 10;
+				y *= 10;
 				if (scalex < 0) {
 					switch ((uint)param & ASI_ROTATION_MASK) {
 					case ASI_ROTATION_0:
@@ -829,8 +829,8 @@ public partial class asi
 					testrect.bottom += (int)dx;
 					break;
 			}
-			x *= asi.ASI_DDRIVE_BUTTON;
-			y *= asi.ASI_DDRIVE_BUTTON;
+			x *= 10;
+			y *= 10;
 			testrect.left += x;
 			testrect.right += x;
 			testrect.top += y;
@@ -857,8 +857,8 @@ public partial class asi
 
 				gasi.asiobjs[(int)i].getmecconnexion___(ref nconnexion,ref rt);
 				gasi.GetObjectPos((int)i,ref x,ref y,ref param);
-				x *= asi.ASI_DDRIVE_BUTTON;
-				y *= asi.ASI_DDRIVE_BUTTON;
+				x *= 10;
+				y *= 10;
 				gasi.GetObjectSize((int)i,ref dx,ref dy);
 				for (j=0;j < nconnexion;j++) {
 					Rect newrect = new Rect();
