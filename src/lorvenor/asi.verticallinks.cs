@@ -217,26 +217,26 @@ namespace lorvenor
 				{
 					switch(propertie)
 					{
-						case 0x4FFFFFFF: value = (object)D.pleaseredraw___; return 1;
-						case 0x55667788: value = (object)0x8000000Au; return 1;//droits
-						case 0: value = (object)D.largeur___;		return 1;
-						case 1: value = (object)D.hauteur___;		return 1;
-						case 2: value = (object)D.selectionne___;	return 1;
-						case 3: value = (object)2;		return 1;//nb connexions
-						case 4: value = (object)D.rotation___;	return 1;
-						case 5: value = (object)D.posx___;		return 1;
-						case 6: value = (object)D.posy___;		return 1;
+						case 0x4FFFFFFF: value = D.pleaseredraw___; return 1;
+						case 0x55667788: value = 0x8000000Au; return 1;//droits
+						case 0: value = D.largeur___;		return 1;
+						case 1: value = D.hauteur___;		return 1;
+						case 2: value = D.selectionne___;	return 1;
+						case 3: value = 2;		return 1;//nb connexions
+						case 4: value = D.rotation___;	return 1;
+						case 5: value = D.posx___;		return 1;
+						case 6: value = D.posy___;		return 1;
 
-						case 10: value = (object)D.usecustomcolor___;	return 1;
-						case 11: value = (object)D.c_static___;		return 1;
-						case 12: value = (object)D.c_true___;			    return 1;
-						case 13: value = (object)D.c_false___;			    return 1;
-						case 14: value = (object)D.l_style___;			return 1;
-						case 0x102: value = (object)D.intensity___;	return 1;
-						case 0x103: value = (object)D.shortcircuit___;	return 1;
+						case 10: value = D.usecustomcolor___;	return 1;
+						case 11: value = D.c_static___;		return 1;
+						case 12: value = D.c_true___;			    return 1;
+						case 13: value = D.c_false___;			    return 1;
+						case 14: value = D.l_style___;			return 1;
+						case 0x102: value = D.intensity___;	return 1;
+						case 0x103: value = D.shortcircuit___;	return 1;
 
-						case 0x3E8: value = (object)0x000004D2;			    return 1;
-						case 0x3E9: value = (object)2;return 1;// VERSION
+						case 0x3E8: value = 0x000004D2;			    return 1;
+						case 0x3E9: value = 2;return 1;// VERSION
 					}
 					return 0;
 				}
@@ -470,24 +470,24 @@ namespace lorvenor
                 {
                     switch (propertie)
                     {
-                        case 0x4FFFFFFF: value = (object)D.pleaseredraw___; return 1;
-                        case 0x66778899: value = (object)0x80000002u; return 1;//droits
-                        case 0: value = (object)D.largeur___; return 1;
-                        case 1: value = (object)D.hauteur___; return 1;
-                        case 2: value = (object)D.selectionne___; return 1;
-                        case 3: value = (object)2; return 1;//nb connexions
-                        case 4: value = (object)D.rotation___; return 1;
-                        case 5: value = (object)D.posx___; return 1;
-                        case 6: value = (object)D.posy___; return 1;
-                        case 10: value = (object)D.usecustomcolor___; return 1;
-                        case 11: value = (object)D.c_static___; return 1;
-                        case 12: value = (object)D.c_true___; return 1;
-                        case 13: value = (object)D.c_false___; return 1;
-                        case 14: value = (object)D.l_style___; return 1;
-                        case 0x202: value = (object)D.intensity___; return 1;
+                        case 0x4FFFFFFF: value = D.pleaseredraw___; return 1;
+                        case 0x66778899: value = 0x80000002u; return 1;//droits
+                        case 0: value = D.largeur___; return 1;
+                        case 1: value = D.hauteur___; return 1;
+                        case 2: value = D.selectionne___; return 1;
+                        case 3: value = 2; return 1;//nb connexions
+                        case 4: value = D.rotation___; return 1;
+                        case 5: value = D.posx___; return 1;
+                        case 6: value = D.posy___; return 1;
+                        case 10: value = D.usecustomcolor___; return 1;
+                        case 11: value = D.c_static___; return 1;
+                        case 12: value = D.c_true___; return 1;
+                        case 13: value = D.c_false___; return 1;
+                        case 14: value = D.l_style___; return 1;
+                        case 0x202: value = D.intensity___; return 1;
 
-                        case 0x3E8: value = (object)0x000004D2; return 1;
-                        case 0x3E9: value = (object)3; return 1;// VERSION
+                        case 0x3E8: value = 0x000004D2; return 1;
+                        case 0x3E9: value = 3; return 1;// VERSION
                     }
                     return 0;
                 }
