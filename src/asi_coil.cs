@@ -54,12 +54,12 @@ internal class asi_coil : lorvenor.asi.asiobj
                     {
                         rect.top -= 15;
                         rect.bottom -= 15;
-                        MoveToEx_(rotation, new decimal(35), (decimal)(-left1 - 13 - 15), (object)null);
+                        MoveToEx_(rotation, new decimal(35), (decimal)(-left1 - 13 - 15));
                         LineTo_(rotation, new decimal(35), (decimal)(-left1 - 23 - 15));
                     }
                     else
                     {
-                        MoveToEx_(rotation, new decimal(35), (decimal)(-left1 - 13), (object)null);
+                        MoveToEx_(rotation, new decimal(35), (decimal)(-left1 - 13));
                         LineTo_(rotation, new decimal(35), (decimal)(-left1 - 23));
                     }
                     DrawText_(rotation, lorvenor.asi.asiobj.tostr(D.symbol___), D.symbol___.Length, ref rect, 293U);
@@ -73,12 +73,12 @@ internal class asi_coil : lorvenor.asi.asiobj
                     {
                         rect.top -= 15;
                         rect.bottom -= 15;
-                        MoveToEx_(rotation, new decimal(35), (decimal)(-right1 - 3 - 15), (object)null);
+                        MoveToEx_(rotation, new decimal(35), (decimal)(-right1 - 3 - 15));
                         LineTo_(rotation, new decimal(35), (decimal)(-right1 - 13 - 15));
                     }
                     else
                     {
-                        MoveToEx_(rotation, new decimal(35), (decimal)(-right1 - 3), (object)null);
+                        MoveToEx_(rotation, new decimal(35), (decimal)(-right1 - 3));
                         LineTo_(rotation, new decimal(35), (decimal)(-right1 - 13));
                     }
                     DrawText_(rotation, lorvenor.asi.asiobj.tostr(D.symbol___), D.symbol___.Length, ref rect, 294U);
@@ -92,12 +92,12 @@ internal class asi_coil : lorvenor.asi.asiobj
                     {
                         rect.top -= 15;
                         rect.bottom -= 15;
-                        MoveToEx_(rotation, new decimal(35), (decimal)(-left1 - 13 - 15), (object)null);
+                        MoveToEx_(rotation, new decimal(35), (decimal)(-left1 - 13 - 15));
                         LineTo_(rotation, new decimal(35), (decimal)(-left1 - 23 - 15));
                     }
                     else
                     {
-                        MoveToEx_(rotation, new decimal(35), (decimal)(-left1 - 13), (object)null);
+                        MoveToEx_(rotation, new decimal(35), (decimal)(-left1 - 13));
                         LineTo_(rotation, new decimal(35), (decimal)(-left1 - 23));
                     }
                     DrawText_(rotation, lorvenor.asi.asiobj.tostr(D.symbol___), D.symbol___.Length, ref rect, 293U);
@@ -111,12 +111,12 @@ internal class asi_coil : lorvenor.asi.asiobj
                     {
                         rect.top -= 15;
                         rect.bottom -= 15;
-                        MoveToEx_(rotation, new decimal(35), (decimal)(-right1 - 3 - 15), (object)null);
+                        MoveToEx_(rotation, new decimal(35), (decimal)(-right1 - 3 - 15));
                         LineTo_(rotation, new decimal(35), (decimal)(-right1 - 13 - 15));
                     }
                     else
                     {
-                        MoveToEx_(rotation, new decimal(35), (decimal)(-right1 - 3), (object)null);
+                        MoveToEx_(rotation, new decimal(35), (decimal)(-right1 - 3));
                         LineTo_(rotation, new decimal(35), (decimal)(-right1 - 13));
                     }
                     DrawText_(rotation, lorvenor.asi.asiobj.tostr(D.symbol___), D.symbol___.Length, ref rect, 294U);
@@ -139,7 +139,7 @@ internal class asi_coil : lorvenor.asi.asiobj
             switch (rotation & 3)
             {
                 case 0:
-                    MoveToEx_(rotation, new Decimal(35), (Decimal)(155 - left2 - 13), (object)null);
+                    MoveToEx_(rotation, new Decimal(35), (Decimal)(155 - left2 - 13));
                     LineTo_(rotation, new Decimal(35), (Decimal)(155 - left2 - 23));
                     rect.left = 25;
                     rect.right = 45;
@@ -148,7 +148,7 @@ internal class asi_coil : lorvenor.asi.asiobj
                     DrawText_(rotation, lorvenor.asi.asiobj.tostr(D.symbol2___), D.symbol2___.Length, ref rect, 293U);
                     break;
                 case 1:
-                    MoveToEx_(rotation, new Decimal(35), (Decimal)(135 + right2 - 3), (object)null);
+                    MoveToEx_(rotation, new Decimal(35), (Decimal)(135 + right2 - 3));
                     LineTo_(rotation, new Decimal(35), (Decimal)(135 + right2 - 13));
                     rect.left = 25;
                     rect.right = 45;
@@ -157,7 +157,7 @@ internal class asi_coil : lorvenor.asi.asiobj
                     DrawText_(rotation, lorvenor.asi.asiobj.tostr(D.symbol2___), D.symbol2___.Length, ref rect, 294U);
                     break;
                 case 2:
-                    MoveToEx_(rotation, new Decimal(35), (Decimal)(155 - left2 - 13), (object)null);
+                    MoveToEx_(rotation, new Decimal(35), (Decimal)(155 - left2 - 13));
                     LineTo_(rotation, new Decimal(35), (Decimal)(155 - left2 - 23));
                     rect.left = 25;
                     rect.right = 45;
@@ -166,7 +166,7 @@ internal class asi_coil : lorvenor.asi.asiobj
                     DrawText_(rotation, lorvenor.asi.asiobj.tostr(D.symbol2___), D.symbol2___.Length, ref rect, 293U);
                     break;
                 case 3:
-                    MoveToEx_(rotation, new Decimal(35), (Decimal)(135 + right2 - 3), (object)null);
+                    MoveToEx_(rotation, new Decimal(35), (Decimal)(135 + right2 - 3));
                     LineTo_(rotation, new Decimal(35), (Decimal)(135 + right2 - 13));
                     rect.left = 25;
                     rect.right = 45;
@@ -201,65 +201,65 @@ internal class asi_coil : lorvenor.asi.asiobj
         switch (D.model___)
         {
             case 0:
-                MoveToEx_(rotation, Decimal.Zero, new Decimal(20), (object)null);
+                MoveToEx_(rotation, Decimal.Zero, new Decimal(20));
                 LineTo_(rotation, new Decimal(25), new Decimal(20));
                 SelectObject(GetStockObject(NULL_BRUSH));
                 Rectangle_(rotation, new Decimal(25), Decimal.Zero, new Decimal(45), new Decimal(40));
-                MoveToEx_(rotation, new Decimal(45), new Decimal(20), (object)null);
+                MoveToEx_(rotation, new Decimal(45), new Decimal(20));
                 LineTo_(rotation, new Decimal(70), new Decimal(20));
                 break;
             case 1:
-                MoveToEx_(rotation, Decimal.Zero, new Decimal(20), (object)null);
+                MoveToEx_(rotation, Decimal.Zero, new Decimal(20));
                 LineTo_(rotation, new Decimal(25), new Decimal(20));
                 SelectObject(GetStockObject(NULL_BRUSH));
                 Rectangle_(rotation, new Decimal(25), Decimal.Zero, new Decimal(45), new Decimal(40));
-                MoveToEx_(rotation, new Decimal(45), new Decimal(20), (object)null);
+                MoveToEx_(rotation, new Decimal(45), new Decimal(20));
                 LineTo_(rotation, new Decimal(70), new Decimal(20));
-                MoveToEx_(rotation, new Decimal(35), new Decimal(40), (object)null);
+                MoveToEx_(rotation, new Decimal(35), new Decimal(40));
                 LineTo_(rotation, new Decimal(35), new Decimal(45));
-                MoveToEx_(rotation, new Decimal(35), new Decimal(50), (object)null);
+                MoveToEx_(rotation, new Decimal(35), new Decimal(50));
                 LineTo_(rotation, new Decimal(35), new Decimal(55));
-                MoveToEx_(rotation, new Decimal(20), new Decimal(50), (object)null);
+                MoveToEx_(rotation, new Decimal(20), new Decimal(50));
                 LineTo_(rotation, new Decimal(50), new Decimal(70));
                 LineTo_(rotation, new Decimal(50), new Decimal(50));
                 LineTo_(rotation, new Decimal(20), new Decimal(70));
                 LineTo_(rotation, new Decimal(20), new Decimal(50));
-                MoveToEx_(rotation, new Decimal(20), new Decimal(60), (object)null);
+                MoveToEx_(rotation, new Decimal(20), new Decimal(60));
                 LineTo_(rotation, new Decimal(10), new Decimal(60));
-                MoveToEx_(rotation, new Decimal(50), new Decimal(60), (object)null);
+                MoveToEx_(rotation, new Decimal(50), new Decimal(60));
                 LineTo_(rotation, new Decimal(60), new Decimal(60));
                 break;
             case 2:
-                MoveToEx_(rotation, Decimal.Zero, new Decimal(20), (object)null);
+                MoveToEx_(rotation, Decimal.Zero, new Decimal(20));
                 LineTo_(rotation, new Decimal(25), new Decimal(20));
                 SelectObject(GetStockObject(NULL_BRUSH));
                 Rectangle_(rotation, new Decimal(25), Decimal.Zero, new Decimal(45), new Decimal(40));
-                MoveToEx_(rotation, new Decimal(45), new Decimal(20), (object)null);
+                MoveToEx_(rotation, new Decimal(45), new Decimal(20));
                 LineTo_(rotation, new Decimal(70), new Decimal(20));
-                MoveToEx_(rotation, Decimal.Zero, new Decimal(60), (object)null);
+                MoveToEx_(rotation, Decimal.Zero, new Decimal(60));
                 LineTo_(rotation, new Decimal(25), new Decimal(60));
                 SelectObject(GetStockObject(NULL_BRUSH));
                 Rectangle_(rotation, new Decimal(25), new Decimal(39), new Decimal(45), new Decimal(80));
-                MoveToEx_(rotation, new Decimal(45), new Decimal(60), (object)null);
+                MoveToEx_(rotation, new Decimal(45), new Decimal(60));
                 LineTo_(rotation, new Decimal(70), new Decimal(60));
                 break;
             case 3:
             case 4:
             case 5:
-                MoveToEx_(rotation, Decimal.Zero, new Decimal(20), (object)null);
+                MoveToEx_(rotation, Decimal.Zero, new Decimal(20));
                 LineTo_(rotation, new Decimal(25), new Decimal(20));
                 SelectObject(GetStockObject(NULL_BRUSH));
                 Rectangle_(rotation, new Decimal(25), Decimal.Zero, new Decimal(45), new Decimal(40));
-                MoveToEx_(rotation, new Decimal(45), new Decimal(20), (object)null);
+                MoveToEx_(rotation, new Decimal(45), new Decimal(20));
                 LineTo_(rotation, new Decimal(70), new Decimal(20));
                 // Models 3 and 5 add a crossed box below the coil, and models 4 and 5 add the
                 // filled bar above it, so model 5 shows both.
                 if (D.model___ == 3 || D.model___ == 5)
                 {
                     Rectangle_(rotation, new Decimal(25), new Decimal(39), new Decimal(45), new Decimal(51));
-                    MoveToEx_(rotation, new Decimal(25), new Decimal(40), (object)null);
+                    MoveToEx_(rotation, new Decimal(25), new Decimal(40));
                     LineTo_(rotation, new Decimal(45), new Decimal(50));
-                    MoveToEx_(rotation, new Decimal(25), new Decimal(50), (object)null);
+                    MoveToEx_(rotation, new Decimal(25), new Decimal(50));
                     LineTo_(rotation, new Decimal(45), new Decimal(40));
                 }
                 if (D.model___ != 4 && D.model___ != 5)
@@ -268,71 +268,71 @@ internal class asi_coil : lorvenor.asi.asiobj
                 Rectangle_(rotation, new Decimal(25), Decimal.Zero, new Decimal(45), new Decimal(-12));
                 break;
             case 6:
-                MoveToEx_(rotation, Decimal.Zero, new Decimal(20), (object)null);
+                MoveToEx_(rotation, Decimal.Zero, new Decimal(20));
                 LineTo_(rotation, new Decimal(25), new Decimal(20));
                 SelectObject(GetStockObject(NULL_BRUSH));
                 Rectangle_(rotation, new Decimal(25), Decimal.Zero, new Decimal(45), new Decimal(40));
-                MoveToEx_(rotation, new Decimal(45), new Decimal(20), (object)null);
+                MoveToEx_(rotation, new Decimal(45), new Decimal(20));
                 LineTo_(rotation, new Decimal(70), new Decimal(20));
-                MoveToEx_(rotation, new Decimal(25), new Decimal(18), (object)null);
+                MoveToEx_(rotation, new Decimal(25), new Decimal(18));
                 LineTo_(rotation, new Decimal(45), new Decimal(22));
-                MoveToEx_(rotation, new Decimal(25), new Decimal(22), (object)null);
+                MoveToEx_(rotation, new Decimal(25), new Decimal(22));
                 LineTo_(rotation, new Decimal(45), new Decimal(26));
                 break;
             case 7:
-                MoveToEx_(rotation, Decimal.Zero, new Decimal(20), (object)null);
+                MoveToEx_(rotation, Decimal.Zero, new Decimal(20));
                 LineTo_(rotation, new Decimal(25), new Decimal(20));
                 SelectObject(GetStockObject(NULL_BRUSH));
                 Rectangle_(rotation, new Decimal(25), Decimal.Zero, new Decimal(45), new Decimal(40));
-                MoveToEx_(rotation, new Decimal(45), new Decimal(20), (object)null);
+                MoveToEx_(rotation, new Decimal(45), new Decimal(20));
                 LineTo_(rotation, new Decimal(70), new Decimal(20));
-                MoveToEx_(rotation, new Decimal(25), new Decimal(10), (object)null);
+                MoveToEx_(rotation, new Decimal(25), new Decimal(10));
                 LineTo_(rotation, new Decimal(45), new Decimal(14));
-                MoveToEx_(rotation, new Decimal(25), new Decimal(14), (object)null);
+                MoveToEx_(rotation, new Decimal(25), new Decimal(14));
                 LineTo_(rotation, new Decimal(45), new Decimal(18));
                 break;
             case 8:
-                MoveToEx_(rotation, Decimal.Zero, new Decimal(20), (object)null);
+                MoveToEx_(rotation, Decimal.Zero, new Decimal(20));
                 LineTo_(rotation, new Decimal(25), new Decimal(20));
-                MoveToEx_(rotation, new Decimal(45), new Decimal(20), (object)null);
+                MoveToEx_(rotation, new Decimal(45), new Decimal(20));
                 LineTo_(rotation, new Decimal(70), new Decimal(20));
                 SelectObject(GetStockObject(NULL_BRUSH));
                 Rectangle_(rotation, new Decimal(25), Decimal.Zero, new Decimal(45), new Decimal(40));
-                MoveToEx_(rotation, new Decimal(30), new Decimal(20), (object)null);
+                MoveToEx_(rotation, new Decimal(30), new Decimal(20));
                 LineTo_(rotation, new Decimal(35), new Decimal(20));
                 LineTo_(rotation, new Decimal(35), new Decimal(25));
                 LineTo_(rotation, new Decimal(40), new Decimal(25));
                 break;
             case 9:
-                MoveToEx_(rotation, Decimal.Zero, new Decimal(20), (object)null);
+                MoveToEx_(rotation, Decimal.Zero, new Decimal(20));
                 LineTo_(rotation, new Decimal(25), new Decimal(20));
                 SelectObject(GetStockObject(NULL_BRUSH));
                 Rectangle_(rotation, new Decimal(25), Decimal.Zero, new Decimal(45), new Decimal(40));
                 // The second coil body spans y 80 to 120, and its terminals at y 100 match the
                 // extra connections in getconnexion___.
                 Rectangle_(rotation, new Decimal(25), new Decimal(80), new Decimal(45), new Decimal(120));
-                MoveToEx_(rotation, new Decimal(45), new Decimal(20), (object)null);
+                MoveToEx_(rotation, new Decimal(45), new Decimal(20));
                 LineTo_(rotation, new Decimal(70), new Decimal(20));
-                MoveToEx_(rotation, new Decimal(35), new Decimal(40), (object)null);
+                MoveToEx_(rotation, new Decimal(35), new Decimal(40));
                 LineTo_(rotation, new Decimal(35), new Decimal(45));
-                MoveToEx_(rotation, new Decimal(35), new Decimal(50), (object)null);
+                MoveToEx_(rotation, new Decimal(35), new Decimal(50));
                 LineTo_(rotation, new Decimal(35), new Decimal(55));
-                MoveToEx_(rotation, new Decimal(35), new Decimal(65), (object)null);
+                MoveToEx_(rotation, new Decimal(35), new Decimal(65));
                 LineTo_(rotation, new Decimal(35), new Decimal(70));
-                MoveToEx_(rotation, new Decimal(35), new Decimal(75), (object)null);
+                MoveToEx_(rotation, new Decimal(35), new Decimal(75));
                 LineTo_(rotation, new Decimal(35), new Decimal(80));
-                MoveToEx_(rotation, new Decimal(20), new Decimal(50), (object)null);
+                MoveToEx_(rotation, new Decimal(20), new Decimal(50));
                 LineTo_(rotation, new Decimal(50), new Decimal(70));
                 LineTo_(rotation, new Decimal(50), new Decimal(50));
                 LineTo_(rotation, new Decimal(20), new Decimal(70));
                 LineTo_(rotation, new Decimal(20), new Decimal(50));
-                MoveToEx_(rotation, new Decimal(20), new Decimal(60), (object)null);
+                MoveToEx_(rotation, new Decimal(20), new Decimal(60));
                 LineTo_(rotation, new Decimal(10), new Decimal(60));
-                MoveToEx_(rotation, new Decimal(50), new Decimal(60), (object)null);
+                MoveToEx_(rotation, new Decimal(50), new Decimal(60));
                 LineTo_(rotation, new Decimal(60), new Decimal(60));
-                MoveToEx_(rotation, Decimal.Zero, new Decimal(100), (object)null);
+                MoveToEx_(rotation, Decimal.Zero, new Decimal(100));
                 LineTo_(rotation, new Decimal(25), new Decimal(100));
-                MoveToEx_(rotation, new Decimal(45), new Decimal(100), (object)null);
+                MoveToEx_(rotation, new Decimal(45), new Decimal(100));
                 LineTo_(rotation, new Decimal(70), new Decimal(100));
                 break;
         }
@@ -367,13 +367,13 @@ internal class asi_coil : lorvenor.asi.asiobj
                     SelectObject(truepen);
                 else
                     SelectObject(falsepen);
-                MoveToEx_(rotation, Decimal.Zero, new Decimal(20), (object)null);
+                MoveToEx_(rotation, Decimal.Zero, new Decimal(20));
                 LineTo_(rotation, new Decimal(25), new Decimal(20));
                 if (D.etat2___ == 1)
                     SelectObject(truepen);
                 else
                     SelectObject(falsepen);
-                MoveToEx_(rotation, new Decimal(45), new Decimal(20), (object)null);
+                MoveToEx_(rotation, new Decimal(45), new Decimal(20));
                 LineTo_(rotation, new Decimal(70), new Decimal(20));
                 if (D.model___ == 3)
                 {
@@ -413,11 +413,11 @@ internal class asi_coil : lorvenor.asi.asiobj
                     SelectObject(truepen);
                 else
                     SelectObject(falsepen);
-                MoveToEx_(rotation, new Decimal(33), new Decimal(40), (object)null);
+                MoveToEx_(rotation, new Decimal(33), new Decimal(40));
                 LineTo_(rotation, new Decimal(33), new Decimal(60));
-                MoveToEx_(rotation, new Decimal(37), new Decimal(40), (object)null);
+                MoveToEx_(rotation, new Decimal(37), new Decimal(40));
                 LineTo_(rotation, new Decimal(37), new Decimal(60));
-                MoveToEx_(rotation, new Decimal(20), new Decimal(50), (object)null);
+                MoveToEx_(rotation, new Decimal(20), new Decimal(50));
                 LineTo_(rotation, new Decimal(50), new Decimal(70));
                 LineTo_(rotation, new Decimal(50), new Decimal(50));
                 LineTo_(rotation, new Decimal(20), new Decimal(70));
@@ -428,13 +428,13 @@ internal class asi_coil : lorvenor.asi.asiobj
                     SelectObject(truepen);
                 else
                     SelectObject(falsepen);
-                MoveToEx_(rotation, Decimal.Zero, new Decimal(20), (object)null);
+                MoveToEx_(rotation, Decimal.Zero, new Decimal(20));
                 LineTo_(rotation, new Decimal(25), new Decimal(20));
                 if (D.etat2___ == 1)
                     SelectObject(truepen);
                 else
                     SelectObject(falsepen);
-                MoveToEx_(rotation, new Decimal(45), new Decimal(20), (object)null);
+                MoveToEx_(rotation, new Decimal(45), new Decimal(20));
                 LineTo_(rotation, new Decimal(70), new Decimal(20));
                 break;
             case 9:
@@ -442,7 +442,7 @@ internal class asi_coil : lorvenor.asi.asiobj
                     SelectObject(truepen);
                 else
                     SelectObject(falsepen);
-                MoveToEx_(rotation, new Decimal(20), new Decimal(50), (object)null);
+                MoveToEx_(rotation, new Decimal(20), new Decimal(50));
                 LineTo_(rotation, new Decimal(50), new Decimal(70));
                 LineTo_(rotation, new Decimal(50), new Decimal(50));
                 LineTo_(rotation, new Decimal(20), new Decimal(70));
@@ -460,25 +460,25 @@ internal class asi_coil : lorvenor.asi.asiobj
                     SelectObject(truepen);
                 else
                     SelectObject(falsepen);
-                MoveToEx_(rotation, Decimal.Zero, new Decimal(20), (object)null);
+                MoveToEx_(rotation, Decimal.Zero, new Decimal(20));
                 LineTo_(rotation, new Decimal(25), new Decimal(20));
                 if (D.etat2___ == 1)
                     SelectObject(truepen);
                 else
                     SelectObject(falsepen);
-                MoveToEx_(rotation, new Decimal(45), new Decimal(20), (object)null);
+                MoveToEx_(rotation, new Decimal(45), new Decimal(20));
                 LineTo_(rotation, new Decimal(70), new Decimal(20));
                 if (D.etat3___ == 1)
                     SelectObject(truepen);
                 else
                     SelectObject(falsepen);
-                MoveToEx_(rotation, Decimal.Zero, new Decimal(100), (object)null);
+                MoveToEx_(rotation, Decimal.Zero, new Decimal(100));
                 LineTo_(rotation, new Decimal(25), new Decimal(100));
                 if (D.etat4___ == 1)
                     SelectObject(truepen);
                 else
                     SelectObject(falsepen);
-                MoveToEx_(rotation, new Decimal(45), new Decimal(100), (object)null);
+                MoveToEx_(rotation, new Decimal(45), new Decimal(100));
                 LineTo_(rotation, new Decimal(70), new Decimal(100));
                 break;
             case 2:
@@ -492,13 +492,13 @@ internal class asi_coil : lorvenor.asi.asiobj
                     SelectObject(truepen);
                 else
                     SelectObject(falsepen);
-                MoveToEx_(rotation, Decimal.Zero, new Decimal(20), (object)null);
+                MoveToEx_(rotation, Decimal.Zero, new Decimal(20));
                 LineTo_(rotation, new Decimal(25), new Decimal(20));
                 if (D.etat2___ == 1)
                     SelectObject(truepen);
                 else
                     SelectObject(falsepen);
-                MoveToEx_(rotation, new Decimal(45), new Decimal(20), (object)null);
+                MoveToEx_(rotation, new Decimal(45), new Decimal(20));
                 LineTo_(rotation, new Decimal(70), new Decimal(20));
                 // Both windings of model 2 follow the single value___, so they always share one
                 // colour.
@@ -512,13 +512,13 @@ internal class asi_coil : lorvenor.asi.asiobj
                     SelectObject(truepen);
                 else
                     SelectObject(falsepen);
-                MoveToEx_(rotation, Decimal.Zero, new Decimal(60), (object)null);
+                MoveToEx_(rotation, Decimal.Zero, new Decimal(60));
                 LineTo_(rotation, new Decimal(25), new Decimal(60));
                 if (D.etat4___ == 1)
                     SelectObject(truepen);
                 else
                     SelectObject(falsepen);
-                MoveToEx_(rotation, new Decimal(45), new Decimal(60), (object)null);
+                MoveToEx_(rotation, new Decimal(45), new Decimal(60));
                 LineTo_(rotation, new Decimal(70), new Decimal(60));
                 break;
         }
