@@ -25,7 +25,7 @@ internal abstract class asi_alim : asi_part<asi_alim.datas>
         SetTextColor(staticpen.value);
         SetBkMode(0);
         lorvenor.asi.Rect rect = new lorvenor.asi.Rect();
-        lorvenor.asi.SetRect(ref rect, Decimal.Zero, Decimal.Zero, new Decimal(20), new Decimal(10));
+        lorvenor.asi.SetRect(ref rect, 0, 0, 20, 10);
         DrawText_(rotation, label, label.Length, ref rect, 261U);
         terminal(rotation);
     }
@@ -37,9 +37,9 @@ internal abstract class asi_alim : asi_part<asi_alim.datas>
     private void terminal(int rotation)
     {
         SelectObject(GetStockObject(NULL_BRUSH));
-        Ellipse_(rotation, new Decimal(5), new Decimal(10), new Decimal(15), new Decimal(20));
-        MoveToEx_(rotation, new Decimal(10), new Decimal(20), null);
-        LineTo_(rotation, new Decimal(10), new Decimal(30));
+        Ellipse_(rotation, 5, 10, 15, 20);
+        MoveToEx_(rotation, 10, 20, null);
+        LineTo_(rotation, 10, 30);
     }
 
     /// <summary>
@@ -67,7 +67,7 @@ internal abstract class asi_alim : asi_part<asi_alim.datas>
         SetTextColor(pen.value);
         SetBkMode(0);
         lorvenor.asi.Rect rect = new lorvenor.asi.Rect();
-        lorvenor.asi.SetRect(ref rect, new Decimal(18), new Decimal(10), new Decimal(18), new Decimal(20));
+        lorvenor.asi.SetRect(ref rect, 18, 10, 18, 20);
         DrawText_(rotation, str, str.Length, ref rect, 260U);
     }
 
@@ -76,8 +76,8 @@ internal abstract class asi_alim : asi_part<asi_alim.datas>
         // The host's arrays hold a single entry for a supply.
         nconnexion[0] = 1;
         connexiontype[0] = 2;
-        connexionsx[0] = new Decimal(10);
-        connexionsy[0] = new Decimal(30);
+        connexionsx[0] = 10;
+        connexionsy[0] = 30;
     }
 
     public override int getproperties___(int propertie, ref object value)

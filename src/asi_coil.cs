@@ -54,13 +54,13 @@ internal class asi_coil : lorvenor.asi.asiobj
                     {
                         rect.top -= 15;
                         rect.bottom -= 15;
-                        MoveToEx_(rotation, new decimal(35), (decimal)(-left1 - 13 - 15));
-                        LineTo_(rotation, new decimal(35), (decimal)(-left1 - 23 - 15));
+                        MoveToEx_(rotation, 35, -left1 - 13 - 15);
+                        LineTo_(rotation, 35, -left1 - 23 - 15);
                     }
                     else
                     {
-                        MoveToEx_(rotation, new decimal(35), (decimal)(-left1 - 13));
-                        LineTo_(rotation, new decimal(35), (decimal)(-left1 - 23));
+                        MoveToEx_(rotation, 35, -left1 - 13);
+                        LineTo_(rotation, 35, -left1 - 23);
                     }
                     DrawText_(rotation, lorvenor.asi.asiobj.tostr(D.symbol___), D.symbol___.Length, ref rect, 293U);
                     break;
@@ -73,13 +73,13 @@ internal class asi_coil : lorvenor.asi.asiobj
                     {
                         rect.top -= 15;
                         rect.bottom -= 15;
-                        MoveToEx_(rotation, new decimal(35), (decimal)(-right1 - 3 - 15));
-                        LineTo_(rotation, new decimal(35), (decimal)(-right1 - 13 - 15));
+                        MoveToEx_(rotation, 35, -right1 - 3 - 15);
+                        LineTo_(rotation, 35, -right1 - 13 - 15);
                     }
                     else
                     {
-                        MoveToEx_(rotation, new decimal(35), (decimal)(-right1 - 3));
-                        LineTo_(rotation, new decimal(35), (decimal)(-right1 - 13));
+                        MoveToEx_(rotation, 35, -right1 - 3);
+                        LineTo_(rotation, 35, -right1 - 13);
                     }
                     DrawText_(rotation, lorvenor.asi.asiobj.tostr(D.symbol___), D.symbol___.Length, ref rect, 294U);
                     break;
@@ -92,13 +92,13 @@ internal class asi_coil : lorvenor.asi.asiobj
                     {
                         rect.top -= 15;
                         rect.bottom -= 15;
-                        MoveToEx_(rotation, new decimal(35), (decimal)(-left1 - 13 - 15));
-                        LineTo_(rotation, new decimal(35), (decimal)(-left1 - 23 - 15));
+                        MoveToEx_(rotation, 35, -left1 - 13 - 15);
+                        LineTo_(rotation, 35, -left1 - 23 - 15);
                     }
                     else
                     {
-                        MoveToEx_(rotation, new decimal(35), (decimal)(-left1 - 13));
-                        LineTo_(rotation, new decimal(35), (decimal)(-left1 - 23));
+                        MoveToEx_(rotation, 35, -left1 - 13);
+                        LineTo_(rotation, 35, -left1 - 23);
                     }
                     DrawText_(rotation, lorvenor.asi.asiobj.tostr(D.symbol___), D.symbol___.Length, ref rect, 293U);
                     break;
@@ -111,13 +111,13 @@ internal class asi_coil : lorvenor.asi.asiobj
                     {
                         rect.top -= 15;
                         rect.bottom -= 15;
-                        MoveToEx_(rotation, new decimal(35), (decimal)(-right1 - 3 - 15));
-                        LineTo_(rotation, new decimal(35), (decimal)(-right1 - 13 - 15));
+                        MoveToEx_(rotation, 35, -right1 - 3 - 15);
+                        LineTo_(rotation, 35, -right1 - 13 - 15);
                     }
                     else
                     {
-                        MoveToEx_(rotation, new decimal(35), (decimal)(-right1 - 3));
-                        LineTo_(rotation, new decimal(35), (decimal)(-right1 - 13));
+                        MoveToEx_(rotation, 35, -right1 - 3);
+                        LineTo_(rotation, 35, -right1 - 13);
                     }
                     DrawText_(rotation, lorvenor.asi.asiobj.tostr(D.symbol___), D.symbol___.Length, ref rect, 294U);
                     break;
@@ -139,8 +139,8 @@ internal class asi_coil : lorvenor.asi.asiobj
             switch (rotation & 3)
             {
                 case 0:
-                    MoveToEx_(rotation, new Decimal(35), (Decimal)(155 - left2 - 13));
-                    LineTo_(rotation, new Decimal(35), (Decimal)(155 - left2 - 23));
+                    MoveToEx_(rotation, 35, 155 - left2 - 13);
+                    LineTo_(rotation, 35, 155 - left2 - 23);
                     rect.left = 25;
                     rect.right = 45;
                     rect.top = 130 - left2 - 10;
@@ -148,8 +148,8 @@ internal class asi_coil : lorvenor.asi.asiobj
                     DrawText_(rotation, lorvenor.asi.asiobj.tostr(D.symbol2___), D.symbol2___.Length, ref rect, 293U);
                     break;
                 case 1:
-                    MoveToEx_(rotation, new Decimal(35), (Decimal)(135 + right2 - 3));
-                    LineTo_(rotation, new Decimal(35), (Decimal)(135 + right2 - 13));
+                    MoveToEx_(rotation, 35, 135 + right2 - 3);
+                    LineTo_(rotation, 35, 135 + right2 - 13);
                     rect.left = 25;
                     rect.right = 45;
                     rect.top = 122;
@@ -157,8 +157,8 @@ internal class asi_coil : lorvenor.asi.asiobj
                     DrawText_(rotation, lorvenor.asi.asiobj.tostr(D.symbol2___), D.symbol2___.Length, ref rect, 294U);
                     break;
                 case 2:
-                    MoveToEx_(rotation, new Decimal(35), (Decimal)(155 - left2 - 13));
-                    LineTo_(rotation, new Decimal(35), (Decimal)(155 - left2 - 23));
+                    MoveToEx_(rotation, 35, 155 - left2 - 13);
+                    LineTo_(rotation, 35, 155 - left2 - 23);
                     rect.left = 25;
                     rect.right = 45;
                     rect.top = 130 - left2 - 10;
@@ -166,8 +166,8 @@ internal class asi_coil : lorvenor.asi.asiobj
                     DrawText_(rotation, lorvenor.asi.asiobj.tostr(D.symbol2___), D.symbol2___.Length, ref rect, 293U);
                     break;
                 case 3:
-                    MoveToEx_(rotation, new Decimal(35), (Decimal)(135 + right2 - 3));
-                    LineTo_(rotation, new Decimal(35), (Decimal)(135 + right2 - 13));
+                    MoveToEx_(rotation, 35, 135 + right2 - 3);
+                    LineTo_(rotation, 35, 135 + right2 - 13);
                     rect.left = 25;
                     rect.right = 45;
                     rect.top = 122 + right2;
@@ -178,162 +178,162 @@ internal class asi_coil : lorvenor.asi.asiobj
         }
         lorvenor.asi.Rect rect1 = new lorvenor.asi.Rect();
         SetBkMode(0);
-        lorvenor.asi.SetRect(ref rect1, new Decimal(10), new Decimal(25), new Decimal(20), new Decimal(35));
+        lorvenor.asi.SetRect(ref rect1, 10, 25, 20, 35);
         DrawText_(rotation, "A2", 2, ref rect1, 261U);
-        lorvenor.asi.SetRect(ref rect1, new Decimal(55), new Decimal(25), new Decimal(65), new Decimal(35));
+        lorvenor.asi.SetRect(ref rect1, 55, 25, 65, 35);
         DrawText_(rotation, "A1", 2, ref rect1, 261U);
         // Model 9 repeats A1 and A2 at y 100 for its second coil, while model 2 names its second
         // winding B1 and B2 at y 60.
         if (D.model___ == 9)
         {
-            lorvenor.asi.SetRect(ref rect1, new Decimal(10), new Decimal(100), new Decimal(20), new Decimal(110));
+            lorvenor.asi.SetRect(ref rect1, 10, 100, 20, 110);
             DrawText_(rotation, "A2", 2, ref rect1, 261U);
-            lorvenor.asi.SetRect(ref rect1, new Decimal(55), new Decimal(100), new Decimal(65), new Decimal(110));
+            lorvenor.asi.SetRect(ref rect1, 55, 100, 65, 110);
             DrawText_(rotation, "A1", 2, ref rect1, 261U);
         }
         if (D.model___ == 2)
         {
-            lorvenor.asi.SetRect(ref rect1, new Decimal(10), new Decimal(60), new Decimal(20), new Decimal(70));
+            lorvenor.asi.SetRect(ref rect1, 10, 60, 20, 70);
             DrawText_(rotation, "B2", 2, ref rect1, 261U);
-            lorvenor.asi.SetRect(ref rect1, new Decimal(55), new Decimal(60), new Decimal(65), new Decimal(70));
+            lorvenor.asi.SetRect(ref rect1, 55, 60, 65, 70);
             DrawText_(rotation, "B1", 2, ref rect1, 261U);
         }
         switch (D.model___)
         {
             case 0:
-                MoveToEx_(rotation, Decimal.Zero, new Decimal(20));
-                LineTo_(rotation, new Decimal(25), new Decimal(20));
+                MoveToEx_(rotation, 0, 20);
+                LineTo_(rotation, 25, 20);
                 SelectObject(GetStockObject(NULL_BRUSH));
-                Rectangle_(rotation, new Decimal(25), Decimal.Zero, new Decimal(45), new Decimal(40));
-                MoveToEx_(rotation, new Decimal(45), new Decimal(20));
-                LineTo_(rotation, new Decimal(70), new Decimal(20));
+                Rectangle_(rotation, 25, 0, 45, 40);
+                MoveToEx_(rotation, 45, 20);
+                LineTo_(rotation, 70, 20);
                 break;
             case 1:
-                MoveToEx_(rotation, Decimal.Zero, new Decimal(20));
-                LineTo_(rotation, new Decimal(25), new Decimal(20));
+                MoveToEx_(rotation, 0, 20);
+                LineTo_(rotation, 25, 20);
                 SelectObject(GetStockObject(NULL_BRUSH));
-                Rectangle_(rotation, new Decimal(25), Decimal.Zero, new Decimal(45), new Decimal(40));
-                MoveToEx_(rotation, new Decimal(45), new Decimal(20));
-                LineTo_(rotation, new Decimal(70), new Decimal(20));
-                MoveToEx_(rotation, new Decimal(35), new Decimal(40));
-                LineTo_(rotation, new Decimal(35), new Decimal(45));
-                MoveToEx_(rotation, new Decimal(35), new Decimal(50));
-                LineTo_(rotation, new Decimal(35), new Decimal(55));
-                MoveToEx_(rotation, new Decimal(20), new Decimal(50));
-                LineTo_(rotation, new Decimal(50), new Decimal(70));
-                LineTo_(rotation, new Decimal(50), new Decimal(50));
-                LineTo_(rotation, new Decimal(20), new Decimal(70));
-                LineTo_(rotation, new Decimal(20), new Decimal(50));
-                MoveToEx_(rotation, new Decimal(20), new Decimal(60));
-                LineTo_(rotation, new Decimal(10), new Decimal(60));
-                MoveToEx_(rotation, new Decimal(50), new Decimal(60));
-                LineTo_(rotation, new Decimal(60), new Decimal(60));
+                Rectangle_(rotation, 25, 0, 45, 40);
+                MoveToEx_(rotation, 45, 20);
+                LineTo_(rotation, 70, 20);
+                MoveToEx_(rotation, 35, 40);
+                LineTo_(rotation, 35, 45);
+                MoveToEx_(rotation, 35, 50);
+                LineTo_(rotation, 35, 55);
+                MoveToEx_(rotation, 20, 50);
+                LineTo_(rotation, 50, 70);
+                LineTo_(rotation, 50, 50);
+                LineTo_(rotation, 20, 70);
+                LineTo_(rotation, 20, 50);
+                MoveToEx_(rotation, 20, 60);
+                LineTo_(rotation, 10, 60);
+                MoveToEx_(rotation, 50, 60);
+                LineTo_(rotation, 60, 60);
                 break;
             case 2:
-                MoveToEx_(rotation, Decimal.Zero, new Decimal(20));
-                LineTo_(rotation, new Decimal(25), new Decimal(20));
+                MoveToEx_(rotation, 0, 20);
+                LineTo_(rotation, 25, 20);
                 SelectObject(GetStockObject(NULL_BRUSH));
-                Rectangle_(rotation, new Decimal(25), Decimal.Zero, new Decimal(45), new Decimal(40));
-                MoveToEx_(rotation, new Decimal(45), new Decimal(20));
-                LineTo_(rotation, new Decimal(70), new Decimal(20));
-                MoveToEx_(rotation, Decimal.Zero, new Decimal(60));
-                LineTo_(rotation, new Decimal(25), new Decimal(60));
+                Rectangle_(rotation, 25, 0, 45, 40);
+                MoveToEx_(rotation, 45, 20);
+                LineTo_(rotation, 70, 20);
+                MoveToEx_(rotation, 0, 60);
+                LineTo_(rotation, 25, 60);
                 SelectObject(GetStockObject(NULL_BRUSH));
-                Rectangle_(rotation, new Decimal(25), new Decimal(39), new Decimal(45), new Decimal(80));
-                MoveToEx_(rotation, new Decimal(45), new Decimal(60));
-                LineTo_(rotation, new Decimal(70), new Decimal(60));
+                Rectangle_(rotation, 25, 39, 45, 80);
+                MoveToEx_(rotation, 45, 60);
+                LineTo_(rotation, 70, 60);
                 break;
             case 3:
             case 4:
             case 5:
-                MoveToEx_(rotation, Decimal.Zero, new Decimal(20));
-                LineTo_(rotation, new Decimal(25), new Decimal(20));
+                MoveToEx_(rotation, 0, 20);
+                LineTo_(rotation, 25, 20);
                 SelectObject(GetStockObject(NULL_BRUSH));
-                Rectangle_(rotation, new Decimal(25), Decimal.Zero, new Decimal(45), new Decimal(40));
-                MoveToEx_(rotation, new Decimal(45), new Decimal(20));
-                LineTo_(rotation, new Decimal(70), new Decimal(20));
+                Rectangle_(rotation, 25, 0, 45, 40);
+                MoveToEx_(rotation, 45, 20);
+                LineTo_(rotation, 70, 20);
                 // Models 3 and 5 add a crossed box below the coil, and models 4 and 5 add the
                 // filled bar above it, so model 5 shows both.
                 if (D.model___ == 3 || D.model___ == 5)
                 {
-                    Rectangle_(rotation, new Decimal(25), new Decimal(39), new Decimal(45), new Decimal(51));
-                    MoveToEx_(rotation, new Decimal(25), new Decimal(40));
-                    LineTo_(rotation, new Decimal(45), new Decimal(50));
-                    MoveToEx_(rotation, new Decimal(25), new Decimal(50));
-                    LineTo_(rotation, new Decimal(45), new Decimal(40));
+                    Rectangle_(rotation, 25, 39, 45, 51);
+                    MoveToEx_(rotation, 25, 40);
+                    LineTo_(rotation, 45, 50);
+                    MoveToEx_(rotation, 25, 50);
+                    LineTo_(rotation, 45, 40);
                 }
                 if (D.model___ != 4 && D.model___ != 5)
                     break;
                 SelectObject(GetStockObject(BLACK_BRUSH));
-                Rectangle_(rotation, new Decimal(25), Decimal.Zero, new Decimal(45), new Decimal(-12));
+                Rectangle_(rotation, 25, 0, 45, -12);
                 break;
             case 6:
-                MoveToEx_(rotation, Decimal.Zero, new Decimal(20));
-                LineTo_(rotation, new Decimal(25), new Decimal(20));
+                MoveToEx_(rotation, 0, 20);
+                LineTo_(rotation, 25, 20);
                 SelectObject(GetStockObject(NULL_BRUSH));
-                Rectangle_(rotation, new Decimal(25), Decimal.Zero, new Decimal(45), new Decimal(40));
-                MoveToEx_(rotation, new Decimal(45), new Decimal(20));
-                LineTo_(rotation, new Decimal(70), new Decimal(20));
-                MoveToEx_(rotation, new Decimal(25), new Decimal(18));
-                LineTo_(rotation, new Decimal(45), new Decimal(22));
-                MoveToEx_(rotation, new Decimal(25), new Decimal(22));
-                LineTo_(rotation, new Decimal(45), new Decimal(26));
+                Rectangle_(rotation, 25, 0, 45, 40);
+                MoveToEx_(rotation, 45, 20);
+                LineTo_(rotation, 70, 20);
+                MoveToEx_(rotation, 25, 18);
+                LineTo_(rotation, 45, 22);
+                MoveToEx_(rotation, 25, 22);
+                LineTo_(rotation, 45, 26);
                 break;
             case 7:
-                MoveToEx_(rotation, Decimal.Zero, new Decimal(20));
-                LineTo_(rotation, new Decimal(25), new Decimal(20));
+                MoveToEx_(rotation, 0, 20);
+                LineTo_(rotation, 25, 20);
                 SelectObject(GetStockObject(NULL_BRUSH));
-                Rectangle_(rotation, new Decimal(25), Decimal.Zero, new Decimal(45), new Decimal(40));
-                MoveToEx_(rotation, new Decimal(45), new Decimal(20));
-                LineTo_(rotation, new Decimal(70), new Decimal(20));
-                MoveToEx_(rotation, new Decimal(25), new Decimal(10));
-                LineTo_(rotation, new Decimal(45), new Decimal(14));
-                MoveToEx_(rotation, new Decimal(25), new Decimal(14));
-                LineTo_(rotation, new Decimal(45), new Decimal(18));
+                Rectangle_(rotation, 25, 0, 45, 40);
+                MoveToEx_(rotation, 45, 20);
+                LineTo_(rotation, 70, 20);
+                MoveToEx_(rotation, 25, 10);
+                LineTo_(rotation, 45, 14);
+                MoveToEx_(rotation, 25, 14);
+                LineTo_(rotation, 45, 18);
                 break;
             case 8:
-                MoveToEx_(rotation, Decimal.Zero, new Decimal(20));
-                LineTo_(rotation, new Decimal(25), new Decimal(20));
-                MoveToEx_(rotation, new Decimal(45), new Decimal(20));
-                LineTo_(rotation, new Decimal(70), new Decimal(20));
+                MoveToEx_(rotation, 0, 20);
+                LineTo_(rotation, 25, 20);
+                MoveToEx_(rotation, 45, 20);
+                LineTo_(rotation, 70, 20);
                 SelectObject(GetStockObject(NULL_BRUSH));
-                Rectangle_(rotation, new Decimal(25), Decimal.Zero, new Decimal(45), new Decimal(40));
-                MoveToEx_(rotation, new Decimal(30), new Decimal(20));
-                LineTo_(rotation, new Decimal(35), new Decimal(20));
-                LineTo_(rotation, new Decimal(35), new Decimal(25));
-                LineTo_(rotation, new Decimal(40), new Decimal(25));
+                Rectangle_(rotation, 25, 0, 45, 40);
+                MoveToEx_(rotation, 30, 20);
+                LineTo_(rotation, 35, 20);
+                LineTo_(rotation, 35, 25);
+                LineTo_(rotation, 40, 25);
                 break;
             case 9:
-                MoveToEx_(rotation, Decimal.Zero, new Decimal(20));
-                LineTo_(rotation, new Decimal(25), new Decimal(20));
+                MoveToEx_(rotation, 0, 20);
+                LineTo_(rotation, 25, 20);
                 SelectObject(GetStockObject(NULL_BRUSH));
-                Rectangle_(rotation, new Decimal(25), Decimal.Zero, new Decimal(45), new Decimal(40));
+                Rectangle_(rotation, 25, 0, 45, 40);
                 // The second coil body spans y 80 to 120, and its terminals at y 100 match the
                 // extra connections in getconnexion___.
-                Rectangle_(rotation, new Decimal(25), new Decimal(80), new Decimal(45), new Decimal(120));
-                MoveToEx_(rotation, new Decimal(45), new Decimal(20));
-                LineTo_(rotation, new Decimal(70), new Decimal(20));
-                MoveToEx_(rotation, new Decimal(35), new Decimal(40));
-                LineTo_(rotation, new Decimal(35), new Decimal(45));
-                MoveToEx_(rotation, new Decimal(35), new Decimal(50));
-                LineTo_(rotation, new Decimal(35), new Decimal(55));
-                MoveToEx_(rotation, new Decimal(35), new Decimal(65));
-                LineTo_(rotation, new Decimal(35), new Decimal(70));
-                MoveToEx_(rotation, new Decimal(35), new Decimal(75));
-                LineTo_(rotation, new Decimal(35), new Decimal(80));
-                MoveToEx_(rotation, new Decimal(20), new Decimal(50));
-                LineTo_(rotation, new Decimal(50), new Decimal(70));
-                LineTo_(rotation, new Decimal(50), new Decimal(50));
-                LineTo_(rotation, new Decimal(20), new Decimal(70));
-                LineTo_(rotation, new Decimal(20), new Decimal(50));
-                MoveToEx_(rotation, new Decimal(20), new Decimal(60));
-                LineTo_(rotation, new Decimal(10), new Decimal(60));
-                MoveToEx_(rotation, new Decimal(50), new Decimal(60));
-                LineTo_(rotation, new Decimal(60), new Decimal(60));
-                MoveToEx_(rotation, Decimal.Zero, new Decimal(100));
-                LineTo_(rotation, new Decimal(25), new Decimal(100));
-                MoveToEx_(rotation, new Decimal(45), new Decimal(100));
-                LineTo_(rotation, new Decimal(70), new Decimal(100));
+                Rectangle_(rotation, 25, 80, 45, 120);
+                MoveToEx_(rotation, 45, 20);
+                LineTo_(rotation, 70, 20);
+                MoveToEx_(rotation, 35, 40);
+                LineTo_(rotation, 35, 45);
+                MoveToEx_(rotation, 35, 50);
+                LineTo_(rotation, 35, 55);
+                MoveToEx_(rotation, 35, 65);
+                LineTo_(rotation, 35, 70);
+                MoveToEx_(rotation, 35, 75);
+                LineTo_(rotation, 35, 80);
+                MoveToEx_(rotation, 20, 50);
+                LineTo_(rotation, 50, 70);
+                LineTo_(rotation, 50, 50);
+                LineTo_(rotation, 20, 70);
+                LineTo_(rotation, 20, 50);
+                MoveToEx_(rotation, 20, 60);
+                LineTo_(rotation, 10, 60);
+                MoveToEx_(rotation, 50, 60);
+                LineTo_(rotation, 60, 60);
+                MoveToEx_(rotation, 0, 100);
+                LineTo_(rotation, 25, 100);
+                MoveToEx_(rotation, 45, 100);
+                LineTo_(rotation, 70, 100);
                 break;
         }
     }
@@ -362,19 +362,19 @@ internal class asi_coil : lorvenor.asi.asiobj
                 if (D.value___ == 0)
                     SelectObject(falsepen);
                 SelectObject(GetStockObject(NULL_BRUSH));
-                Rectangle_(rotation, new Decimal(25), Decimal.Zero, new Decimal(45), new Decimal(40));
+                Rectangle_(rotation, 25, 0, 45, 40);
                 if (D.etat1___ == 1)
                     SelectObject(truepen);
                 else
                     SelectObject(falsepen);
-                MoveToEx_(rotation, Decimal.Zero, new Decimal(20));
-                LineTo_(rotation, new Decimal(25), new Decimal(20));
+                MoveToEx_(rotation, 0, 20);
+                LineTo_(rotation, 25, 20);
                 if (D.etat2___ == 1)
                     SelectObject(truepen);
                 else
                     SelectObject(falsepen);
-                MoveToEx_(rotation, new Decimal(45), new Decimal(20));
-                LineTo_(rotation, new Decimal(70), new Decimal(20));
+                MoveToEx_(rotation, 45, 20);
+                LineTo_(rotation, 70, 20);
                 if (D.model___ == 3)
                 {
                     SetTextColor(lorvenor.asi.RGB(0U, 0U, 0U));
@@ -383,7 +383,7 @@ internal class asi_coil : lorvenor.asi.asiobj
                     string str = string.Format("{0}/{1}", (object)Math.Min((double)D.onduring___, D.tempo___), (object)D.tempo___);
                     SetBkMode(0);
                     lorvenor.asi.Rect rect = new lorvenor.asi.Rect();
-                    lorvenor.asi.SetRect(ref rect, Decimal.Zero, new Decimal(-20), Decimal.Zero, new Decimal(-20));
+                    lorvenor.asi.SetRect(ref rect, 0, -20, 0, -20);
                     DrawText_(rotation, str, str.Length, ref rect, 261U);
                 }
                 if (D.model___ == 4)
@@ -392,7 +392,7 @@ internal class asi_coil : lorvenor.asi.asiobj
                     string str = string.Format("{0}/{1}", (object)Math.Min((double)D.offduring___, D.tempo___), (object)D.tempo___);
                     SetBkMode(0);
                     lorvenor.asi.Rect rect = new lorvenor.asi.Rect();
-                    lorvenor.asi.SetRect(ref rect, Decimal.Zero, new Decimal(-20), Decimal.Zero, new Decimal(-20));
+                    lorvenor.asi.SetRect(ref rect, 0, -20, 0, -20);
                     DrawText_(rotation, str, str.Length, ref rect, 261U);
                 }
                 if (D.model___ != 5)
@@ -403,7 +403,7 @@ internal class asi_coil : lorvenor.asi.asiobj
                 string str1 = string.Format("{0}/{1}/{2}", (object)Math.Min((double)D.onduring___, D.tempo___), (object)Math.Min((double)D.offduring___, D.tempo___), (object)D.tempo___);
                 SetBkMode(0);
                 lorvenor.asi.Rect rect1 = new lorvenor.asi.Rect();
-                lorvenor.asi.SetRect(ref rect1, Decimal.Zero, new Decimal(-20), Decimal.Zero, new Decimal(-20));
+                lorvenor.asi.SetRect(ref rect1, 0, -20, 0, -20);
                 DrawText_(rotation, str1, str1.Length, ref rect1, 261U);
                 break;
             case 1:
@@ -413,73 +413,73 @@ internal class asi_coil : lorvenor.asi.asiobj
                     SelectObject(truepen);
                 else
                     SelectObject(falsepen);
-                MoveToEx_(rotation, new Decimal(33), new Decimal(40));
-                LineTo_(rotation, new Decimal(33), new Decimal(60));
-                MoveToEx_(rotation, new Decimal(37), new Decimal(40));
-                LineTo_(rotation, new Decimal(37), new Decimal(60));
-                MoveToEx_(rotation, new Decimal(20), new Decimal(50));
-                LineTo_(rotation, new Decimal(50), new Decimal(70));
-                LineTo_(rotation, new Decimal(50), new Decimal(50));
-                LineTo_(rotation, new Decimal(20), new Decimal(70));
-                LineTo_(rotation, new Decimal(20), new Decimal(50));
+                MoveToEx_(rotation, 33, 40);
+                LineTo_(rotation, 33, 60);
+                MoveToEx_(rotation, 37, 40);
+                LineTo_(rotation, 37, 60);
+                MoveToEx_(rotation, 20, 50);
+                LineTo_(rotation, 50, 70);
+                LineTo_(rotation, 50, 50);
+                LineTo_(rotation, 20, 70);
+                LineTo_(rotation, 20, 50);
                 SelectObject(GetStockObject(NULL_BRUSH));
-                Rectangle_(rotation, new Decimal(25), Decimal.Zero, new Decimal(45), new Decimal(40));
+                Rectangle_(rotation, 25, 0, 45, 40);
                 if (D.etat1___ == 1)
                     SelectObject(truepen);
                 else
                     SelectObject(falsepen);
-                MoveToEx_(rotation, Decimal.Zero, new Decimal(20));
-                LineTo_(rotation, new Decimal(25), new Decimal(20));
+                MoveToEx_(rotation, 0, 20);
+                LineTo_(rotation, 25, 20);
                 if (D.etat2___ == 1)
                     SelectObject(truepen);
                 else
                     SelectObject(falsepen);
-                MoveToEx_(rotation, new Decimal(45), new Decimal(20));
-                LineTo_(rotation, new Decimal(70), new Decimal(20));
+                MoveToEx_(rotation, 45, 20);
+                LineTo_(rotation, 70, 20);
                 break;
             case 9:
                 if (D.value___ != 0)
                     SelectObject(truepen);
                 else
                     SelectObject(falsepen);
-                MoveToEx_(rotation, new Decimal(20), new Decimal(50));
-                LineTo_(rotation, new Decimal(50), new Decimal(70));
-                LineTo_(rotation, new Decimal(50), new Decimal(50));
-                LineTo_(rotation, new Decimal(20), new Decimal(70));
-                LineTo_(rotation, new Decimal(20), new Decimal(50));
+                MoveToEx_(rotation, 20, 50);
+                LineTo_(rotation, 50, 70);
+                LineTo_(rotation, 50, 50);
+                LineTo_(rotation, 20, 70);
+                LineTo_(rotation, 20, 50);
                 SelectObject(GetStockObject(NULL_BRUSH));
-                Rectangle_(rotation, new Decimal(25), Decimal.Zero, new Decimal(45), new Decimal(40));
+                Rectangle_(rotation, 25, 0, 45, 40);
                 // The second coil follows value2___ on its own; it is set through property
                 // 1342177287 and not by the main value.
                 if (D.value2___ != 0)
                     SelectObject(truepen);
                 else
                     SelectObject(falsepen);
-                Rectangle_(rotation, new Decimal(25), new Decimal(80), new Decimal(45), new Decimal(120));
+                Rectangle_(rotation, 25, 80, 45, 120);
                 if (D.etat1___ == 1)
                     SelectObject(truepen);
                 else
                     SelectObject(falsepen);
-                MoveToEx_(rotation, Decimal.Zero, new Decimal(20));
-                LineTo_(rotation, new Decimal(25), new Decimal(20));
+                MoveToEx_(rotation, 0, 20);
+                LineTo_(rotation, 25, 20);
                 if (D.etat2___ == 1)
                     SelectObject(truepen);
                 else
                     SelectObject(falsepen);
-                MoveToEx_(rotation, new Decimal(45), new Decimal(20));
-                LineTo_(rotation, new Decimal(70), new Decimal(20));
+                MoveToEx_(rotation, 45, 20);
+                LineTo_(rotation, 70, 20);
                 if (D.etat3___ == 1)
                     SelectObject(truepen);
                 else
                     SelectObject(falsepen);
-                MoveToEx_(rotation, Decimal.Zero, new Decimal(100));
-                LineTo_(rotation, new Decimal(25), new Decimal(100));
+                MoveToEx_(rotation, 0, 100);
+                LineTo_(rotation, 25, 100);
                 if (D.etat4___ == 1)
                     SelectObject(truepen);
                 else
                     SelectObject(falsepen);
-                MoveToEx_(rotation, new Decimal(45), new Decimal(100));
-                LineTo_(rotation, new Decimal(70), new Decimal(100));
+                MoveToEx_(rotation, 45, 100);
+                LineTo_(rotation, 70, 100);
                 break;
             case 2:
                 if (D.value___ != 0)
@@ -487,19 +487,19 @@ internal class asi_coil : lorvenor.asi.asiobj
                 else
                     SelectObject(falsepen);
                 SelectObject(GetStockObject(NULL_BRUSH));
-                Rectangle_(rotation, new Decimal(25), Decimal.Zero, new Decimal(45), new Decimal(40));
+                Rectangle_(rotation, 25, 0, 45, 40);
                 if (D.etat1___ == 1)
                     SelectObject(truepen);
                 else
                     SelectObject(falsepen);
-                MoveToEx_(rotation, Decimal.Zero, new Decimal(20));
-                LineTo_(rotation, new Decimal(25), new Decimal(20));
+                MoveToEx_(rotation, 0, 20);
+                LineTo_(rotation, 25, 20);
                 if (D.etat2___ == 1)
                     SelectObject(truepen);
                 else
                     SelectObject(falsepen);
-                MoveToEx_(rotation, new Decimal(45), new Decimal(20));
-                LineTo_(rotation, new Decimal(70), new Decimal(20));
+                MoveToEx_(rotation, 45, 20);
+                LineTo_(rotation, 70, 20);
                 // Both windings of model 2 follow the single value___, so they always share one
                 // colour.
                 if (D.value___ != 0)
@@ -507,19 +507,19 @@ internal class asi_coil : lorvenor.asi.asiobj
                 else
                     SelectObject(falsepen);
                 SelectObject(GetStockObject(NULL_BRUSH));
-                Rectangle_(rotation, new Decimal(25), new Decimal(40), new Decimal(45), new Decimal(80));
+                Rectangle_(rotation, 25, 40, 45, 80);
                 if (D.etat3___ == 1)
                     SelectObject(truepen);
                 else
                     SelectObject(falsepen);
-                MoveToEx_(rotation, Decimal.Zero, new Decimal(60));
-                LineTo_(rotation, new Decimal(25), new Decimal(60));
+                MoveToEx_(rotation, 0, 60);
+                LineTo_(rotation, 25, 60);
                 if (D.etat4___ == 1)
                     SelectObject(truepen);
                 else
                     SelectObject(falsepen);
-                MoveToEx_(rotation, new Decimal(45), new Decimal(60));
-                LineTo_(rotation, new Decimal(70), new Decimal(60));
+                MoveToEx_(rotation, 45, 60);
+                LineTo_(rotation, 70, 60);
                 break;
         }
     }
@@ -548,30 +548,30 @@ internal class asi_coil : lorvenor.asi.asiobj
         // arrays must hold at least 4 entries, and the count is written to nconnexion[0].
         int index1 = 0;
         connexiontype[index1] = 2;
-        connexionsx[index1] = Decimal.Zero;
-        connexionsy[index1++] = new Decimal(20);
+        connexionsx[index1] = 0;
+        connexionsy[index1++] = 20;
         connexiontype[index1] = 2;
-        connexionsx[index1] = new Decimal(70);
-        connexionsy[index1++] = new Decimal(20);
+        connexionsx[index1] = 70;
+        connexionsy[index1++] = 20;
         // Model 9 puts its second coil's ends at y 100, while model 2 uses y 60, matching the
         // rectangles drawn for each.
         if (D.model___ == 9)
         {
             connexiontype[index1] = 2;
-            connexionsx[index1] = Decimal.Zero;
-            connexionsy[index1++] = new Decimal(100);
+            connexionsx[index1] = 0;
+            connexionsy[index1++] = 100;
             connexiontype[index1] = 2;
-            connexionsx[index1] = new Decimal(70);
-            connexionsy[index1++] = new Decimal(100);
+            connexionsx[index1] = 70;
+            connexionsy[index1++] = 100;
         }
         if (D.model___ == 2)
         {
             connexiontype[index1] = 2;
-            connexionsx[index1] = Decimal.Zero;
-            connexionsy[index1++] = new Decimal(60);
+            connexionsx[index1] = 0;
+            connexionsy[index1++] = 60;
             connexiontype[index1] = 2;
-            connexionsx[index1] = new Decimal(70);
-            connexionsy[index1++] = new Decimal(60);
+            connexionsx[index1] = 70;
+            connexionsy[index1++] = 60;
         }
         nconnexion[0] = index1;
     }
@@ -792,7 +792,7 @@ internal class asi_coil : lorvenor.asi.asiobj
       ref int[] rect,
       ref int[] id)
     {
-        nactionzones[0] = Decimal.Zero;
+        nactionzones[0] = 0;
     }
 
     /// <summary>

@@ -13,7 +13,7 @@ internal class asi_dummy : asi_part<asi_dummy.datas>
         D.pleaseredraw___ = (D.pleaseredraw___ & 254);
         SelectObject(staticpen);
         SelectObject(GetStockObject(NULL_BRUSH));
-        Rectangle_(rotation, Decimal.Zero, Decimal.Zero, D.largeur___, D.hauteur___);
+        Rectangle_(rotation, 0, 0, D.largeur___, D.hauteur___);
     }
 
     public override int setproperties___(int propertie, object value)

@@ -20,11 +20,11 @@ internal class asi_mot : asi_part<asi_mot.datas>
         SetTextColor(staticpen.value);
         SetBkMode(0);
         lorvenor.asi.Rect rect = new lorvenor.asi.Rect();
-        lorvenor.asi.SetRect(ref rect, new Decimal(20), new Decimal(22), new Decimal(40), new Decimal(34));
+        lorvenor.asi.SetRect(ref rect, 20, 22, 40, 34);
         DrawText_(rotation, "M", 1, ref rect, 261U);
         if (npoints() != 2)
         {
-            lorvenor.asi.SetRect(ref rect, new Decimal(20), new Decimal(36), new Decimal(40), new Decimal(48));
+            lorvenor.asi.SetRect(ref rect, 20, 36, 40, 48);
             DrawText_(rotation, "3~", 2, ref rect, 261U);
         }
     }
@@ -41,7 +41,7 @@ internal class asi_mot : asi_part<asi_mot.datas>
         Decimal[] y = new Decimal[7];
         getconnexion___(ref n, ref type, ref x, ref y);
         SelectObject(GetStockObject(NULL_BRUSH));
-        Ellipse_(rotation, new Decimal(5), new Decimal(10), new Decimal(55), new Decimal(60));
+        Ellipse_(rotation, 5, 10, 55, 60);
         for (int i = 0; i < n[0]; i++)
         {
             double dy = Math.Sqrt(625 - ((double)x[i] - 30) * ((double)x[i] - 30));
@@ -81,10 +81,10 @@ internal class asi_mot : asi_part<asi_mot.datas>
         SetBkMode(0);
         lorvenor.asi.Rect rect = new lorvenor.asi.Rect();
         string str = string.Format("n={0:0.#}", D.speed___);
-        lorvenor.asi.SetRect(ref rect, new Decimal(58), new Decimal(20), new Decimal(58), new Decimal(30));
+        lorvenor.asi.SetRect(ref rect, 58, 20, 58, 30);
         DrawText_(rotation, str, str.Length, ref rect, 260U);
         str = string.Format("I={0:0.###}A", D.intensity___);
-        lorvenor.asi.SetRect(ref rect, new Decimal(58), new Decimal(40), new Decimal(58), new Decimal(50));
+        lorvenor.asi.SetRect(ref rect, 58, 40, 58, 50);
         DrawText_(rotation, str, str.Length, ref rect, 260U);
     }
 
@@ -122,7 +122,7 @@ internal class asi_mot : asi_part<asi_mot.datas>
         {
             connexiontype[i] = 2;
             connexionsx[i] = n == 2 ? new Decimal(20 + 20 * i) : new Decimal(10 + 20 * (i % 3));
-            connexionsy[i] = i < 3 ? Decimal.Zero : new Decimal(70);
+            connexionsy[i] = i < 3 ? 0 : 70;
         }
         nconnexion[0] = n;
     }

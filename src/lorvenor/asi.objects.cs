@@ -975,8 +975,8 @@ namespace lorvenor
                 asiobjs[(int)i].getconnexion___(ref ncon, ref tec, ref x, ref y);
                 for (ni = 0; ni < ncon[0]; ni++)
                 {
-                    int xi = (int)(x[ni] / new decimal(10));
-                    int yi = (int)(y[ni] / new decimal(10));
+                    int xi = (int)(x[ni] / 10);
+                    int yi = (int)(y[ni] / 10);
                     int xr;
                     int yr;
                     xr = 0;

@@ -51,7 +51,7 @@ namespace lorvenor
                     D.pleaseredraw___ &= 0xFE;
                     SelectObject(staticpen);
 					MoveToEx_(rotation, 0,0);
-					LineTo_(rotation, 0, (decimal)D.hauteur___);
+					LineTo_(rotation, 0, D.hauteur___);
 				}
                 public override void visudrawdyn___(draw2d d2d, lorvenor.asi.gdiobj truepen, lorvenor.asi.gdiobj falsepen, lorvenor.asi.gdiobj unknowpen, int rotation)
                 {
@@ -73,11 +73,11 @@ namespace lorvenor
 						// The arrow head sits at mid height, with its two strokes 5 units to each
 						// side and 5 units lower; for hauteur___ = 50 it runs from (0,25) to
 						// (-5,20) and (5,20).
-						MoveToEx_(rotation, 0, (decimal)(D.hauteur___ / 2));
-						LineTo_(rotation, -5, (decimal)(D.hauteur___ / 2 - 5));
+						MoveToEx_(rotation, 0, D.hauteur___ / 2);
+						LineTo_(rotation, -5, D.hauteur___ / 2 - 5);
 
-						MoveToEx_(rotation, 0, (decimal)(D.hauteur___ / 2));
-						LineTo_(rotation, 5, (decimal)(D.hauteur___ / 2 - 5));
+						MoveToEx_(rotation, 0, D.hauteur___ / 2);
+						LineTo_(rotation, 5, D.hauteur___ / 2 - 5);
                         d2d.cook();
                     }
                     // dt is the time in ms since the last call, so the spin rate is independent of
@@ -130,7 +130,7 @@ namespace lorvenor
 						pen = new asi.gdiobj(1,(new UnityEngine.Color32(0xFF, 0x80, 0x00, 0xFF)));
                         SelectObject(pen);
                         MoveToEx_(rotation, 0, 0);
-                        LineTo_(rotation, 0, (decimal)D.hauteur___);
+                        LineTo_(rotation, 0, D.hauteur___);
                     }
 					else 
 					{
@@ -165,28 +165,28 @@ namespace lorvenor
 						// the mirrored chevron, with its strokes 5 units higher.
 						if(D.intensity___>=0.01)
 						{
-                            MoveToEx_(rotation, 0, (decimal)(D.hauteur___ / 2 + D.showintensitypos___));
-                            LineTo_(rotation, -5, (decimal)(D.hauteur___ / 2 - 5 + D.showintensitypos___));
+                            MoveToEx_(rotation, 0, D.hauteur___ / 2 + D.showintensitypos___);
+                            LineTo_(rotation, -5, D.hauteur___ / 2 - 5 + D.showintensitypos___);
 
-                            MoveToEx_(rotation, 0, (decimal)(D.hauteur___ / 2 + D.showintensitypos___));
-                            LineTo_(rotation, 5, (decimal)(D.hauteur___ / 2 - 5 + D.showintensitypos___));
+                            MoveToEx_(rotation, 0, D.hauteur___ / 2 + D.showintensitypos___);
+                            LineTo_(rotation, 5, D.hauteur___ / 2 - 5 + D.showintensitypos___);
 
 							D.showintensitypos___++;
 							if(D.showintensitypos___>=5)D.showintensitypos___=-5;
 						}
 						if(D.intensity___<=-0.01)
 						{
-                            MoveToEx_(rotation, 0, (decimal)(D.hauteur___ / 2 + D.showintensitypos___));
-                            LineTo_(rotation, -5, (decimal)(D.hauteur___ / 2 + 5 + D.showintensitypos___));
+                            MoveToEx_(rotation, 0, D.hauteur___ / 2 + D.showintensitypos___);
+                            LineTo_(rotation, -5, D.hauteur___ / 2 + 5 + D.showintensitypos___);
 
-                            MoveToEx_(rotation, 0, (decimal)(D.hauteur___ / 2 + D.showintensitypos___));
-                            LineTo_(rotation, 5, (decimal)(D.hauteur___ / 2 + 5 + D.showintensitypos___));
+                            MoveToEx_(rotation, 0, D.hauteur___ / 2 + D.showintensitypos___);
+                            LineTo_(rotation, 5, D.hauteur___ / 2 + 5 + D.showintensitypos___);
 
 							D.showintensitypos___--;
 							if(D.showintensitypos___<=-5)D.showintensitypos___=5;
 						}
                         MoveToEx_(rotation, 0, 0);
-                        LineTo_(rotation, 0, (decimal)D.hauteur___);
+                        LineTo_(rotation, 0, D.hauteur___);
 					}
 					// Puts back a host pen so the locally created short-circuit pen does not stay
 					// selected.
@@ -388,7 +388,7 @@ namespace lorvenor
                     D.pleaseredraw___ &= 0xFE;
                     SelectObject(staticpen);
 					MoveToEx_(rotation, 0,0);
-					LineTo_(rotation, 0, (decimal)D.hauteur___);
+					LineTo_(rotation, 0, D.hauteur___);
                 }
                 public override void visudraw___(lorvenor.asi.gdiobj truepen, lorvenor.asi.gdiobj falsepen, lorvenor.asi.gdiobj unknowpen, int rotation)
                 {
@@ -406,7 +406,7 @@ namespace lorvenor
                         SelectObject(truepen);
                     }
                     MoveToEx_(rotation, 0, 0);
-                    LineTo_(rotation, 0, (decimal)D.hauteur___);
+                    LineTo_(rotation, 0, D.hauteur___);
                 }
                 public override void visudrawdyn___(draw2d d2d, lorvenor.asi.gdiobj truepen, lorvenor.asi.gdiobj falsepen, lorvenor.asi.gdiobj unknowpen, int rotation)
                 {
@@ -419,11 +419,11 @@ namespace lorvenor
                     {
                         d2d.init();
                         if (D.etat___ != 1) SelectObject(falsepen); else SelectObject(truepen);
-						MoveToEx_(rotation, 0, (decimal)(D.hauteur___ / 2));
-						LineTo_(rotation, -5, (decimal)(D.hauteur___ / 2 - 5));
+						MoveToEx_(rotation, 0, D.hauteur___ / 2);
+						LineTo_(rotation, -5, D.hauteur___ / 2 - 5);
 
-						MoveToEx_(rotation, 0, (decimal)(D.hauteur___ / 2));
-						LineTo_(rotation, 5, (decimal)(D.hauteur___ / 2 - 5));
+						MoveToEx_(rotation, 0, D.hauteur___ / 2);
+						LineTo_(rotation, 5, D.hauteur___ / 2 - 5);
                         d2d.cook();
                     }
                     int t = System.Environment.TickCount;
