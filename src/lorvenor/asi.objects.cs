@@ -211,17 +211,17 @@ namespace lorvenor
                     int pos = t.IndexOf("___$");
                     while (pos != -1)
                     {
-                        string tti;
-                        string tti2;
-                        string tti3;
-                        tti = t.Substring(0, pos + 3);
-                        tti2 = n.ToString();
-                        tti3 = t.Substring(pos + 4);
-                        while (tti3.Length > 0 && tti3[0] >= '0' && tti3[0] <= '9')
+                        string head;
+                        string number;
+                        string tail;
+                        head = t.Substring(0, pos + 3);
+                        number = n.ToString();
+                        tail = t.Substring(pos + 4);
+                        while (tail.Length > 0 && tail[0] >= '0' && tail[0] <= '9')
                         {
-                            tti3 = tti3.Substring(1);
+                            tail = tail.Substring(1);
                         }
-                        t = tti + tti2 + tti3;
+                        t = head + number + tail;
                         pos = t.IndexOf("___$");
                     }
                     txt.Add(t);

@@ -824,14 +824,14 @@ namespace lorvenor
 												switch ((uint) gettechno)
 												{
 													case 0x80000002:
-														uint ymm = 0;
+														uint ncon = 0;
 														decimal[] decCol = new decimal[2];
 														decimal[] decRow = new decimal[2];
 														int[] techno = new int[2];
 
 														getmatrixconnexions(
 															onum,
-															ref ymm,
+															ref ncon,
 															ref decCol,
 															ref decRow,
 															ref techno);
@@ -882,14 +882,14 @@ namespace lorvenor
 														break;
 
 													case 0xC0000004:
-														uint gymm = 0;
+														uint gncon = 0;
 														decimal[] gdecCol = new decimal[2];
 														decimal[] gdecRow = new decimal[2];
 														int[] gtechno = new int[2];
 
 														getmatrixconnexions(
 															onum,
-															ref gymm,
+															ref gncon,
 															ref gdecCol,
 															ref gdecRow,
 															ref gtechno);
