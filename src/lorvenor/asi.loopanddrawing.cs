@@ -365,7 +365,7 @@ public partial class asi
         // Layout of modifier: bits 0-1 hold the quarter-turn rotation, bits 3-10 hold the X scale
         // exponent and bits 11-18 hold the Y scale exponent. An exponent of 0 leaves the
         // coordinate unscaled.
-        uint sx = (uint)(modifier >> 3) & ASI_SCALEX_MASK, sy = (uint)(modifier >> 11) & ASI_SCALEY_MASK;	/* signed scale exponents */
+        uint sx = (uint)(modifier >> ASI_SCALEX_POS) & ASI_SCALEX_MASK, sy = (uint)(modifier >> ASI_SCALEY_POS) & ASI_SCALEY_MASK;	/* signed scale exponents */
         if (sx != 0)
         {
             x1 = scale(x1, (char)sx);
@@ -454,7 +454,7 @@ public partial class asi
     public void Ellipse_(int modifier, int x1, int y1, int x2, int y2)
     {
 
-        uint sx = (uint)(modifier >> 3) & ASI_SCALEX_MASK, sy = (uint)(modifier >> 11) & ASI_SCALEY_MASK;	/* signed scale exponents */
+        uint sx = (uint)(modifier >> ASI_SCALEX_POS) & ASI_SCALEX_MASK, sy = (uint)(modifier >> ASI_SCALEY_POS) & ASI_SCALEY_MASK;	/* signed scale exponents */
         if (sx != 0)
         {
             x1 = scale(x1, (char)sx);
@@ -508,7 +508,7 @@ public partial class asi
     public void Rectangle_( int modifier, int x1, int y1, int x2, int y2)
     {
 
-        uint sx = (uint)(modifier >> 3) & ASI_SCALEX_MASK, sy = (uint)(modifier >> 11) & ASI_SCALEY_MASK;	/* signed scale exponents */
+        uint sx = (uint)(modifier >> ASI_SCALEX_POS) & ASI_SCALEX_MASK, sy = (uint)(modifier >> ASI_SCALEY_POS) & ASI_SCALEY_MASK;	/* signed scale exponents */
         if (sx != 0)
         {
             x1 = scale(x1, (char)sx);
@@ -562,7 +562,7 @@ public partial class asi
     public void RoundRect_(int modifier, int x1, int y1, int x2, int y2, int dx, int dy)
     {
 
-        uint sx = (uint)(modifier >> 3) & ASI_SCALEX_MASK, sy = (uint)(modifier >> 11) & ASI_SCALEY_MASK;	/* signed scale exponents */
+        uint sx = (uint)(modifier >> ASI_SCALEX_POS) & ASI_SCALEX_MASK, sy = (uint)(modifier >> ASI_SCALEY_POS) & ASI_SCALEY_MASK;	/* signed scale exponents */
         if (sx != 0)
         {
             x1 = scale(x1, (char)sx);
@@ -647,7 +647,7 @@ public partial class asi
     }
     public void MoveToEx_(int modifier, int x, int y)
     {
-        uint sx = (uint)(modifier >> 3) & ASI_SCALEX_MASK, sy = (uint)(modifier >> 11) & ASI_SCALEY_MASK;	/* signed scale exponents */
+        uint sx = (uint)(modifier >> ASI_SCALEX_POS) & ASI_SCALEX_MASK, sy = (uint)(modifier >> ASI_SCALEY_POS) & ASI_SCALEY_MASK;	/* signed scale exponents */
         if (sx != 0)
         {
             x = scale(x, (char)sx);
@@ -687,7 +687,7 @@ public partial class asi
     }
     public void LineTo_(int modifier, int x, int y)
     {
-        uint sx = (uint)(modifier >> 3) & ASI_SCALEX_MASK, sy = (uint)(modifier >> 11) & ASI_SCALEY_MASK;	/* signed scale exponents */
+        uint sx = (uint)(modifier >> ASI_SCALEX_POS) & ASI_SCALEX_MASK, sy = (uint)(modifier >> ASI_SCALEY_POS) & ASI_SCALEY_MASK;	/* signed scale exponents */
         if (sx != 0)
         {
             x = scale(x, (char)sx);
@@ -743,7 +743,7 @@ public partial class asi
     /// </summary>
     void Polygon_(int modifier, decimal[,] point, int len)
     {
-        uint sx = (uint)(modifier >> 3) & ASI_SCALEX_MASK, sy = (uint)(modifier >> 11) & ASI_SCALEY_MASK;	/* signed scale exponents */
+        uint sx = (uint)(modifier >> ASI_SCALEX_POS) & ASI_SCALEX_MASK, sy = (uint)(modifier >> ASI_SCALEY_POS) & ASI_SCALEY_MASK;	/* signed scale exponents */
         int i;
         if (sx != 0 || sy != 0)
         {
@@ -793,7 +793,7 @@ public partial class asi
         // Empty text returns 0 before lpRect is touched.
         if (lp.Length == 0)
             return 0;
-        uint sx = (uint)(modifier >> 3) & ASI_SCALEX_MASK, sy = (uint)(modifier >> 11) & ASI_SCALEY_MASK;	/* signed scale exponents */
+        uint sx = (uint)(modifier >> ASI_SCALEX_POS) & ASI_SCALEX_MASK, sy = (uint)(modifier >> ASI_SCALEY_POS) & ASI_SCALEY_MASK;	/* signed scale exponents */
         int left = lpRect.left, top = lpRect.top, right = lpRect.right, bottom = lpRect.bottom;
         if (sx != 0)
             left = scale(left, (char)sx);
@@ -900,7 +900,7 @@ public partial class asi
     public int DrawRText_(int modifier, string lp, int nCount, Rect lpRect, uint format)
     {
         int left, right, top, bottom;
-        uint sx = (uint)(modifier >> 3) & ASI_SCALEX_MASK, sy = (uint)(modifier >> 11) & ASI_SCALEY_MASK;	/* signed scale exponents */
+        uint sx = (uint)(modifier >> ASI_SCALEX_POS) & ASI_SCALEX_MASK, sy = (uint)(modifier >> ASI_SCALEY_POS) & ASI_SCALEY_MASK;	/* signed scale exponents */
         left = lpRect.left; top = lpRect.top; right = lpRect.right; bottom = lpRect.bottom;
         if (sx != 0)
             left = scale(left, (char)sx);
@@ -955,7 +955,7 @@ public partial class asi
     void SetArcDirection_(int modifier, int b)
     {
 
-        uint sx = (uint)(modifier >> 3) & ASI_SCALEX_MASK, sy = (uint)(modifier >> 11) & ASI_SCALEY_MASK;	/* signed scale exponents */
+        uint sx = (uint)(modifier >> ASI_SCALEX_POS) & ASI_SCALEX_MASK, sy = (uint)(modifier >> ASI_SCALEY_POS) & ASI_SCALEY_MASK;	/* signed scale exponents */
         if (BitConverter.ToSingle(BitConverter.GetBytes(sx), 0) < 0 && BitConverter.ToSingle(BitConverter.GetBytes(sy), 0) >= 0 || BitConverter.ToSingle(BitConverter.GetBytes(sx), 0) >= 0 && BitConverter.ToSingle(BitConverter.GetBytes(sy), 0) < 0)
         {
             if (arcdirection == 1)
@@ -980,7 +980,7 @@ public partial class asi
     void Arc_(int modifier, int x1, int y1, int x2, int y2, int x3, int y3, int x4, int y4)
     {
 
-        uint sx = (uint)(modifier >> 3) & ASI_SCALEX_MASK, sy = (uint)(modifier >> 11) & ASI_SCALEY_MASK;	/* signed scale exponents */
+        uint sx = (uint)(modifier >> ASI_SCALEX_POS) & ASI_SCALEX_MASK, sy = (uint)(modifier >> ASI_SCALEY_POS) & ASI_SCALEY_MASK;	/* signed scale exponents */
         if (sx != 0)
         {
             x1 = scale(x1, (char)sx);
@@ -1070,7 +1070,7 @@ public partial class asi
     void rotaterect_(int modifier, ref int x1, ref int y1, ref int x2, ref int y2)
     {
 
-        uint sx = (uint)(modifier >> 3) & ASI_SCALEX_MASK, sy = (uint)(modifier >> 11) & ASI_SCALEY_MASK;	/* signed scale exponents */
+        uint sx = (uint)(modifier >> ASI_SCALEX_POS) & ASI_SCALEX_MASK, sy = (uint)(modifier >> ASI_SCALEY_POS) & ASI_SCALEY_MASK;	/* signed scale exponents */
         if (sx != 0)
         {
             x1 = scale(x1, (char)sx);

@@ -50,8 +50,8 @@ public partial class asi
 
 				long scalex, scaley;
 
-				scalex = (sbyte)((param >> 3) & ASI_SCALEX_MASK);
-				scaley = (sbyte)((param >> 11) & ASI_SCALEY_MASK);
+				scalex = (sbyte)((param >> ASI_SCALEX_POS) & ASI_SCALEX_MASK);
+				scaley = (sbyte)((param >> ASI_SCALEY_POS) & ASI_SCALEY_MASK);
 
 				// Positions are stored in steps of 10 and sizes are not, so only x
 				// and y are scaled here.
@@ -265,10 +265,10 @@ public partial class asi
 				GetObjectSize(n,ref dx,ref dy);
 				GetObjectPos(n,ref x,ref y,ref param);
 				short scalex;
-				scalex = (sbyte)((param >> 3) & ASI_SCALEX_MASK);
+				scalex = (sbyte)((param >> ASI_SCALEX_POS) & ASI_SCALEX_MASK);
 
 				sbyte scaley;
-				scaley = (sbyte)((param >> 11) & ASI_SCALEY_MASK);
+				scaley = (sbyte)((param >> ASI_SCALEY_POS) & ASI_SCALEY_MASK);
 				x *= 10;
 				y *= 10;
 				if (scalex < 0) {
